@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using System.IO.Ports;
+
+namespace Common.ModBusBase
+{
+    public class ComPort
+    {
+        public static List<string> GetFreeComsNameCollection()
+        {
+            return new List<string>(SerialPort.GetPortNames());
+        }
+        public static List<SerialPort> GetFreeComsCollection()
+        {
+            List<SerialPort> result = new List<SerialPort>();
+            try
+            {
+                foreach (string s in SerialPort.GetPortNames())
+                {
+                    SerialPort temp = null;
+                    try
+                    {
+                        temp = new SerialPort(s);
+                        result.Add(temp);
+                    }
+                    catch (Exception) { }
+                }
+            }
+            catch
+            {
+            }
+            return result;
+        }
+    }
+}

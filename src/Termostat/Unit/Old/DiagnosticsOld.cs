@@ -1,0 +1,27 @@
+using Termostat.Unit.Base;
+using Termostat.Common.Interfaces;
+using Termostat.Common.DATA.Old;
+using Termostat.units;
+using Termostat.ContentClasess;
+
+
+namespace Termostat.Unit.Old
+{
+    public class DiagnosticsOld : DiagnosticsB
+    {
+     
+
+
+
+
+
+        public DiagnosticsOld()
+        {
+        }
+
+
+       
+
+    }
+
+}

@@ -1,0 +1,18 @@
+using Termostat.Unit.Base;
+using Termostat.Common.Interfaces;
+using Termostat.Common.DATA.Old;
+using Termostat.units;
+using Termostat.ContentClasess;
+using Termostat.ContentClasess.Find_Alert_Diap;
+
+namespace Termostat.Unit.Old
+{
+    public class GraphzOld : GraphzB
+    {
+        public GraphzOld()
+        {
+        }
+ 
+     
+    }
+}
