@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Windows;
+using Termostat.Common.Interfaces;
+using Termostat.Interfaces;
+using Termostat.units;
+using Unversal.SectionSettings;
+using Unversal.SectionSettings.XmlWork;
+using AppContext = Termostat.units.AppContext;
+
+namespace Termostat
+{
+    /// <summary>
+    /// Запуск программы: настройки config.xml, контекст, драйверы, главное окно.
+    /// </summary>
+    public partial class App : Application
+    {
+        private string _configFile;
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            AppContext ctx = AppContext.Instance;
+            _configFile = Path.Combine(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")), "config.xml");
+            if (!File.Exists(_configFile))
+                new XmlReader().save();
+            XmlLoad load = new XmlLoad(_configFile);
+            load.LoadAll();
+            ctx.iuniversalSettings = load.Result;
+            ctx._ErrorReporter = new ErrorReport(ctx.iuniversalSettings);
+            ctx._sysMsg = new SysMsg();
+            DispatcherUnhandledException += (sender, args) =>
+            {
+                ctx.ErrorReportMSG(args.Exception.Message, "Ошибка", MsgType.Error);
+                args.Handled = true;
+            };
+
+            // [0] ТМ-710, [1]/[2] БУН1/БУН2 за ТМ-710, [3] автономный БУН
+            IDriver[] drivers = new IDriver[4];
+            ctx.GlobalProperty.SetValuebykey("iConnection", new Connection { DevDrivers = drivers, TypeOfConnetion = ctx.CT });
+
+            MainWindow = new MainWindow();
+            MainWindow.Show();
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            new XmlSave(_configFile) { Result = (UniversalSettings)AppContext.Instance.iuniversalSettings }.Save();
+            base.OnExit(e);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace Termostat.Tree
+{
+    /// <summary>
+    /// Дерево устройств.
+    /// </summary>
+    public class ExtendedTreeView : TreeView
+    {
+    }
+}
