@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Windows;
+using System.Windows.Threading;
 using Termostat.Common.Interfaces;
+using Termostat.Drivers;
+using Termostat.Drivers.PCU.Drivers;
 using Termostat.Interfaces;
 using Termostat.units;
 using Unversal.SectionSettings;
@@ -35,8 +38,13 @@ namespace Termostat
                 args.Handled = true;
             };
 
+            BaseDriver.DoEventsHandler = () => Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
+
             // [0] ТМ-710, [1]/[2] БУН1/БУН2 за ТМ-710, [3] автономный БУН
             IDriver[] drivers = new IDriver[4];
+            drivers[1] = new DriverPCU(0, true, ConnectionType.noConnect_24);
+            drivers[2] = new DriverPCU(1, true, ConnectionType.noConnect_24);
+            drivers[3] = new DriverPCU(true);
             ctx.GlobalProperty.SetValuebykey("iConnection", new Connection { DevDrivers = drivers, TypeOfConnetion = ctx.CT });
 
             MainWindow = new MainWindow();

@@ -1,7 +1,17 @@
 using System;
 using System.ComponentModel;
+using System.IO;
+using System.Linq;
 using System.Windows;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using Termostat.Common.DATA.PCU;
+using Termostat.Common.Interfaces;
+using Termostat.Drivers;
+using Termostat.Drivers.FDEV;
+using Termostat.Drivers.FDEV.PCU;
+using Termostat.Drivers.MDev;
+using Termostat.Interfaces;
 using Termostat.Tree;
 using UEventPools;
 using AppContext = Termostat.units.AppContext;
@@ -31,8 +41,10 @@ namespace Termostat
         private void OnStatusBarArchProgress(object sender, EventArgs e)
         {
             ArchProgressParam param = (ArchProgressParam)((ElementEventArgs)e).Value;
+            BaseDriver busy = Connection.DevDrivers.OfType<BaseDriver>().FirstOrDefault(d => d.WorkProc.IsBusy);
             Dispatcher.BeginInvoke(new Action(() =>
             {
+                if (busy != null) Progress.SetBinding(RangeBase.ValueProperty, new Binding("Current") { Source = busy });
                 Progress.Minimum = param.Min;
                 Progress.Maximum = param.Max;
                 Progress.Visibility = param.NeedVisibleProgress ? Visibility.Visible : Visibility.Collapsed;
@@ -49,6 +61,55 @@ namespace Termostat
         {
             base.OnClosing(e);
             AppContext.Instance.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnExit.ToString());
+        }
+
+        private static Connection Connection
+        {
+            get { return (Connection)AppContext.Instance.GlobalProperty.GetValuebykey("iConnection"); }
+        }
+
+        /// <summary>
+        /// Подключает все драйверы к устройству dev типа type и копирует его данные в рабочие файлы.
+        /// </summary>
+        private void Connect(ConnectionType type, IDev dev)
+        {
+            AppContext ctx = AppContext.Instance;
+            Connection connection = Connection;
+            foreach (IDriver driver in connection.DevDrivers.Where(d => d != null))
+            {
+                driver.SetProtocol(type, dev);
+                if (driver.InOutProtocol.Device.CT != type) return;
+                driver.CopyTo();
+            }
+            ctx.CT = type;
+            connection.DEV = dev;
+            connection.TypeOfConnetion = type;
+            ctx.GlobalProperty.SetValuebykey("iConnection", connection);
+            ctx.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnConnect.ToString());
+            ctx.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.ReConnect.ToString());
+        }
+
+        private void ConnectCom_Click(object sender, RoutedEventArgs e)
+        {
+            MDev dev = new MDev(AppContext.Instance.iuniversalSettings);
+            if (!dev.SetConectSettings()) return;
+            using (MDevProtocolPCU probe = new MDevProtocolPCU(dev))
+            {
+                if (probe.HasError)
+                {
+                    AppContext.Instance.ErrorReportMSG(probe.ErrorModBusStatus, "Подключение к прибору", MsgType.Error);
+                    return;
+                }
+            }
+            Connect(dev.CT, dev);
+        }
+
+        private void ConnectFile_Click(object sender, RoutedEventArgs e)
+        {
+            FDevBase dev = new FileDev(AppContext.Instance.iuniversalSettings);
+            if (!dev.SetConectSettings()) return;
+            dev.CT = File.Exists(dev.Filename) ? FileWorkProtocolPCU.FileType(dev.Filename) : ConnectionType.FilePCU;
+            Connect(dev.CT, dev);
         }
 
         private void Exit_Click(object sender, RoutedEventArgs e)

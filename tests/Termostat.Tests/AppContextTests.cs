@@ -13,7 +13,7 @@ namespace Termostat.Tests
 {
     public class AppContextTests
     {
-        private class Answer : IsysMsg
+        internal class Answer : IsysMsg
         {
             public readonly List<string> Shown = new List<string>();
             public bool ReportMsg(string text, string header, MsgType type) { Shown.Add(header + ":" + text); return type != MsgType.Question; }

@@ -8,9 +8,9 @@ namespace Termostat.Interfaces
     {
         int ERRNO { get; set; }
         bool HasError { get; set; }
-        bool Open(int type);
+        bool Open(int type = 0);
         bool Open_();
-        bool Close(int type);
+        bool Close(int type = 0);
         bool IsActive();
         void Dispose();
         IDev Device { get; set; }

@@ -1,14 +1,7 @@
 using System;
-using Termostat.Common.channels.etc;
 using Termostat.Common.Interfaces;
 using Termostat.Interfaces;
-using ExtentionMethods;
 using Termostat.units;
-using Termostat.Common.Config.Descriptors.Device;
-using Termostat.Common.Config.Settings;
-using static Termostat.Common.Interfaces.IDeviceSetup;
-using WPFExtentionMethods;
-using static ExtentionMethods.THElpers;
 using Unversal.Interfaces;
 
 namespace Termostat.Drivers.FDEV

@@ -212,7 +212,7 @@ namespace Termostat.Drivers.PCU.Drivers
             InOutProtocol.Device.CT = Termostat.Common.Interfaces.ConnectionType.noConnect_24;
             Unversal.Interfaces.Singleton<AppContext>.Instance.CT = InOutProtocol.Device.CT;
             ((FileDevPCU)(object)(InOutProtocol.Device)).Filename = defaultpath;
-            ((FileDevPCU)(object)(WorkProtocol.Device)).defaultFilename = defaultpath; 
+            ((FileDevPCU)(object)(InOutProtocol.Device)).defaultFilename = defaultpath; 
         }
 
         /// <summary>
@@ -392,7 +392,7 @@ namespace Termostat.Drivers.PCU.Drivers
                     }
                 default:
                     {
-                        throw new System.Exception(((MDevProtocolPCU)result).ErrorModBusStatus);
+                        throw new System.Exception(result is MDevProtocolPCU ? ((MDevProtocolPCU)result).ErrorModBusStatus : result.BusStatus);
                     }
             }
         }
@@ -512,7 +512,7 @@ namespace Termostat.Drivers.PCU.Drivers
                 op.Sensors_Pabs[i] = BitConverter.ToSingle(value, arrayindex + ix * i);
                 arrayindex += 4;
             }
-            op.fct = BitConverter.ToUInt32(value, arrayindex);
+            op.fct = BitConverter.ToUInt32(value, current + ix * 5);
             arrayindex += 4;
             return op;
         }
@@ -610,7 +610,7 @@ namespace Termostat.Drivers.PCU.Drivers
                 op.Sensors_Pabs[i] = BitConverter.ToSingle(value, arrayindex + ix * i);
                 arrayindex += 4;
             }
-            op.fct = BitConverter.ToUInt32(value, arrayindex);
+            op.fct = BitConverter.ToUInt32(value, current + ix * 5);
             arrayindex += 4;
             return op;
         }
@@ -766,7 +766,7 @@ namespace Termostat.Drivers.PCU.Drivers
                     else mode = 0;
                 }
 
-                tmp = WorkProtocol.ReadBytesMassive_not_reopen(mode, 102);
+                tmp = WorkProtocol.ReadBytesMassive_not_reopen(mode, 104);
                 if (WorkProtocol.HasError) throw new Exception();
             }
             catch (Exception)
@@ -785,7 +785,7 @@ namespace Termostat.Drivers.PCU.Drivers
             }
             DevSettingsBuffer.Copy(convertarraytoDevSystemSettings(tmp));
             #endregion
-            return tmp;
+            return tmp[..204];
         }
 
         protected override void ReadSystemSettings(object sender, DoWorkEventArgs e)
@@ -1160,7 +1160,7 @@ namespace Termostat.Drivers.PCU.Drivers
                         tmc1.Device.CT = ConnectionType.noConnect_24;
                         Unversal.Interfaces.Singleton<AppContext>.Instance.CT = tmc1.Device.CT;
                         ((FileDevPCU)(object)(tmc1.Device)).Filename = defaultpath;
-                        ((FileDevPCU)(object)(WorkProtocol.Device)).defaultFilename = defaultpath;
+                        ((FileDevPCU)(object)(tmc1.Device)).defaultFilename = defaultpath;
                         if (InOutProtocol != null)
                         {
                             try
@@ -1178,7 +1178,7 @@ namespace Termostat.Drivers.PCU.Drivers
                         tmc1.Device.CT = ConnectionType.noConnect_;
                         Unversal.Interfaces.Singleton<AppContext>.Instance.CT = tmc1.Device.CT;
                         ((FileDevPCU)(object)(tmc1.Device)).Filename = defaultpath;
-                        ((FileDevPCU)(object)(WorkProtocol.Device)).defaultFilename = defaultpath;
+                        ((FileDevPCU)(object)(tmc1.Device)).defaultFilename = defaultpath;
                         if (InOutProtocol != null)
                         {
                             try
@@ -1196,7 +1196,7 @@ namespace Termostat.Drivers.PCU.Drivers
                         tmc1.Device.CT = ConnectionType.noConnect_24;
                         Unversal.Interfaces.Singleton<AppContext>.Instance.CT = tmc1.Device.CT;
                         ((FileDevPCU)(object)(tmc1.Device)).Filename = defaultpath;
-                        ((FileDevPCU)(object)(WorkProtocol.Device)).defaultFilename = defaultpath;
+                        ((FileDevPCU)(object)(tmc1.Device)).defaultFilename = defaultpath;
                         if (InOutProtocol != null)
                         {
                             try
@@ -1552,6 +1552,8 @@ namespace Termostat.Drivers.PCU.Drivers
                 {
                     if (InOutProtocol.Device.CT == ConnectionType.File710_24)
                     {
+                        if (Offset == 2258) Offset = 2270;
+                        if (Offset == 2444) Offset = 2456;
                         if (Offset == 2270)
                         {
                             index = 8192;
@@ -1563,6 +1565,8 @@ namespace Termostat.Drivers.PCU.Drivers
                     }
                     else
                     {
+                        if (Offset == 2270) Offset = 2258;
+                        if (Offset == 2456) Offset = 2444;
                         if (Offset == 2258)
                         {
                             index = 8192;
@@ -2027,6 +2031,7 @@ namespace Termostat.Drivers.PCU.Drivers
                                 Singleton<AppContext>.Instance.ErrorReportMSG("Архив пуст", "Работа с архивами", MsgType.Info);
                                 run = false;
                             }
+                            else throw new Exception();
                         }
                     }
                     else
@@ -2060,6 +2065,7 @@ namespace Termostat.Drivers.PCU.Drivers
                             {
                                 run = false;
                             }
+                            else throw new Exception();
                         }
                     }
                     if (WorkProc.CancellationPending) run = false;
@@ -2259,7 +2265,7 @@ namespace Termostat.Drivers.PCU.Drivers
             Max = elementscount;
             Min = 0;
 
-            AdmEventsArhivBuffer.Clear();
+            AdmEventsArhivBuffer?.Clear();
 
             List<AdmEventsRecord> tmpres = CreateJASBuffer();
 
@@ -2274,7 +2280,7 @@ namespace Termostat.Drivers.PCU.Drivers
             e.Result = (WorkProc_Type)e.Argument;
 
             //работа со списком
-            AdmEventsArhivBuffer.Clear();
+            AdmEventsArhivBuffer = CreateJASBuffer();
 
             try
             {
@@ -2309,7 +2315,8 @@ namespace Termostat.Drivers.PCU.Drivers
                   InOutProtocol.Device.CT == ConnectionType.Dev710 ||
                   InOutProtocol.Device.CT == ConnectionType.Dev710_2 ||
                   InOutProtocol.Device.CT == ConnectionType.Dev710_23 ||
-                  InOutProtocol.Device.CT == ConnectionType.Dev710_24)
+                  InOutProtocol.Device.CT == ConnectionType.Dev710_24 ||
+                  InOutProtocol.Device.CT == ConnectionType.DevPCU)
             {
                 WorkProc.RunWorkerAsync(WorkProc_Type.ReadJASDevRange);
             }
@@ -2333,7 +2340,8 @@ namespace Termostat.Drivers.PCU.Drivers
                 InOutProtocol.Device.CT == ConnectionType.Dev710 ||
                 InOutProtocol.Device.CT == ConnectionType.Dev710_2 ||
                 InOutProtocol.Device.CT == ConnectionType.Dev710_23 ||
-                InOutProtocol.Device.CT == ConnectionType.Dev710_24)
+                InOutProtocol.Device.CT == ConnectionType.Dev710_24 ||
+                InOutProtocol.Device.CT == ConnectionType.DevPCU)
             {
 
                 if (IsRangeUseJAS)
@@ -2448,6 +2456,7 @@ namespace Termostat.Drivers.PCU.Drivers
                                 Singleton<AppContext>.Instance.ErrorReportMSG("Журнал пуст", "Работа с архивами", MsgType.Info);
                                 run = false;
                             }
+                            else throw new Exception();
                         }
                     }
                     else
@@ -2477,6 +2486,7 @@ namespace Termostat.Drivers.PCU.Drivers
                             {
                                 run = false;
                             }
+                            else throw new Exception();
                         }
                     }
                     if (WorkProc.CancellationPending) run = false;
@@ -2753,6 +2763,7 @@ namespace Termostat.Drivers.PCU.Drivers
                                 Singleton<AppContext>.Instance.ErrorReportMSG("Архив пуст", "Работа с архивами", MsgType.Info);
                                 run = false;
                             }
+                            else throw new Exception();
                         }
                     }
                     else
@@ -2784,6 +2795,7 @@ namespace Termostat.Drivers.PCU.Drivers
                             {
                                 run = false;
                             }
+                            else throw new Exception();
                         }
                     }
                     if (WorkProc.CancellationPending) run = false;
@@ -2983,7 +2995,7 @@ namespace Termostat.Drivers.PCU.Drivers
 
 
 
-            NSArhivBuffer.Clear();
+            NSArhivBuffer?.Clear();
 
 
             List<NSRecord> tmpres = CreateNSBuffer();
@@ -2996,6 +3008,23 @@ namespace Termostat.Drivers.PCU.Drivers
         public void ReadNSFileRange(object sender, DoWorkEventArgs e)
         {
             e.Result = (WorkProc_Type)e.Argument;
+
+            NSArhivBuffer = CreateNSBuffer();
+            try
+            {
+                var res = NSArhivBuffer.OrderBy(it => it.DateAndTime);
+                NSRecord last = res.LastOrDefault();
+                if (last != null)
+                {
+                    StopNS = last.DateAndTime;
+                }
+                NSRecord first = res.FirstOrDefault();
+                if (first != null)
+                {
+                    StartNS = first.DateAndTime;
+                }
+            }
+            catch { }
         }
 
         /// <summary>
@@ -3089,6 +3118,7 @@ namespace Termostat.Drivers.PCU.Drivers
                                 Singleton<AppContext>.Instance.ErrorReportMSG("Архив пуст", "Работа с архивами", MsgType.Info);
                                 run = false;
                             }
+                            else throw new Exception();
                         }
                     }
                     else
@@ -3118,6 +3148,7 @@ namespace Termostat.Drivers.PCU.Drivers
                             {
                                 run = false;
                             }
+                            else throw new Exception();
                         }
                     }
                     if (WorkProc.CancellationPending) run = false;
@@ -3189,7 +3220,8 @@ namespace Termostat.Drivers.PCU.Drivers
                 InOutProtocol.Device.CT == ConnectionType.Dev710 ||
                 InOutProtocol.Device.CT == ConnectionType.Dev710_2 ||
                 InOutProtocol.Device.CT == ConnectionType.Dev710_23 ||
-                InOutProtocol.Device.CT == ConnectionType.Dev710_24)
+                InOutProtocol.Device.CT == ConnectionType.Dev710_24 ||
+                InOutProtocol.Device.CT == ConnectionType.DevPCU)
             {
                 WorkProc.RunWorkerAsync(WorkProc_Type.ReadHourDevRange);
             }
@@ -3392,6 +3424,7 @@ namespace Termostat.Drivers.PCU.Drivers
                                 Singleton<AppContext>.Instance.ErrorReportMSG("Архив пуст", "Работа с архивами", MsgType.Info);
                                 run = false;
                             }
+                            else throw new Exception();
                         }
                     }
                     else
@@ -3423,11 +3456,12 @@ namespace Termostat.Drivers.PCU.Drivers
                             {
                                 run = false;
                             }
+                            else throw new Exception();
                         }
                     }
                     if (WorkProc.CancellationPending) run = false;
                 } while (run);
-                needRecreateNSbuffer = false;
+                needRecreateHourbuffer = false;
             }
             catch (Exception)
             {
@@ -3627,7 +3661,7 @@ namespace Termostat.Drivers.PCU.Drivers
             Min = 0;
 
 
-            HourArhivBufferPCU.Clear();
+            HourArhivBufferPCU?.Clear();
 
 
             List<PCUArchive> tmpres = CreateHourBuffer();
@@ -3642,6 +3676,23 @@ namespace Termostat.Drivers.PCU.Drivers
         public void ReadHourFileRange(object sender, DoWorkEventArgs e)
         {
             e.Result = (WorkProc_Type)e.Argument;
+
+            HourArhivBufferPCU = CreateHourBuffer();
+            try
+            {
+                var res = HourArhivBufferPCU.OrderBy(it => it.DateAndTime);
+                PCUArchive last = res.LastOrDefault();
+                if (last != null)
+                {
+                    StopHour = last.DateAndTime;
+                }
+                PCUArchive first = res.FirstOrDefault();
+                if (first != null)
+                {
+                    StartHour = first.DateAndTime;
+                }
+            }
+            catch { }
         }
 
         /// <summary>
@@ -3736,6 +3787,7 @@ namespace Termostat.Drivers.PCU.Drivers
                                 Singleton<AppContext>.Instance.ErrorReportMSG("Архив пуст", "Работа с архивами", MsgType.Info);
                                 run = false;
                             }
+                            else throw new Exception();
                         }
                     }
                     else
@@ -3765,11 +3817,12 @@ namespace Termostat.Drivers.PCU.Drivers
                             {
                                 run = false;
                             }
+                            else throw new Exception();
                         }
                     }
                     if (WorkProc.CancellationPending) run = false;
                 } while (run);
-                needRecreateNSbuffer = false;
+                needRecreateHourbuffer = false;
             }
             catch (Exception)
             {
@@ -3909,7 +3962,7 @@ namespace Termostat.Drivers.PCU.Drivers
                     UInt16 mod_startmodbus = 2028;
                     if (Offset != 0)
                     {
-                        if (vers == ConnectionType.Dev710_24)
+                        if (InOutProtocol.Device.CT == ConnectionType.Dev710_24)
                         {
                             if (offsetType == 0)
                             {
@@ -4089,6 +4142,7 @@ namespace Termostat.Drivers.PCU.Drivers
             ((FileDevPCU)(object)(tmpWPtmpWP.Device)).Filename = WorkFileName;
             ((FileDevPCU)(object)(tmpWPtmpWP.Device)).defaultFilename = WorkFileName;
             if (!File.Exists(WorkFileName)) File.Create(WorkFileName).Close();
+            CreateParams();
             tmpWPtmpWP.Open(1);
             tmpWPtmpWP.AddSheet(settingsarray);
             tmpWPtmpWP.Close(1);
@@ -4111,18 +4165,14 @@ namespace Termostat.Drivers.PCU.Drivers
         }
         public void CreateParams()
         {
-
-            int tmpregnum = 102;
-            int tmpregnumcalc = 94;
+            // файл настроек (cfg): конфигурация 180 байт и ее CRC, как его читают ReadSystemSettings_tmp и getbunfile
+            int tmpregnum = 92;
             byte[] tmp = new byte[tmpregnum * 2];
-            byte[] tmpbase = new byte[tmpregnumcalc * 2];
 
-            DevSettingsBuffer.toArray0(ref tmpbase);
-            if (string.IsNullOrEmpty(DevSettingsBuffer.sn)) DevSettingsBuffer.sn = "1";
-            Encoding.GetEncoding(1251).GetBytes(DevSettingsBuffer.sn).CopyTo(tmp, 0);
-            if (DevSettingsBuffer.bvers == null) DevSettingsBuffer.bvers = new byte[] { 0x1, 0x2, 0x3, 0x1 };
-            DevSettingsBuffer.bvers.CopyTo(tmp, 12);
-            tmpbase.CopyTo(tmp, 16);
+            DevSettingsBuffer.toArray(ref tmp);
+            byte[] CRC = new byte[2];
+            DevSettingsBuffer.GetCRC(tmp, ref CRC, 0, 180);
+            CRC.CopyTo(tmp, 180);
 
             settingsarray = tmp;
         }
