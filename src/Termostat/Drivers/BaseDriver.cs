@@ -25,7 +25,7 @@ namespace Termostat.Drivers
         private double _Max;
         private int _iCount;
 
-        protected DevID DevIDBuffer;
+        public DevID DevIDBuffer;
         protected string defaultpath;
         protected string defaultfilename = "work.dat";
         protected byte[] CRCCur;

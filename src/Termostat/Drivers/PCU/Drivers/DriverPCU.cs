@@ -302,7 +302,7 @@ namespace Termostat.Drivers.PCU.Drivers
             try
             {
                 serial = Encoding.GetEncoding(1251).GetString(tmp);
-                serial = serial.Remove(serial.IndexOf("\0")).ToString();
+                serial = serial.Remove(serial.IndexOf('\0')).ToString();
             }
             catch
             {
@@ -1101,7 +1101,7 @@ namespace Termostat.Drivers.PCU.Drivers
             try
             {
                 serial = Encoding.GetEncoding(1251).GetString(tmp);
-                serial = serial.Remove(serial.IndexOf("\0")).ToString();
+                serial = serial.Remove(serial.IndexOf('\0')).ToString();
             }
             catch
             {
