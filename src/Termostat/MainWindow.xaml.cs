@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
@@ -12,7 +14,10 @@ using Termostat.Drivers.FDEV;
 using Termostat.Drivers.FDEV.PCU;
 using Termostat.Drivers.MDev;
 using Termostat.Interfaces;
+using Termostat.PCU.Models;
 using Termostat.Tree;
+using Termostat.Views;
+using Termostat5.PCU.Models;
 using UEventPools;
 using AppContext = Termostat.units.AppContext;
 
@@ -26,11 +31,50 @@ namespace Termostat
         public MainWindow()
         {
             InitializeComponent();
-            DevTree.DataContext = new DevTreeModel();
+            DevTree.DataContext = new DevTreeModel { PcuNode("БУН", 3), PcuNode("БУН1 (ТМ-710)", 1), PcuNode("БУН2 (ТМ-710)", 2) };
+            DevTree.treeView.SelectedItemChanged += (sender, e) => ShowPage(e.NewValue as TreeNode);
             IEventPool pool = AppContext.Instance.Eventpool;
             pool.Subscribe(EventPoolEnum.EventPoolAllowedEvents.OnStatusBarMsgCame.ToString(), OnStatusBarMsgCame);
             pool.Subscribe(EventPoolEnum.EventPoolAllowedEvents.OnStatusBarArchProgress.ToString(), OnStatusBarArchProgress);
             pool.Subscribe(EventPoolEnum.EventPoolAllowedEvents.OnNeedVisibleProgress.ToString(), OnNeedVisibleProgress);
+        }
+
+        /// <summary>
+        /// Страницы узлов дерева: создаются при первом выборе, с моделью в DataContext.
+        /// </summary>
+        private readonly Dictionary<TreeNode, Func<FrameworkElement>> _pageFactories = new Dictionary<TreeNode, Func<FrameworkElement>>();
+        private readonly Dictionary<TreeNode, FrameworkElement> _pages = new Dictionary<TreeNode, FrameworkElement>();
+
+        /// <summary>
+        /// Узел БУН (номер драйвера point) с его страницами.
+        /// </summary>
+        private Device PcuNode(string name, int point)
+        {
+            Device device = new Device { Name = name, ID = (uint)point, Childrens = new ObservableCollection<TreeNode>() };
+            Lazy<SettingsModelPCU> settings = new Lazy<SettingsModelPCU>(() => new SettingsModelPCU(point));
+            AddPage(device, "Текущие значения", () => new CurrentDataPCU { DataContext = new CurrentElementsModelPCU(point) });
+            AddPage(device, "Часовой архив", () => new HourlyArchivesPCU { DataContext = new HourArchModelPCU(point) });
+            AddPage(device, "Архив НС", () => new ArchivesNSPCU { DataContext = new NsArchModelPCU(point) });
+            AddPage(device, "Журнал событий", () => new AdminEventLogPCU { DataContext = new AdmJurnalModelPCU(point) });
+            AddPage(device, "Диагностика", () => new Termostat.Views.DiagnosticsPCU { DataContext = new Termostat5.PCU.Models.DiagnosticsPCU(point) });
+            AddPage(device, "Насосы", () => new PumpsControl { DataContext = settings.Value });
+            AddPage(device, "Датчики", () => new SensorsControl { DataContext = settings.Value });
+            return device;
+        }
+
+        private void AddPage(Device device, string name, Func<FrameworkElement> create)
+        {
+            TreeNode node = new TreeNode { Name = name, ID = device.ID, Prev = device };
+            device.Childrens.Add(node);
+            _pageFactories.Add(node, create);
+        }
+
+        private void ShowPage(TreeNode node)
+        {
+            if (node == null || !_pageFactories.ContainsKey(node)) return;
+            if (!_pages.TryGetValue(node, out FrameworkElement page))
+                _pages.Add(node, page = _pageFactories[node]());
+            PageArea.Content = page;
         }
 
         private void OnStatusBarMsgCame(object sender, EventArgs e)

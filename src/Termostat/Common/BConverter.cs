@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 
 namespace Termostat.Common
 {
@@ -34,6 +36,16 @@ namespace Termostat.Common
             return new DateTime(BitConverter.ToInt32(value, index + 20) + 1900, BitConverter.ToInt32(value, index + 16) + 1,
                 BitConverter.ToInt32(value, index + 12), BitConverter.ToInt32(value, index + 8),
                 BitConverter.ToInt32(value, index + 4), BitConverter.ToInt32(value, index));
+        }
+
+        public static ObservableCollection<T> ToObservableCollection<T>(this IEnumerable<T> value)
+        {
+            return new ObservableCollection<T>(value);
+        }
+
+        public static ReadOnlyObservableCollection<T> ToRObservableCollection<T>(this IEnumerable<T> value)
+        {
+            return new ReadOnlyObservableCollection<T>(new ObservableCollection<T>(value));
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Termostat.PCU.Models;
 using Termostat.Unit;
 using UEventPools;
-using Unversal.Base.Events;
 using Unversal.Interfaces;
 
 namespace Termostat.Views

@@ -5,7 +5,6 @@ using Microsoft.Research.DynamicDataDisplay;
 using Microsoft.Research.DynamicDataDisplay.Charts.Navigation;
 using Microsoft.Research.DynamicDataDisplay.Common;
 using Microsoft.Research.DynamicDataDisplay.DataSources;
-using Termostat.Models;
 using Termostat.Unit;
 using System.Windows.Threading;
 using Termostat5.PCU.Models;

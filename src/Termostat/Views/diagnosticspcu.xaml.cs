@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using OxyPlot;
 using Termostat5.PCU.Models;
 
 namespace Termostat.Views
@@ -23,12 +22,12 @@ namespace Termostat.Views
 
         private void CalibrateT1_1_Click(object sender, RoutedEventArgs e)
         {
-
+            ((Termostat5.PCU.Models.DiagnosticsPCU)DataContext).CalibratePoint(1);
         }
 
         private void CalibrateT1_0_Click(object sender, RoutedEventArgs e)
         {
-
+            ((Termostat5.PCU.Models.DiagnosticsPCU)DataContext).CalibratePoint(0);
         }
 
         private void ChSerNum_Click(object sender, RoutedEventArgs e)
@@ -55,7 +54,7 @@ namespace Termostat.Views
 
         private void CalibrateTime1_0_Click(object sender, RoutedEventArgs e)
         {
-
+            ((Termostat5.PCU.Models.DiagnosticsPCU)DataContext).CalibrateTime();
         }
 
     }

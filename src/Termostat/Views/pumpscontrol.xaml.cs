@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using Termostat5.PCU.Models;
 
 namespace Termostat.Views
 {
@@ -10,6 +12,21 @@ namespace Termostat.Views
 		public PumpsControl()
 		{
 			InitializeComponent();
+		}
+
+		private void Read_Click(object sender, RoutedEventArgs e)
+		{
+			((SettingsModelPCU)DataContext).Read();
+		}
+
+		private void Write_Click(object sender, RoutedEventArgs e)
+		{
+			((SettingsModelPCU)DataContext).Write();
+		}
+
+		private void Save_Click(object sender, RoutedEventArgs e)
+		{
+			((SettingsModelPCU)DataContext).SaveToFile();
 		}
 	}
 }

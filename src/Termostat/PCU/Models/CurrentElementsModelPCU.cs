@@ -393,6 +393,20 @@ namespace Termostat.PCU.Models
             }
         }
 
+        /// <summary>
+        /// Остановка чтения после ошибки: страница снова готова к чтению.
+        /// </summary>
+        private void StopReading(DriverPCU driver)
+        {
+            driver.WorkProc.RunWorkerCompleted -= WorkProc_RunWorkerCompleted;
+            driver.IClose();
+            LoadArhiveNow = false;
+            isreadingnow = false;
+            isnblock = true;
+            isnblockbutton = false;
+            Singleton<Termostat.units.AppContext>.Instance.Eventpool.FireEvent("onCurrentLoading", new ElementEventArgs(false));
+        }
+
         protected virtual void WorkProc_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             var driver = (DriverPCU)getdriver();
@@ -403,23 +417,19 @@ namespace Termostat.PCU.Models
                 if (e.Error != null)
                 {
                     Singleton<Termostat.units.AppContext>.Instance.ErrorReportMSG(e.Error.Message, "", MsgType.Error);
-
+                    StopReading(driver);
                 }
                 else if (e.Cancelled)
                 {
                     Singleton<Termostat.units.AppContext>.Instance.ErrorReportMSG("Чтение прервано", "", MsgType.Error);
-
+                    StopReading(driver);
                 }
                 else if (WorkProc_Type.GetCurValue == (WorkProc_Type)e.Result)
                 {
                     driver.WorkProc.RunWorkerCompleted -= WorkProc_RunWorkerCompleted;
                     if (driver.work_haserro)
                     {
-                        driver.IClose();
-                        LoadArhiveNow = false;
-                        isreadingnow = false;
-                        isnblock = true;
-                        isnblockbutton = false;
+                        StopReading(driver);
                         return;
                     }
                     Setvalue();

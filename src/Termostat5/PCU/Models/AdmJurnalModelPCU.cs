@@ -13,7 +13,6 @@ using Termostat.Common.DATA;
 using Termostat.Common.Interfaces;
 using Termostat.Drivers;
 using Termostat.Interfaces;
-using Termostat.Reports.AdmJurnalDataSet1TableAdapters;
 using Unversal.Interfaces;
 using Unversal.SectionSettings;
 using UEventPools;
@@ -219,7 +218,7 @@ namespace Termostat5.PCU.Models
             get { return Flags[2]; }
             set
             {                
-                for (int i = 3; i < 9; i++) Flags[i] = value;                              
+                for (int i = 4; i < 9; i++) Flags[i] = value;                              
                 Flags[2] = value;
                 Flags[0] = Culc0();
                

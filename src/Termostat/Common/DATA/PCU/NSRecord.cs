@@ -25,6 +25,11 @@ namespace Termostat.Common.DATA.PCU
             set { _ns = value; OnPropertyChanged(() => ns); }
         }
 
+        /// <summary>
+        /// Тексты НС.
+        /// </summary>
+        public string Text { get; set; }
+
         public NSRecord()
         {
         }
@@ -33,6 +38,7 @@ namespace Termostat.Common.DATA.PCU
         {
             DateAndTime = _Copy.DateAndTime;
             ns = _Copy.ns;
+            Text = _Copy.Text;
         }
     }
 }

@@ -40,6 +40,9 @@ namespace Termostat.Common.DATA.PCU
             return value.ToString("0.00", CultureInfo.CurrentCulture);
         }
 
+        /// <summary>НС за час: есть или нет.</summary>
+        public string NSStr { get { return ns == 0 ? "нет" : "есть"; } }
+
         public float P1 { get { return P[0]; } }
         public float P2 { get { return P[1]; } }
         public float P3 { get { return P[2]; } }

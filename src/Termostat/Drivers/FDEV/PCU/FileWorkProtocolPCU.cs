@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using Termostat.Common;
@@ -465,7 +466,10 @@ namespace Termostat.Drivers.FDEV.PCU
         /// </summary>
         public NSRecord convertarraytoNSb(byte[] value)
         {
-            return new NSRecord { DateAndTime = ToDate(value, 0), ns = BitConverter.ToUInt32(value, 8) };
+            NSRecord res = new NSRecord { DateAndTime = ToDate(value, 0), ns = BitConverter.ToUInt32(value, 8) };
+            List<string> texts = new StatusTranslator().Translate(res.ns);
+            res.Text = texts.Count == 0 ? "Нет НС" : string.Join(", ", texts);
+            return res;
         }
 
         /// <summary>

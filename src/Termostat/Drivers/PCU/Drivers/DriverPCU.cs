@@ -2281,6 +2281,7 @@ namespace Termostat.Drivers.PCU.Drivers
 
             //работа со списком
             AdmEventsArhivBuffer = CreateJASBuffer();
+            if (AdmEventsArhivBuffer.Count == 0) work_haserro = true;
 
             try
             {
@@ -3010,6 +3011,7 @@ namespace Termostat.Drivers.PCU.Drivers
             e.Result = (WorkProc_Type)e.Argument;
 
             NSArhivBuffer = CreateNSBuffer();
+            if (NSArhivBuffer.Count == 0) work_haserro = true;
             try
             {
                 var res = NSArhivBuffer.OrderBy(it => it.DateAndTime);
@@ -3678,6 +3680,7 @@ namespace Termostat.Drivers.PCU.Drivers
             e.Result = (WorkProc_Type)e.Argument;
 
             HourArhivBufferPCU = CreateHourBuffer();
+            if (HourArhivBufferPCU.Count == 0) work_haserro = true;
             try
             {
                 var res = HourArhivBufferPCU.OrderBy(it => it.DateAndTime);

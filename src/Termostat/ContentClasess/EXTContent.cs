@@ -1,0 +1,142 @@
+using System.Collections.Generic;
+using Termostat.Common;
+using Termostat.Unit;
+using UEventPools;
+
+namespace Termostat.ContentClasess
+{
+    /// <summary>
+    /// Значение настройки с проверкой, признаками изменения и ошибки и историей (отмена, повтор).
+    /// </summary>
+    public abstract class EXTContent<T> : BaseModel, IEXTContent
+    {
+        public delegate void ContentChangedHandler(object sender, ElementEventArgs eventArgs);
+        public delegate void ContentErrorHandler(object sender, ElementEventArgs eventArgs);
+
+        public event ContentChangedHandler eHAS_Changed;
+        public event ContentErrorHandler eHAS_Error;
+
+        protected T _Value;
+        protected T _PrevValue;
+        protected bool _HasError;
+        protected bool _HasChanged;
+        protected readonly ObservableStack<T> _undo = new ObservableStack<T>();
+        protected readonly ObservableStack<T> _redo = new ObservableStack<T>();
+
+        protected EXTContent(T value, string name, int index)
+        {
+            _Value = value;
+            _PrevValue = value;
+            Name = name;
+            indexarray_2 = index;
+        }
+
+        public int indexarray_2 { get; set; }
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Значение; неверное не принимается (HasError), при изменении сообщает об изменении.
+        /// </summary>
+        public T Value
+        {
+            get { return _Value; }
+            set
+            {
+                if (!Validate(value))
+                {
+                    HasError = true;
+                    return;
+                }
+                if (EqualityComparer<T>.Default.Equals(_Value, value)) return;
+                _undo.Push(_Value);
+                _redo.Clear();
+                SetValue(value);
+            }
+        }
+
+        /// <summary>
+        /// Значение, прочитанное из прибора.
+        /// </summary>
+        public T PrevValue
+        {
+            get { return _PrevValue; }
+            set { _PrevValue = value; OnPropertyChanged(() => PrevValue); Update(); }
+        }
+
+        public bool HasError
+        {
+            get { return _HasError; }
+            set
+            {
+                _HasError = value;
+                OnPropertyChanged(() => HasError);
+                eHAS_Error?.Invoke(this, new ElementEventArgs(value));
+            }
+        }
+
+        public bool HasChanged
+        {
+            get { return _HasChanged; }
+            set
+            {
+                _HasChanged = value;
+                OnPropertyChanged(() => HasChanged);
+                eHAS_Changed?.Invoke(this, new ElementEventArgs(value));
+            }
+        }
+
+        public object Value_2 { get => Value; set => Value = (T)value; }
+        public object PrevValue_2 { get => PrevValue; set => PrevValue = (T)value; }
+        public bool Count1 { get { return _undo.Count > 0; } }
+        public bool Count2 { get { return _redo.Count > 0; } }
+
+        /// <summary>
+        /// Верно ли значение.
+        /// </summary>
+        public abstract bool Validate(T value);
+
+        protected void SetValue(T value)
+        {
+            _Value = value;
+            OnPropertyChanged(() => Value);
+            Update();
+        }
+
+        private void Update()
+        {
+            HasError = !Validate(_Value);
+            HasChanged = !EqualityComparer<T>.Default.Equals(_Value, _PrevValue);
+        }
+
+        public void Undo()
+        {
+            if (!Count1) return;
+            _redo.Push(_Value);
+            SetValue(_undo.Pop());
+        }
+
+        public void Redo()
+        {
+            if (!Count2) return;
+            _undo.Push(_Value);
+            SetValue(_redo.Pop());
+        }
+
+        public void Clear()
+        {
+            TruncateHistory();
+            SetValue(_PrevValue);
+        }
+
+        public void TruncateHistory()
+        {
+            _undo.Clear();
+            _redo.Clear();
+        }
+
+        public void Unchanged()
+        {
+            PrevValue = _Value;
+        }
+    }
+}
