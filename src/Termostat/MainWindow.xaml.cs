@@ -113,17 +113,16 @@ namespace Termostat
         }
 
         /// <summary>
-        /// Подключает все драйверы к устройству dev типа type и копирует его данные в рабочие файлы.
+        /// Подключает все драйверы к устройству dev типа type.
         /// </summary>
-        private void Connect(ConnectionType type, IDev dev)
+        private bool Connect(ConnectionType type, IDev dev)
         {
             AppContext ctx = AppContext.Instance;
             Connection connection = Connection;
             foreach (IDriver driver in connection.DevDrivers.Where(d => d != null))
             {
                 driver.SetProtocol(type, dev);
-                if (driver.InOutProtocol.Device.CT != type) return;
-                driver.CopyTo();
+                if (driver.InOutProtocol.Device.CT != type) return false;
             }
             ctx.CT = type;
             connection.DEV = dev;
@@ -131,6 +130,7 @@ namespace Termostat
             ctx.GlobalProperty.SetValuebykey("iConnection", connection);
             ctx.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnConnect.ToString());
             ctx.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.ReConnect.ToString());
+            return true;
         }
 
         private void ConnectCom_Click(object sender, RoutedEventArgs e)
@@ -153,7 +153,10 @@ namespace Termostat
             FDevBase dev = new FileDev(AppContext.Instance.iuniversalSettings);
             if (!dev.SetConectSettings()) return;
             dev.CT = File.Exists(dev.Filename) ? FileWorkProtocolPCU.FileType(dev.Filename) : ConnectionType.FilePCU;
-            Connect(dev.CT, dev);
+            if (!Connect(dev.CT, dev)) return;
+            // страницы работают с рабочими файлами: копия настроек и архивов файла
+            foreach (IDriver driver in Connection.DevDrivers.Where(d => d != null))
+                driver.CopyTo();
         }
 
         private void Exit_Click(object sender, RoutedEventArgs e)

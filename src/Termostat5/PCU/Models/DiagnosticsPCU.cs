@@ -227,6 +227,12 @@ namespace Termostat5.PCU.Models
             Channels = channels;
         }
 
+        protected override void Failed(WorkProc_Type job)
+        {
+            IsReading = false;
+            if (job != WorkProc_Type.GetID_Info) driver.IClose();
+        }
+
         protected override void Completed(WorkProc_Type job)
         {
             if (job != WorkProc_Type.GetID_Info) driver.IClose();

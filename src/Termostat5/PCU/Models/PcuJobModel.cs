@@ -57,9 +57,21 @@ namespace Termostat5.PCU.Models
 
         private void WorkProc_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (_job == null || e.Error != null || e.Cancelled || (WorkProc_Type)e.Result != _job) return;
+            if (_job == null) return;
             WorkProc_Type job = _job.Value;
             _job = null;
+            if (e.Error != null || e.Cancelled)
+            {
+                string text = e.Error != null ? e.Error.Message : "Выполнение прервано";
+                if (driver.InOutProtocol.HasError)
+                {
+                    try { driver.MSG(driver.InOutProtocol); }
+                    catch (Exception error) { text = error.Message; }
+                }
+                Failed(job);
+                Singleton<AppContext>.Instance.ErrorReportMSG(text, "", MsgType.Error);
+                return;
+            }
             Completed(job);
         }
 
@@ -67,5 +79,12 @@ namespace Termostat5.PCU.Models
         /// Задание job, запущенное страницей, завершено.
         /// </summary>
         protected abstract void Completed(WorkProc_Type job);
+
+        /// <summary>
+        /// Задание job, запущенное страницей, завершено ошибкой.
+        /// </summary>
+        protected virtual void Failed(WorkProc_Type job)
+        {
+        }
     }
 }

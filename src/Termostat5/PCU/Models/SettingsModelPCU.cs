@@ -54,7 +54,11 @@ namespace Termostat5.PCU.Models
         /// </summary>
         public void Read()
         {
-            Start(WorkProc_Type.Copy_To, d => d.CopyTo());
+            ConnectionType type = getDriver().InOutProtocol.Device.CT;
+            if (type == ConnectionType.noConnect || type == ConnectionType.noConnect_ || type == ConnectionType.noConnect_24)
+                Start(WorkProc_Type.SysSettigs, d => d.GetSettings());
+            else
+                Start(WorkProc_Type.Copy_To, d => d.CopyTo());
         }
 
         /// <summary>

@@ -245,28 +245,12 @@ namespace Termostat.Drivers.FDEV.PCU
         }
 
         /// <summary>
-        /// Записывает байты в данные файла прибора с регистра start.
+        /// Регистры прибора не лежат в файле по своим адресам (файл настроек, лист настроек ТМ-710): в файл не пишется.
         /// </summary>
         public bool WriteMassiveNotReopen(ushort start, byte[] value, bool NeedTransposition)
         {
-            try
-            {
-                using (FileStream fs = new FileStream(FileName, FileMode.OpenOrCreate, FileAccess.ReadWrite))
-                {
-                    byte[] head = new byte[SheetSize];
-                    int read = fs.Read(head, 0, SheetSize);
-                    fs.Position = (IsHeader(head) && read == SheetSize ? SheetSize : 0) + start * 2;
-                    fs.Write(value, 0, value.Length);
-                }
-                _data = null;
-                SetOk();
-                return true;
-            }
-            catch (Exception e)
-            {
-                SetError(-1, e.Message);
-                return false;
-            }
+            SetError(10, "Запись в файл прибора не выполняется: подключитесь к прибору");
+            return false;
         }
 
         public bool WriteMassive(ushort start, byte[] value, bool NeedTransposition)
@@ -276,10 +260,7 @@ namespace Termostat.Drivers.FDEV.PCU
 
         public bool WritenoConvBytes(byte address, ushort start, ushort registers, ushort[] values)
         {
-            byte[] value = new byte[registers * 2];
-            for (int i = 0; i < registers; i++)
-                BitConverter.GetBytes(values[i]).CopyTo(value, i * 2);
-            return WriteMassiveNotReopen(start, value, false);
+            return WriteMassiveNotReopen(start, null, false);
         }
 
         /// <summary>
