@@ -18,16 +18,13 @@ namespace Termostat.Drivers.MDev
     /// 4 - следующая), тип архива (байт: 3 журнал, 4 часовой, 5 НС; 6-8 - они же БУН2), 0, дата (8 байт, см.
     /// FileWorkProtocolPCU); ответ с 3010: состояние (0 - запись есть, 4 - нет), длина, запись.
     /// </remarks>
-    public class MDevProtocolPCU : BaseModel, IProtocol
+    public class MDevProtocolPCU : ProtocolBase, IProtocol
     {
         public const ushort CommandRegister = 3000;
         public const ushort StatusRegister = 3008;
         public const ushort ArchiveRegister = 3010;
 
         private readonly ModBusRTU _modbus;
-        private int _ERRNO;
-        private bool _HasError;
-        private string _BusStatus;
 
         public MDevProtocolPCU(IDev dev)
         {
@@ -37,37 +34,15 @@ namespace Termostat.Drivers.MDev
             ValidateDev();
         }
 
-        public IDev Device { get; set; }
-
-        public int ERRNO
-        {
-            get { return _ERRNO; }
-            set { _ERRNO = value; OnPropertyChanged(() => ERRNO); }
-        }
-
-        public bool HasError
-        {
-            get { return _HasError; }
-            set { _HasError = value; OnPropertyChanged(() => HasError); }
-        }
-
-        public string BusStatus
-        {
-            get { return _BusStatus; }
-            set { _BusStatus = value; OnPropertyChanged(() => BusStatus); }
-        }
-
         /// <summary>
         /// Текст последней ошибки обмена.
         /// </summary>
         public string ErrorModBusStatus { get; private set; }
 
-        private void SetError(int errno, string status)
+        protected override void SetError(int errno, string status)
         {
-            ERRNO = errno;
             ErrorModBusStatus = status;
-            BusStatus = status;
-            HasError = true;
+            base.SetError(errno, status);
         }
 
         /// <summary>
@@ -77,8 +52,7 @@ namespace Termostat.Drivers.MDev
         {
             if (ok)
             {
-                ERRNO = 0;
-                HasError = false;
+                SetOk();
                 BusStatus = "Обмен выполнен";
             }
             else

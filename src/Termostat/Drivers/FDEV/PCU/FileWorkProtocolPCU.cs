@@ -26,14 +26,11 @@ namespace Termostat.Drivers.FDEV.PCU
     /// запись журнала, 32 байта: 0-7 дата, 8-9 канал (200 - настройки), 10-11 код = номер 32-битного слова образа
     /// настроек (4-50; 100 - включение питания, 300 - установка времени), 12-15 старое и 16-19 новое значение слова, 20-31 0.
     /// </remarks>
-    public class FileWorkProtocolPCU : BaseModel, IProtocol
+    public class FileWorkProtocolPCU : ProtocolBase, IProtocol
     {
         public const int SheetSize = 256;
         private static readonly byte[] Signature = Encoding.ASCII.GetBytes("TMV5");
 
-        private int _ERRNO;
-        private bool _HasError;
-        private string _BusStatus;
         private byte[] _header;
         private byte[] _data;
         private FileStream _stream;
@@ -46,26 +43,6 @@ namespace Termostat.Drivers.FDEV.PCU
                 SetError(-2, "Файл " + name + " не найден");
         }
 
-        public IDev Device { get; set; }
-
-        public int ERRNO
-        {
-            get { return _ERRNO; }
-            set { _ERRNO = value; OnPropertyChanged(() => ERRNO); }
-        }
-
-        public bool HasError
-        {
-            get { return _HasError; }
-            set { _HasError = value; OnPropertyChanged(() => HasError); }
-        }
-
-        public string BusStatus
-        {
-            get { return _BusStatus; }
-            set { _BusStatus = value; OnPropertyChanged(() => BusStatus); }
-        }
-
         private string FileName
         {
             get { return ((FDevBase)Device).Filename; }
@@ -74,19 +51,6 @@ namespace Termostat.Drivers.FDEV.PCU
         private string ArchiveFileName(int device)
         {
             return Path.Combine(Path.GetDirectoryName(Path.GetFullPath(FileName)), device + ".arh");
-        }
-
-        private void SetError(int errno, string status)
-        {
-            ERRNO = errno;
-            BusStatus = status;
-            HasError = true;
-        }
-
-        private void SetOk()
-        {
-            ERRNO = 0;
-            HasError = false;
         }
 
         #region Заголовок
