@@ -1,5 +1,8 @@
+using System.Linq;
 using Termostat.Common.Interfaces;
 using Termostat.Interfaces;
+using UEventPools;
+using AppContext = Termostat.units.AppContext;
 
 namespace Termostat
 {
@@ -12,5 +15,31 @@ namespace Termostat
         public IDev DEV { get; set; }
         public ConnectionType TypeOfConnetion { get; set; }
         public IDriver[] DevDrivers { get; set; }
+
+        /// <summary>
+        /// Подключает все драйверы к устройству dev типа type. Если драйвер не принял подключение (его протокол
+        /// остался прежним), сообщение уже показано им, и программа остается без подключения.
+        /// </summary>
+        public bool Connect(ConnectionType type, IDev dev)
+        {
+            AppContext ctx = AppContext.Instance;
+            foreach (IDriver driver in DevDrivers.Where(d => d != null))
+            {
+                IProtocol before = driver.InOutProtocol;
+                driver.SetProtocol(type, dev);
+                if (driver.InOutProtocol == before || driver.InOutProtocol.Device.CT != type)
+                {
+                    if (type != ConnectionType.noConnect_24) Connect(ConnectionType.noConnect_24, null);
+                    return false;
+                }
+            }
+            ctx.CT = type;
+            DEV = dev;
+            TypeOfConnetion = type;
+            ctx.GlobalProperty.SetValuebykey("iConnection", this);
+            ctx.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnConnect.ToString());
+            ctx.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.ReConnect.ToString());
+            return true;
+        }
     }
 }

@@ -112,27 +112,6 @@ namespace Termostat
             get { return (Connection)AppContext.Instance.GlobalProperty.GetValuebykey("iConnection"); }
         }
 
-        /// <summary>
-        /// Подключает все драйверы к устройству dev типа type.
-        /// </summary>
-        private bool Connect(ConnectionType type, IDev dev)
-        {
-            AppContext ctx = AppContext.Instance;
-            Connection connection = Connection;
-            foreach (IDriver driver in connection.DevDrivers.Where(d => d != null))
-            {
-                driver.SetProtocol(type, dev);
-                if (driver.InOutProtocol.Device.CT != type) return false;
-            }
-            ctx.CT = type;
-            connection.DEV = dev;
-            connection.TypeOfConnetion = type;
-            ctx.GlobalProperty.SetValuebykey("iConnection", connection);
-            ctx.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnConnect.ToString());
-            ctx.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.ReConnect.ToString());
-            return true;
-        }
-
         private void ConnectCom_Click(object sender, RoutedEventArgs e)
         {
             MDev dev = new MDev(AppContext.Instance.iuniversalSettings);
@@ -145,7 +124,7 @@ namespace Termostat
                     return;
                 }
             }
-            Connect(dev.CT, dev);
+            Connection.Connect(dev.CT, dev);
         }
 
         private void ConnectFile_Click(object sender, RoutedEventArgs e)
@@ -153,7 +132,7 @@ namespace Termostat
             FDevBase dev = new FileDev(AppContext.Instance.iuniversalSettings);
             if (!dev.SetConectSettings()) return;
             dev.CT = File.Exists(dev.Filename) ? FileWorkProtocolPCU.FileType(dev.Filename) : ConnectionType.FilePCU;
-            if (!Connect(dev.CT, dev)) return;
+            if (!Connection.Connect(dev.CT, dev)) return;
             // страницы работают с рабочими файлами: копия настроек и архивов файла
             foreach (IDriver driver in Connection.DevDrivers.Where(d => d != null))
                 driver.CopyTo();

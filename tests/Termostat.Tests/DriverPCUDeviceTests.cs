@@ -6,6 +6,7 @@ using System.Threading;
 using Termostat.Common.DATA.PCU;
 using Termostat.Common.Interfaces;
 using Termostat.Drivers.PCU.Drivers;
+using Termostat.Interfaces;
 using Xunit;
 using AppContext = Termostat.units.AppContext;
 
@@ -130,7 +131,11 @@ namespace Termostat.Tests
             using (StandIn device = StandIn.Start("pcu"))
             {
                 DriverPCU driver = Pcu(device);
-                RunOpen(driver, () => driver.SetSerNum("БУН-77"));
+                AppContext.Instance.GlobalProperty.SetValuebykey("iConnection", new Connection { DevDrivers = new IDriver[] { null, null, null, driver } });
+                Termostat5.PCU.Models.DiagnosticsPCU page = new Termostat5.PCU.Models.DiagnosticsPCU(3) { NewSerNum = "БУН-77" };
+                page.SerNumChanged();
+                for (int i = 0; i < 500 && page.SerNum != "БУН-77"; i++) Thread.Sleep(10);
+                Assert.Equal("БУН-77", page.SerNum);
                 driver.Iopen();
                 try { Assert.Equal("БУН-77", driver.ReadSerNum()); }
                 finally { driver.IClose(); }

@@ -8,6 +8,7 @@ using Termostat.Common.Interfaces;
 using Termostat.Drivers.FDEV;
 using Termostat.Drivers.FDEV.PCU;
 using Termostat.Drivers.PCU.Drivers;
+using Termostat.Interfaces;
 using Xunit;
 using AppContext = Termostat.units.AppContext;
 
@@ -162,23 +163,37 @@ namespace Termostat.Tests
         }
 
         [Fact]
-        public void MissingFileIsReportedNotThrown()
+        public void MissingFileAfterAConnectionIsReportedOnceAndLeavesNoConnection()
         {
-            PcuImages.NewHome();
+            string home = PcuImages.NewHome();
+            Connection connection = new Connection { DevDrivers = new IDriver[] { null, new DriverPCU(0, true, ConnectionType.noConnect_24), new DriverPCU(1, true, ConnectionType.noConnect_24), new DriverPCU(true) } };
+            FileDevPCU dev = new FileDevPCU(AppContext.Instance.iuniversalSettings) { Filename = PcuImages.Cfg(home, PcuImages.Settings(3)) };
+            Assert.True(connection.Connect(ConnectionType.FilePCU, dev));
             AppContextTests.Answer answer = new AppContextTests.Answer();
             AppContext.Instance._sysMsg = answer;
             try
             {
-                DriverPCU driver = new DriverPCU(true);
-                var before = driver.InOutProtocol;
-                driver.SetProtocol(ConnectionType.FilePCU, new FileDevPCU(AppContext.Instance.iuniversalSettings) { Filename = "/нет/такого/файла.cfg" });
-                Assert.Same(before, driver.InOutProtocol);
+                dev = new FileDevPCU(AppContext.Instance.iuniversalSettings) { Filename = "/нет/такого/файла.cfg" };
+                Assert.False(connection.Connect(ConnectionType.FilePCU, dev));
             }
             finally
             {
                 AppContext.Instance._sysMsg = null;
             }
             Assert.Equal("Ошибка:Файл /нет/такого/файла.cfg не найден", Assert.Single(answer.Shown));
+            Assert.Equal(ConnectionType.noConnect_24, AppContext.Instance.CT);
+            Assert.All(connection.DevDrivers.Skip(1), d => Assert.Equal(ConnectionType.noConnect_24, d.InOutProtocol.Device.CT));
+        }
+
+        [Fact]
+        public void WriteToAFileIsRefusedWithTheFileProtocolsOwnText()
+        {
+            string home = PcuImages.NewHome();
+            DriverPCU driver = new DriverPCU(true);
+            driver.SetProtocol(ConnectionType.FilePCU, new FileDevPCU(AppContext.Instance.iuniversalSettings) { Filename = PcuImages.Cfg(home, PcuImages.Settings(3)) });
+            Assert.Equal((WorkProc_Type)(-1), PcuImages.Run(driver, driver.SetSetting));
+            Exception shown = Assert.ThrowsAny<Exception>(() => driver.MSG(driver.InOutProtocol));
+            Assert.Equal("Запись в файл прибора не выполняется: подключитесь к прибору", shown.Message);
         }
     }
 }

@@ -242,6 +242,7 @@ namespace Termostat5.PCU.Models
                     VersPO = driver.DevIDBuffer.versDevPO;
                     CRCPO = driver.DevIDBuffer.CRCPO;
                     CRCMH = driver.DevIDBuffer.CRCMH;
+                    SerNum = driver.DevIDBuffer.SerNum;
                     if (IsReading) Read();
                     break;
                 case WorkProc_Type.GetFCurValue:

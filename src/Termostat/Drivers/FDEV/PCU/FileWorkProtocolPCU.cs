@@ -213,7 +213,7 @@ namespace Termostat.Drivers.FDEV.PCU
         /// </summary>
         public bool WriteMassiveNotReopen(ushort start, byte[] value, bool NeedTransposition)
         {
-            SetError(10, "Запись в файл прибора не выполняется: подключитесь к прибору");
+            SetError(-5, "Запись в файл прибора не выполняется: подключитесь к прибору");
             return false;
         }
 
