@@ -105,7 +105,7 @@ namespace YearClendar
                 if (!dYears.TryGetValue(i, out outTabitem))
                     dYears.Add(i, new Tabitem(i));
             }
-            Years = BConverter.hToObservableCollection<Tabitem>(dYears.Values.OrderBy(it => it.Header).ToList());
+            Years = BConverter.ToObservableCollection<Tabitem>(dYears.Values.OrderBy(it => it.Header).ToList());
             var Current = new DateTime(_rage.Begin.Year, _rage.Begin.Month, _rage.Begin.Day);
             do
             {
