@@ -134,9 +134,55 @@ namespace Termostat.ContentClasess
             _redo.Clear();
         }
 
+        /// <summary>
+        /// Текущее значение становится прочитанным; признак изменения снимается без событий изменения.
+        /// </summary>
         public void Unchanged()
         {
-            PrevValue = _Value;
+            SetPrevValue1(_Value);
+        }
+
+        /// <summary>
+        /// Значение, прочитанное из прибора (файла) или заданное схемой: без проверки и без событий, без изменения.
+        /// </summary>
+        public void SetValue_n(T value)
+        {
+            _Value = value;
+            _HasError = false;
+            SetPrevValue1(value);
+            OnPropertyChanged(() => Value);
+            OnPropertyChanged(() => HasError);
+        }
+
+        /// <summary>
+        /// Прочитанное значение без событий изменения.
+        /// </summary>
+        public void SetPrevValue1(T value)
+        {
+            _PrevValue = value;
+            _HasChanged = !EqualityComparer<T>.Default.Equals(_Value, value);
+            OnPropertyChanged(() => PrevValue);
+            OnPropertyChanged(() => HasChanged);
+        }
+
+        /// <summary>
+        /// Проверка текущего значения (после смены границ).
+        /// </summary>
+        public bool Validate()
+        {
+            HasError = !Validate(_Value);
+            return !_HasError;
+        }
+
+        /// <summary>
+        /// Повторно сообщает интерфейсу о значении и признаках.
+        /// </summary>
+        public void Upload()
+        {
+            OnPropertyChanged(() => Value);
+            OnPropertyChanged(() => PrevValue);
+            OnPropertyChanged(() => HasError);
+            OnPropertyChanged(() => HasChanged);
         }
     }
 }

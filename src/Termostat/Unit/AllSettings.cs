@@ -6,13 +6,13 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Windows.Forms;
-using Termostat._710.Reports.DataSet1TableAdapters;
 using Termostat.Common.DATA;
 using Termostat.Unit.Base;
 using Termostat.units;
 using Unversal.Interfaces;
 using Termostat.Common.Interfaces;  
 using System.ComponentModel;
+using AppContext = Termostat.units.AppContext;
 
 namespace Termostat.Unit
 {
@@ -618,8 +618,8 @@ namespace Termostat.Unit
             ShSettings.Graph.SetLabel();
             for (int i = 0; i < 6; i++)
             {
-                ShSettings.Graph.Values1[i].SetValue_n( allSettingsL.Tpod[i]);
-                ShSettings.Graph.Values2[i].SetValue_n(allSettingsL.Tobr[i]);
+                ShSettings.Graph.Values1[i + 1].SetValue_n( allSettingsL.Tpod[i]);
+                ShSettings.Graph.Values2[i + 1].SetValue_n(allSettingsL.Tobr[i]);
                 
             }
             ShSettings.Graph.ClearFlag();

@@ -3,19 +3,12 @@ using System.Collections.Generic;
 using Termostat.Common;
 using Termostat.Common.DATA;
 using Termostat.Common.DATA.Base;
-using Termostat.Device;
-using Termostat.Dialog;
-using Termostat.Dialog.SaveQuery;
-using Termostat.ModbusClasess;
-using Termostat.SCADA;
 using Termostat.TreeBuilder;
 using Termostat.Unit.Base;
-using Termostat.Unit.Interfaces;
 using Termostat.units;
 
 using Unversal.Interfaces;
 
-using static Termostat.Common.Consts.ConstKs;
 
 namespace Termostat.Unit
 {
@@ -338,7 +331,7 @@ namespace Termostat.Unit
 
             foreach (var item in values)
             {
-                if ((item.indexarray_2 != _dTnv_) && (item.indexarray_2 != _dTpm_))
+                if ((item.indexarray_2 != _dTnv_) && (item.indexarray_2 != _dTpm_) && (item.indexarray_2 != _dTp_))
                 {
                     haschanged |= item.HasChanged;
 
@@ -355,7 +348,7 @@ namespace Termostat.Unit
 
             foreach (var item in values)
             {
-                if ((item.indexarray_2 == _dTnv_) || (item.indexarray_2 == _dTpm_))
+                if ((item.indexarray_2 == _dTnv_) || (item.indexarray_2 == _dTpm_) || (item.indexarray_2 == _dTp_))
                 {
                     haschanged |= item.HasChanged;
 

@@ -9,7 +9,6 @@ using OxyPlot;
 
 using Termostat.Common;
 using Termostat.ContentClasess;
-using Termostat.Unit.Interface;
 
 using UEventPools;
 
@@ -396,6 +395,7 @@ namespace Termostat.Unit.Base
             {
                 float val = 0;
                 val = temperature[i + 1];
+                Temteraturel[i].Min = float.MinValue; Temteraturel[i].Max = float.MaxValue;
                 Temteraturel[i].Value = val;
             }
             setMIN_MAX();
@@ -452,8 +452,8 @@ namespace Termostat.Unit.Base
                 try
                 {
                     FloatContent el = new FloatContent(
-                        (float)Math.Round(TMain(Temteraturel[i + 1].Value), 0),
-                        Temteraturel[i + 1].Value.ToString("F0"),
+                        (float)Math.Round(TMain(temperature[i + 1]), 0),
+                        temperature[i + 1].ToString("F0"),
                         Basis.Tn.Value + 1,
                         150,
                         "{0:#0}",
@@ -631,7 +631,6 @@ namespace Termostat.Unit.Base
                 try
                 {
                     float x= Basis.T11.Value;
-                     Values2[i + 1].Max=x;
                     FloatContent el = new FloatContent(
                         (float)Math.Round(TO(temperature[i + 1]), 0),
                         temperature[i + 1].ToString("f0"),
@@ -882,11 +881,10 @@ namespace Termostat.Unit.Base
             set
             {
                 _HasChanged = value;
-                Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     eHAS_Changed?.Invoke(this, new ElementEventArgs(_HasChanged));
                     OnPropertyChanged(() => HasChanged);
-                }), System.Windows.Threading.DispatcherPriority.ContextIdle);
+                }
             }
         }
         protected bool _HasError;
@@ -896,11 +894,10 @@ namespace Termostat.Unit.Base
             set
             {
                 _HasError = value;
-                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     eHAS_Error?.Invoke(this, new ElementEventArgs(_HasError));
                     OnPropertyChanged(() => HasError);
-                }), System.Windows.Threading.DispatcherPriority.ContextIdle);
+                }
             }
         }
 

@@ -76,7 +76,7 @@ namespace Termostat.Unit.Base
             values[_Vl_o_] = new FloatContent(defaultvalue[_Vl_o_], "К21", 0, 100, "{0:#0}", _Vl_o_);
             values[_Kdif_] = new FloatContent(defaultvalue[_Kdif_], "K диф", 0, 10, "{0:#0.0}", _Kdif_);
             values[_Kint_] = new FloatContent(defaultvalue[_Kint_], "K прп", 0, 10, "{0:#0.0}", _Kint_);
-            values[4] = new IntContent(0, "Тип НСХ", I++);
+            values[4] = new IntContent(0, "Тип НСХ", 4);
             ((IntContent)values[4]).OnlyOneStep = true;
             ((IntContent)values[4]).FunctionStrGetVal = StrGetVal;
             ((IntContent)values[4]).FunctionStrGetPreVal = StrGetPreVal;
@@ -224,11 +224,10 @@ namespace Termostat.Unit.Base
             get{ return _HasChanged; }
             set{ 
                 _HasChanged = value;
-                System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
                             eHAS_Changed?.Invoke(this, new ElementEventArgs(_HasChanged));
                             OnPropertyChanged(() => HasChanged);
-                        }), DispatcherPriority.ContextIdle, null);
+                        }
             }
         }
         public bool HasError
@@ -236,11 +235,10 @@ namespace Termostat.Unit.Base
             get { return _HasError; }
             set { 
                 _HasError = value;
-                System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     eHAS_Error?.Invoke(this, new ElementEventArgs(_HasError));
                     OnPropertyChanged(() => HasError);                   
-                }), DispatcherPriority.ContextIdle, null);
+                }
             }
         }
         protected void Shema_eHAS_Error(object sender, ElementEventArgs eventArgs)

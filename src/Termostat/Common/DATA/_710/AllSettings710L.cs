@@ -34,7 +34,7 @@ namespace Termostat.Common.DATA._710
             _temp.HasChanged[5] = _economy.HasE124Changed();
             _temp.HasChanged[6] = _economy.Emodes3.HasChanged;
             _temp.HasChanged[7] = _economy.Emodes3.HasChanged;
-            _temp.HasChanged[8] = _Base.HasCfg3Changed();
+            _temp.HasChanged[8] = _Base.HasCfg3Changed() || _ShSettings.HasCfg3Changed();
             _temp.HasChanged[9] = _Base.SerNum.HasChanged;
             _temp.sn = _Base.SerNum.Value;
 

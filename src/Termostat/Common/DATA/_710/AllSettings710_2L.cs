@@ -29,7 +29,7 @@ namespace Termostat.Common.DATA._710
             tmp.HasChanged[5] = _economy.HasE124Changed();
             tmp.HasChanged[6] = _economy.Emodes3.HasChanged;
             tmp.HasChanged[7] = _economy.Emodes3.HasChanged;
-            tmp.HasChanged[8] =_Base.HasCfg3Changed();
+            tmp.HasChanged[8] =_Base.HasCfg3Changed() || _ShSettings.HasCfg3Changed();
             tmp.HasChanged[9] = _Base.SerNum.HasChanged;
             tmp.sn = _Base.SerNum.Value;
             tmp.mask_ns_out = _Base.mask_ns_out1i;

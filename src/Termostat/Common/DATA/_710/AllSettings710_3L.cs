@@ -32,7 +32,7 @@ namespace Termostat.Common.DATA._710
             _i.HasChanged[5] = _economy.HasE124Changed();
             _i.HasChanged[6] = _economy.Emodes3.HasChanged;
             _i.HasChanged[7] = _economy.Emodes3.HasChanged;
-            _i.HasChanged[8] = _Base.HasCfg3Changed();
+            _i.HasChanged[8] = _Base.HasCfg3Changed() || _ShSettings.HasCfg3Changed() || _relay.HasChanged;
 
             _i.HasChanged[9] = _Base.SerNum.HasChanged;
 
@@ -294,7 +294,7 @@ namespace Termostat.Common.DATA._710
                     {
                         byte[] _value = new Byte[696];
                         this.toArray0(ref _value);
-                        byte[] _returnValue = new Byte[696];
+                        byte[] _returnValue = new Byte[700];
                         this.Factory.CopyTo(_returnValue, 0);
                         byte[] serNum;
                         try
@@ -309,8 +309,8 @@ namespace Termostat.Common.DATA._710
                         {
                             _returnValue[i + 76] = serNum[i];
                         }
-                        Array.Copy(_value, 0, _returnValue, 88, 576);
-                        this.GetCRC(_returnValue, ref this.CRC, 0, 696);
+                        Array.Copy(_value, 0, _returnValue, 88, 612);
+                        this.GetCRC(_returnValue, ref this.CRC, 0, 700);
                     }
                 }
                 catch (Exception) { }
@@ -594,8 +594,8 @@ namespace Termostat.Common.DATA._710
 
         public override void CreateCRC(ref byte[] value, ref byte[] crc, bool canCnCH)
         {
-            int countBRegCRC = 352;
-            int length = 616;
+            int countBRegCRC = 350;
+            int length = 612;
             byte[] _returnValue = new Byte[ countBRegCRC* 2];
             this.Factory.CopyTo(_returnValue, 0);
             byte[] _value = new Byte[countBRegCRC * 2];
