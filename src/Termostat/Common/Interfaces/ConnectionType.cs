@@ -18,6 +18,8 @@ namespace Termostat.Common.Interfaces
         File710_2,
         File710_23,
         File710_24,
-        FilePCU
+        FilePCU,
+        Dev710Old,
+        File710Old
     }
 }

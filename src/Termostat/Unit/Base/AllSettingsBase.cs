@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Data;
+using System.IO;
 using System.Windows.Forms;
 using IxneTra.GUI.Forms;
 using Termostat.Common;
@@ -150,12 +151,52 @@ namespace Termostat.Unit.Base
             return true;
         }
 
+        /// <summary>
+        /// Сохранить настройки модели в файл (filenamex с номером num) в выбранном каталоге.
+        /// </summary>
         public virtual void SaveAS(int num)
         {
+            string filename = filenamex.Replace("#", num.ToString());
+            FolderBrowserDialog saveDlg = new FolderBrowserDialog();
+            saveDlg.Description = "Сохранение файла";
+            saveDlg.SelectedPath = Path.GetFullPath(Environment.GetFolderPath(Environment.SpecialFolder.Personal));
+            if (saveDlg.ShowDialog() != DialogResult.OK)
+                return;
+            string fn = Path.Combine(saveDlg.SelectedPath, filename);
+            if (File.Exists(fn))
+            {
+                if (!Singleton<AppContext>.Instance.ErrorReportMSG("Файл с именем " + filename + " существует в указанном каталоге.\nПерезаписать файл?", "Файл настроек", MsgType.ASK))
+                    return;
+                File.Delete(fn);
+            }
+            if (!Start()) return;
+            wDriver.WorkFileName = fn;
+            Command = 5;
+            AllSettingsBaseL read = ((DriverBase710)wDriver).DevSettingsBuffer;
+            AllSettingsBaseL buffer = toLigth(read.Factory);
+            if (wDriver.InOutProtocol.Device.CT != ConnectionType.noConnect)
+            {
+                buffer.Prev_Adress = read.Prev_Adress;
+                buffer.Prev_speed = read.Prev_speed;
+                buffer.Prev_dop_adr = read.Prev_dop_adr;
+                buffer.Prev_type_rs485 = read.Prev_type_rs485;
+            }
+            ((DriverBase710)wDriver).DevSettingsBuffer = buffer;
+            wDriver.CreateFile();
         }
 
+        /// <summary>
+        /// Новый документ: стандартные настройки от драйвера.
+        /// </summary>
         public virtual void CreateNew()
         {
+            if (!Singleton<AppContext>.Instance.ErrorReportMSG("Нажата кнопка установки стандартных настроек(новый документ).\nВсе не сохраненные изменения будут потеряны\n\nПродолжить?", "", MsgType.Question))
+                return;
+            if (!Start()) return;
+            needupdate = true;
+            Singleton<AppContext>.Instance.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.onSettingsLoading.ToString(), new ElementEventArgs(true));
+            wassave = false;
+            wDriver.LoadDefaultSettings();
         }
 
         public virtual void Print()

@@ -1,26 +1,21 @@
 using System;
 using System.Collections.Generic;
 using Termostat.Unit.Base;
+using Termostat.Common.DATA;
 using Termostat.Common.DATA.Base;
 using Termostat.Common.DATA.Old;
 using Termostat.units;
 using Termostat.ContentClasess;
-using Termostat.UIWorkLogic.Units;
-using Termostat.UIWorkLogic;
-using Termostat.ContentClasess.Ranges;
 using Unversal.Interfaces;
 using System.Windows;
 using Unversal.SectionSettings;
 using System.IO;
 using Termostat.Common.Interfaces;
 using IxneTra.GUI.UserControls.Element;
-using IxneTra.GUI.Forms.Reports;
 using IxneTra.GUI.Forms;
 using Termostat._710.Reports;
 using System.ComponentModel;
-using Validation.attributes.commonCompare;
 using Termostat.Common.EventPoolEnum;
-using Termostat.ContentClasess.MemoryRanges;
 
 namespace Termostat.Unit.Old
 {
@@ -206,6 +201,14 @@ namespace Termostat.Unit.Old
 
             ds.Tables.Clear();
 
+            GraphzOld g = ShSettings.Graph;
+            DataSet1.GraphDataTable table = new DataSet1.GraphDataTable();
+            table.AddGraphRow((int)g.Basis.Tmin.Value, (int)g.Basis.Tn.Value, (int)g.Basis.T11.Value, (int)g.Basis.T21.Value,
+                (int)g.Temteraturel[0].Value, (int)g.Temteraturel[1].Value, (int)g.Temteraturel[2].Value, (int)g.Temteraturel[3].Value, (int)g.Temteraturel[4].Value, (int)g.Temteraturel[5].Value,
+                (int)g.Values1[1].Value, (int)g.Values1[2].Value, (int)g.Values1[3].Value, (int)g.Values1[4].Value, (int)g.Values1[5].Value, (int)g.Values1[6].Value,
+                (int)g.Values2[1].Value, (int)g.Values2[2].Value, (int)g.Values2[3].Value, (int)g.Values2[4].Value, (int)g.Values2[5].Value, (int)g.Values2[6].Value);
+            ds.Tables.Add(table);
+
             return ds;
         }
 
@@ -219,6 +222,10 @@ namespace Termostat.Unit.Old
             ds.ReadXmlSchema(reportPath + "DataSet1.xsd");
 
             ds.Tables.Clear();
+
+            DataSet1.ValveServiceDataTable table = new DataSet1.ValveServiceDataTable();
+            table.AddValveServiceRow(Base.type_Siz.Value, Base.Kv_Siz.Value, Base.time_Calib.Value, Base.type_Kv.Value, (int)Base.KvMax.Value, (int)Base.KvMin.Value, (int)Base.KvAv.Value);
+            ds.Tables.Add(table);
 
             return ds;
         }
@@ -234,6 +241,10 @@ namespace Termostat.Unit.Old
 
             ds.Tables.Clear();
 
+            DataSet1.ValveControlDataTable table = new DataSet1.ValveControlDataTable();
+            table.AddValveControlRow(Base.Tmax_hod.Value, Base.time_regul.Value, Base.time_long.Value, Base.time_short.Value, (int)Base.Tnch.Value, (int)Base.Trr.Value);
+            ds.Tables.Add(table);
+
             return ds;
         }
 
@@ -248,6 +259,15 @@ namespace Termostat.Unit.Old
 
             ds.Tables.Clear();
 
+            ShemaB sh = ShSettings.SelectShema;
+            DataSet1.ShemaDataTable table = new DataSet1.ShemaDataTable();
+            for (int i = 0; i < 4; i++)
+            {
+                table.AddShemaRow(ShSettings.SelectedId.Value, sh.IKs[i].IsEnabled.Value, (int)sh.IKs[i].Min.Value, (int)sh.IKs[i].Max.Value, sh.IKs[i].Header, i + 1, Base.type_TC.Value,
+                    (int)sh.Ch.Value, (int)sh.Cr.Value, sh.PIDcint.Value, sh.PIDcdif.Value, (int)sh.TC.Value, sh.HasCh, sh.HasCr, 0, 0, false, false);
+            }
+            ds.Tables.Add(table);
+
             return ds;
         }
 
@@ -261,6 +281,10 @@ namespace Termostat.Unit.Old
             ds.ReadXmlSchema(reportPath + "DataSet1.xsd");
 
             ds.Tables.Clear();
+
+            DataSet1.BaseDataTable table = new DataSet1.BaseDataTable();
+            table.AddBaseRow(Base.Address.Value, Base.BaudRate.Value, Base.Address2.Value, Base.RS485maste.Value, Base.TimeBreake.Value, Base.mask_ns_out1);
+            ds.Tables.Add(table);
 
             return ds;
         }
@@ -389,13 +413,10 @@ namespace Termostat.Unit.Old
 
             for (int i = 0; i < 6; i++)
             {
-                allSettingsL.Tpod[i] = ShSettings.Graph.Values1[i].Value;
-                allSettingsL.Tobr[i] = ShSettings.Graph.Values2[i].Value;
-                allSettingsL.Tnar[i] = ShSettings.Graph.temperature[i];
+                allSettingsL.Tpod[i] = ShSettings.Graph.Values1[i + 1].Value;
+                allSettingsL.Tobr[i] = ShSettings.Graph.Values2[i + 1].Value;
+                allSettingsL.Tnar[i] = ShSettings.Graph.Temteraturel[i].Value;
             }
-
-            allSettingsL.Tnar[0] = allSettingsL.Tnmin;
-            allSettingsL.Tnar[5] = allSettingsL.Tpb;
 
             allSettingsL.Teco1 = economy.Emodes1.Teko.Value;
             allSettingsL.Pr1 = (uint)economy.Emodes1.Heating.Value;
@@ -444,6 +465,7 @@ namespace Termostat.Unit.Old
             ///cfg1
             Base.Address.Value = (int)allSettingsL.Adress;
             Base.BaudRate.Value = (int)allSettingsL.speed;
+            Base.Address2.Value = (int)allSettingsL.dop_adr;
             Base.RS485maste.Value = allSettingsL.btype_rs485;
 
 
@@ -495,8 +517,8 @@ namespace Termostat.Unit.Old
 
             for (int i = 0; i < 6; i++)
             {
-                ShSettings.Graph.Values1[i].Value = allSettingsL.Tpod[i];
-                ShSettings.Graph.Values2[i].Value = allSettingsL.Tobr[i];
+                ShSettings.Graph.Values1[i + 1].Value = allSettingsL.Tpod[i];
+                ShSettings.Graph.Values2[i + 1].Value = allSettingsL.Tobr[i];
 
             }
 
@@ -559,6 +581,7 @@ namespace Termostat.Unit.Old
             ///cfg1
             Base.Address.PrevValue = (int)allSettingsL.Adress;
             Base.BaudRate.PrevValue = (int)allSettingsL.speed;
+            Base.Address2.PrevValue = (int)allSettingsL.dop_adr;
             Base.RS485maste.PrevValue = allSettingsL.btype_rs485;
 
 
@@ -615,8 +638,8 @@ namespace Termostat.Unit.Old
 
             for (int i = 0; i < 6; i++)
             {
-                ShSettings.Graph.Values1[i].PrevValue = allSettingsL.Tpod[i];
-                ShSettings.Graph.Values2[i].PrevValue = allSettingsL.Tobr[i];
+                ShSettings.Graph.Values1[i + 1].PrevValue = allSettingsL.Tpod[i];
+                ShSettings.Graph.Values2[i + 1].PrevValue = allSettingsL.Tobr[i];
 
             }
 
@@ -658,6 +681,7 @@ namespace Termostat.Unit.Old
             ///cfg1
             Base.Address.SetValue_n((int)allSettingsL.Adress);
             Base.BaudRate.SetValue_n((int)allSettingsL.speed);
+            Base.Address2.SetValue_n((int)allSettingsL.dop_adr);
             Base.RS485maste.SetValue_n(allSettingsL.btype_rs485);
 
 
@@ -742,9 +766,12 @@ namespace Termostat.Unit.Old
 
             for (int i = 0; i < 6; i++)
             {
-                ShSettings.Graph.Values1[i].SetValue_n(allSettingsL.Tpod[i]);
-                ShSettings.Graph.Values2[i].SetValue_n(allSettingsL.Tobr[i]);
+                ShSettings.Graph.Values1[i + 1].SetValue_n(allSettingsL.Tpod[i]);
+                ShSettings.Graph.Values2[i + 1].SetValue_n(allSettingsL.Tobr[i]);
+                ShSettings.Graph.Temteraturel[i].SetValue_n(allSettingsL.Tnar[i]);
+                ShSettings.Graph.temperature[i + 1] = allSettingsL.Tnar[i];
             }
+            ShSettings.Graph.SetLabel();
 
             ShSettings.Graph.ClearFlag();
             ShSettings.Graph.Subscribe();
@@ -815,6 +842,37 @@ namespace Termostat.Unit.Old
             economy.Emodes4.SetStop(allSettingsL.stop_Eco4);
             economy.Emodes4.HasChanged = false;
             economy.Emodes4.HasError = false;
+        }
+
+        protected override bool HasvalError()
+        {
+            return Base.HasError | ShSettings.HasError | economy.HasError;
+        }
+
+        public override void FromLigthBuffer(AllSettingsBaseL buffer)
+        {
+            FromLigth_2((AllSettingsLOld)buffer);
+        }
+
+        /// <summary>
+        /// Схема сменилась на другую: параметры привода - стандартные для отопления или ГВС (как у ТМ-710).
+        /// </summary>
+        protected override void SelectedId_eHAS_Changed(object sender, UEventPools.ElementEventArgs eventArgs)
+        {
+            ShemaB shema = ShSettings.SelectShema;
+            if (shema.Prev != shema.Num)
+                needupdate = shema.Prev != 0;
+            if (!needupdate)
+                return;
+            bool sh0 = shema.contain0();
+            Base.time_regul.Value = sh0 ? 120 : 10;
+            Base.time_long.Value = 5;
+            Base.time_short.Value = sh0 ? 2 : 1;
+            Base.Tnch.Value = sh0 ? 1 : 2;
+            Base.Tnch.Max = sh0 ? 30 : 15;
+            Base.Tnch.Min = 1;
+            Base.Tnch.Name = sh0 ? "Зона нечувствительности (Тнч)" : "dT1";
+            Base.Tnch.Validate();
         }
 
         #endregion

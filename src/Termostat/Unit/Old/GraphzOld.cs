@@ -3,7 +3,6 @@ using Termostat.Common.Interfaces;
 using Termostat.Common.DATA.Old;
 using Termostat.units;
 using Termostat.ContentClasess;
-using Termostat.ContentClasess.Find_Alert_Diap;
 
 namespace Termostat.Unit.Old
 {

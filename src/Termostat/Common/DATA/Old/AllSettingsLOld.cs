@@ -97,7 +97,9 @@ namespace Termostat.Common.DATA.Old
                 this.toArray0(ref bcopy);
                 byte[] fb = new byte[636];
                 Factory.CopyTo(fb, 0);
-                byte[] bg = Encoding.GetEncoding(1251).GetBytes(sn);
+                byte[] bg;
+                try { bg = Encoding.GetEncoding(1251).GetBytes(sn); }
+                catch { bg = Encoding.GetEncoding(1251).GetBytes("1"); }
                 for (int i = 0; i < bg.Count(); i++)
                 {
                     fb[i + 76] = bg[i];

@@ -5,16 +5,14 @@ namespace Termostat.Common.DATA.Old
 {
     public class DShemaOld : DShemaB
     {
-        public Dictionary<int, DIk> IKs { get; set; }
-
         public DlShemaB BackCopy(DShemaOld Copy)
         {
-            return Copy;
+            return Copy.BackCopy();
         }
 
         public override DlShemaB BackCopy()
         {
-            return this;
+            return new DlShemaOld { num = num, Text = Text };
         }
     }
 }
