@@ -16,6 +16,7 @@ using Termostat.Drivers.MDev;
 using Termostat.Interfaces;
 using Termostat.PCU.Models;
 using Termostat.Tree;
+using Termostat.Unit._710;
 using Termostat.Views;
 using Termostat5.PCU.Models;
 using UEventPools;
@@ -31,7 +32,7 @@ namespace Termostat
         public MainWindow()
         {
             InitializeComponent();
-            DevTree.DataContext = new DevTreeModel { PcuNode("БУН", 3), PcuNode("БУН1 (ТМ-710)", 1), PcuNode("БУН2 (ТМ-710)", 2) };
+            DevTree.DataContext = new DevTreeModel { Tm710Node(), PcuNode("БУН", 3), PcuNode("БУН1 (ТМ-710)", 1), PcuNode("БУН2 (ТМ-710)", 2) };
             DevTree.treeView.SelectedItemChanged += (sender, e) => ShowPage(e.NewValue as TreeNode);
             IEventPool pool = AppContext.Instance.Eventpool;
             pool.Subscribe(EventPoolEnum.EventPoolAllowedEvents.OnStatusBarMsgCame.ToString(), OnStatusBarMsgCame);
@@ -59,6 +60,22 @@ namespace Termostat
             AddPage(device, "Диагностика", () => new Termostat.Views.DiagnosticsPCU { DataContext = new Termostat5.PCU.Models.DiagnosticsPCU(point) });
             AddPage(device, "Насосы", () => new PumpsControl { DataContext = settings.Value });
             AddPage(device, "Датчики", () => new SensorsControl { DataContext = settings.Value });
+            return device;
+        }
+
+        /// <summary>
+        /// Узел ТМ-710 (драйвер 0): страницы настроек над одной моделью настроек варианта прибора.
+        /// </summary>
+        private Device Tm710Node()
+        {
+            Device device = new Device { Name = "ТМ-710", ID = 0, Childrens = new ObservableCollection<TreeNode>() };
+            AllSettings710 settings = AllSettings710.ForConnection(AppContext.Instance.CT);
+            bool is23 = settings is AllSettings710_3;
+            AddPage(device, "Схема", () => is23 ? new Schems_23 { DataContext = settings } : new Schems { DataContext = settings });
+            AddPage(device, "Корректор", () => new Corector { DataContext = settings });
+            if (is23)
+                AddPage(device, "Реле", () => new RelayControl { DataContext = settings });
+            AddPage(device, "Экономия", () => new EconomyControl { DataContext = settings });
             return device;
         }
 

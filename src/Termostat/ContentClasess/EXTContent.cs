@@ -47,7 +47,12 @@ namespace Termostat.ContentClasess
                     HasError = true;
                     return;
                 }
-                if (EqualityComparer<T>.Default.Equals(_Value, value)) return;
+                if (EqualityComparer<T>.Default.Equals(_Value, value))
+                {
+                    // прежнее значение после отвергнутого снимает ошибку
+                    if (_HasError) Validate();
+                    return;
+                }
                 _undo.Push(_Value);
                 _redo.Clear();
                 SetValue(value);

@@ -6,6 +6,7 @@ using Termostat.Common.Interfaces;
 using Unversal.Interfaces;
 using Termostat.units;
 using Termostat.Unit;
+using AppContext = Termostat.units.AppContext;
 
 namespace Termostat.Win
 {
