@@ -42,10 +42,12 @@ namespace Termostat
 
             // [0] ТМ-710, [1]/[2] БУН1/БУН2 за ТМ-710, [3] автономный БУН
             IDriver[] drivers = new IDriver[4];
+            drivers[0] = new Termostat.Drivers._710.Driver(true);
             drivers[1] = new DriverPCU(0, true, ConnectionType.noConnect_24);
             drivers[2] = new DriverPCU(1, true, ConnectionType.noConnect_24);
             drivers[3] = new DriverPCU(true);
             ctx.GlobalProperty.SetValuebykey("iConnection", new Connection { DevDrivers = drivers, TypeOfConnetion = ctx.CT });
+            ctx.GlobalProperty.SetValuebykey("wDriver", drivers[0]);
 
             MainWindow = new MainWindow();
             MainWindow.Show();

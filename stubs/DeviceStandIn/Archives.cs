@@ -4,8 +4,9 @@ using System;
 
 namespace DeviceStandIn
 {
-    // A ring of fixed-size records in 4096-byte blocks. Before a block is entered it and the block after it
-    // are erased (0xFF), so an erased gap of at least one block always lies ahead of the write pointer.
+    // A ring of fixed-size records in 4096-byte blocks (4096 / size records a block, the rest of a block stays 0xFF).
+    // Before a block is entered it and the block after it are erased, so an erased gap of at least one block always
+    // lies ahead of the write pointer.
     public sealed class Ring
     {
         const int BlockSize = 4096;
@@ -26,7 +27,7 @@ namespace DeviceStandIn
             Capacity = capacity;
             perBlock = BlockSize / recordSize;
             blocks = capacity / perBlock;
-            data = new byte[recordSize * capacity];
+            data = new byte[blocks * BlockSize];
             EraseAll();
         }
 
@@ -45,15 +46,17 @@ namespace DeviceStandIn
                 EraseBlock(block);
                 EraseBlock((block + 1) % blocks);
             }
-            Array.Copy(record, 0, data, writeSlot * RecordSize, RecordSize);
+            Array.Copy(record, 0, data, At(writeSlot), RecordSize);
             writeSlot = (writeSlot + 1) % Capacity;
         }
 
         void EraseBlock(int block) => Array.Fill(data, (byte)0xFF, block * BlockSize, BlockSize);
 
+        int At(int slot) => slot / perBlock * BlockSize + slot % perBlock * RecordSize;
+
         bool IsErased(int slot)
         {
-            int at = slot * RecordSize;
+            int at = At(slot);
             for (int i = 0; i < RecordSize; i++)
                 if (data[at + i] != 0xFF)
                     return false;
@@ -92,12 +95,12 @@ namespace DeviceStandIn
         public int FindFrom(byte[] date)
         {
             for (int s = Oldest(); s >= 0; s = Next(s))
-                if (CompareDate(data, s * RecordSize, date) >= 0)
+                if (CompareDate(data, At(s), date) >= 0)
                     return s;
             return -1;
         }
 
-        public void CopyRecord(int slot, byte[] target, int at) => Array.Copy(data, slot * RecordSize, target, at, RecordSize);
+        public void CopyRecord(int slot, byte[] target, int at) => Array.Copy(data, At(slot), target, at, RecordSize);
 
         // Dates compare by year, month, day, hour, minute, second (bytes 0-5).
         static int CompareDate(byte[] record, int at, byte[] date)
@@ -115,10 +118,13 @@ namespace DeviceStandIn
         const int HourRecords = 900, NsRecords = 60, JournalRecords = 40;
 
         public readonly Ring Journal = new Ring(32, 896);
-        public readonly Ring Hour = new Ring(128, 768);
+        public readonly Ring Hour;
         public readonly Ring Ns = new Ring(16, 1792);
 
-        // kind 0 journal, 1 hour, 2 NS (TypeArch 3, 4, 5 or 6, 7, 8).
+        // Hour records of 128 bytes (БУН) or 76 (ТМ-710), 24 blocks.
+        ArchiveSet(int hourSize) => Hour = new Ring(hourSize, 24 * (4096 / hourSize));
+
+        // kind 0 journal, 1 hour, 2 NS (TypeArch 0, 1, 2 of a ТМ-710; 3, 4, 5 or 6, 7, 8 of a БУН).
         public Ring ByKind(int kind) => kind == 0 ? Journal : kind == 1 ? Hour : Ns;
 
         public void EraseAll()
@@ -128,13 +134,78 @@ namespace DeviceStandIn
             Ns.EraseAll();
         }
 
+        // A БУН's archives: hour records of mean/min/max pressure of the 5 sensors, journal walking a copy of the
+        // default configuration.
         public static ArchiveSet Generate(DateTime endHour, int seed, float basePressure)
         {
-            var set = new ArchiveSet();
+            var settings = new byte[SettingsImage.Size];
+            SettingsImage.WriteDefaultConfig(settings, 0);
+            return Generate(endHour, seed, 128, (record, t, seen, rnd) =>
+            {
+                Bytes.U32(record, 8, seen);
+                for (int s = 0; s < 5; s++)
+                {
+                    double mean = basePressure + 0.1 * s + 0.3 * Math.Sin(2 * Math.PI * t.Hour / 24 + s)
+                        + (rnd.NextDouble() - 0.5) * 0.1;
+                    Bytes.F32(record, 12 + 4 * s, (float)Math.Round(mean, 3));
+                    Bytes.F32(record, 32 + 4 * s, (float)Math.Round(mean - 0.05 - 0.25 * rnd.NextDouble(), 3));
+                    Bytes.F32(record, 52 + 4 * s, (float)Math.Round(mean + 0.05 + 0.25 * rnd.NextDouble(), 3));
+                }
+            }, (record, k, rnd) =>
+            {
+                int word = rnd.Next(6, 51);
+                Bytes.U16(record, 8, 200);
+                Bytes.U16(record, 10, (ushort)word);
+                Array.Copy(settings, 4 * word, record, 12, 4);
+                ChangeWord(settings, word, rnd);
+                Array.Copy(settings, 4 * word, record, 16, 4);
+            });
+        }
+
+        // A ТМ-710's own archives: hour records (76 bytes: scheme, sensor mask, NS, T/Tmax/Tmin[4], Kv/KvMax/KvMin);
+        // journal of power-ons (channel 100, code 100) and changes of Tzad, Tmax[4], Tmin[4] (channel 101, words 39-47).
+        public static ArchiveSet Generate710(DateTime endHour)
+        {
+            float[] words = { 20, 95, 95, 95, 95, 5, 5, 5, 5 };
+            return Generate(endHour, 7, 76, (record, t, seen, rnd) =>
+            {
+                Bytes.U16(record, 8, 1);
+                Bytes.U16(record, 10, 0xF);
+                Bytes.U32(record, 12, seen);
+                for (int i = 0; i < 4; i++)
+                {
+                    double mean = 20 + 5 * i + 3 * Math.Sin(2 * Math.PI * t.Hour / 24 + i) + (rnd.NextDouble() - 0.5) * 0.2;
+                    Bytes.F32(record, 16 + 4 * i, (float)Math.Round(mean, 2));
+                    Bytes.F32(record, 32 + 4 * i, (float)Math.Round(mean + 0.5 + rnd.NextDouble(), 2));
+                    Bytes.F32(record, 48 + 4 * i, (float)Math.Round(mean - 0.5 - rnd.NextDouble(), 2));
+                }
+                double kv = 40 + 10 * Math.Sin(2 * Math.PI * t.Hour / 24);
+                Bytes.F32(record, 64, (float)Math.Round(kv, 1));
+                Bytes.F32(record, 68, (float)Math.Round(kv + 5, 1));
+                Bytes.F32(record, 72, (float)Math.Round(kv - 5, 1));
+            }, (record, k, rnd) =>
+            {
+                int word = 39 + rnd.Next(words.Length);
+                bool power = k % 5 == 0;
+                Bytes.U16(record, 8, (ushort)(power ? 100 : 101));
+                Bytes.U16(record, 10, (ushort)(power ? 100 : word));
+                if (power)
+                    return;
+                Bytes.F32(record, 12, words[word - 39]);
+                words[word - 39] += rnd.Next(2) == 0 ? -1 : 1;
+                Bytes.F32(record, 16, words[word - 39]);
+            });
+        }
+
+        // NS events every ~15 h (a fault appears, then everything clears), hour records (with the NS seen in the
+        // hour) and journal records (every ~22 h) filled by the unit's own writers.
+        static ArchiveSet Generate(DateTime endHour, int seed, int hourSize, Action<byte[], DateTime, uint, Random> hour,
+            Action<byte[], int, Random> journal)
+        {
+            var set = new ArchiveSet(hourSize);
             var rnd = new Random(seed);
             DateTime start = endHour.AddHours(-(HourRecords - 1));
 
-            // NS events every ~15 h: a fault appears, then everything clears.
             var nsTimes = new DateTime[NsRecords];
             var nsMasks = new uint[NsRecords];
             uint active = 0;
@@ -150,7 +221,6 @@ namespace DeviceStandIn
                 set.Ns.Append(record);
             }
 
-            // Hour records: NS seen in the hour, mean/min/max pressure of the 5 sensors.
             int e = 0;
             active = 0;
             for (int h = 0; h < HourRecords; h++)
@@ -162,34 +232,18 @@ namespace DeviceStandIn
                     active = nsMasks[e++];
                     seen |= active;
                 }
-                var record = new byte[128];
+                var record = new byte[hourSize];
                 WriteDate(record, t);
-                Bytes.U32(record, 8, seen);
-                for (int s = 0; s < 5; s++)
-                {
-                    double mean = basePressure + 0.1 * s + 0.3 * Math.Sin(2 * Math.PI * t.Hour / 24 + s)
-                        + (rnd.NextDouble() - 0.5) * 0.1;
-                    Bytes.F32(record, 12 + 4 * s, (float)Math.Round(mean, 3));
-                    Bytes.F32(record, 32 + 4 * s, (float)Math.Round(mean - 0.05 - 0.25 * rnd.NextDouble(), 3));
-                    Bytes.F32(record, 52 + 4 * s, (float)Math.Round(mean + 0.05 + 0.25 * rnd.NextDouble(), 3));
-                }
+                hour(record, t, seen, rnd);
                 set.Hour.Append(record);
             }
 
-            // Journal: settings changes every ~22 h, walking a copy of the default configuration.
-            var settings = new byte[SettingsImage.Size];
-            SettingsImage.WriteDefaultConfig(settings, 0);
             for (int k = 0; k < JournalRecords; k++)
             {
                 DateTime t = start.AddHours(22 * k + rnd.Next(0, 21)).AddMinutes(rnd.Next(60)).AddSeconds(rnd.Next(60));
-                int word = rnd.Next(6, 51);
                 var record = new byte[32];
                 WriteDate(record, t);
-                Bytes.U16(record, 8, 200);
-                Bytes.U16(record, 10, (ushort)word);
-                Array.Copy(settings, 4 * word, record, 12, 4);
-                ChangeWord(settings, word, rnd);
-                Array.Copy(settings, 4 * word, record, 16, 4);
+                journal(record, k, rnd);
                 set.Journal.Append(record);
             }
             return set;

@@ -1,5 +1,5 @@
 // Stand-in for the БУН / ТМ-710 devices, used by tests and tries; not the devices' firmware.
-// Device: the register image (БУН and ТМ-710 maps), live values, the command block at 3000.
+// Device: the register image (БУН and ТМ-710 maps), live values, the command block at 3000 (ТМ-710 part: Tm710.cs).
 using System;
 using System.Buffers.Binary;
 using System.Diagnostics;
@@ -107,7 +107,7 @@ namespace DeviceStandIn
         }
     }
 
-    public sealed class Device
+    public sealed partial class Device
     {
         public const int RegisterCount = 4096;
 
@@ -157,7 +157,7 @@ namespace DeviceStandIn
                 Array.Copy(mem, Byte(RegSettings) + 12, mem, Byte(RegCrcBlock) + 8, 4);
                 Bytes.U16(mem, Byte(RegId), 1);
                 Bytes.U16(mem, Byte(RegId + 1), 0);
-                archives = new[] { ArchiveSet.Generate(endHour, 1, 2.8f) };
+                archives = new[] { null, ArchiveSet.Generate(endHour, 1, 2.8f) };
                 UpdateSettingsCrc();
             }
             else
@@ -167,7 +167,8 @@ namespace DeviceStandIn
                 pcuBlocks = variant == 4 ? new[] { 2270, 2456 } : new[] { 2258, 2444 };
                 for (int p = 0; p < pcuBlocks.Length; p++)
                     SettingsImage.Init(mem, Byte(pcuBlocks[p]), "2001000" + (p + 1), (uint)(p + 1), 19200);
-                archives = new[] { ArchiveSet.Generate(endHour, 1, 2.8f), ArchiveSet.Generate(endHour, 2, 3.3f) };
+                archives = new[] { ArchiveSet.Generate710(endHour), ArchiveSet.Generate(endHour, 1, 2.8f), ArchiveSet.Generate(endHour, 2, 3.3f) };
+                Init710(variant, address, baud);
             }
             AnswerNone();
             Refresh();
@@ -195,6 +196,8 @@ namespace DeviceStandIn
                     Bytes.U16(mem, Byte(start + i), values[i]);
                 if (isPcu)
                     UpdateSettingsCrc();
+                else
+                    Written710(start, values.Length);
                 if (start <= RegCommand && RegCommand < start + values.Length)
                     ApplyCommand();
             }
@@ -244,6 +247,7 @@ namespace DeviceStandIn
                     Bytes.U32(mem, current + PcuFlag, 1);
                 }
                 WriteClock();
+                Refresh710();
             }
         }
 
@@ -265,7 +269,7 @@ namespace DeviceStandIn
 
         void WriteClock()
         {
-            DateTime now = DateTime.Now;
+            DateTime now = DateTime.Now + clockShift;
             int at = Byte(RegClock);
             int[] tm =
             {
@@ -288,6 +292,20 @@ namespace DeviceStandIn
             Bytes.U32(mem, Byte(RegStatus), status);
         }
 
+        // Sets status bit "bit" while a long command runs; its work is done 1.5 s later.
+        void Busy(int bit, Action work)
+        {
+            SetStatusBit(bit, true);
+            Task.Delay(1500).ContinueWith(_ =>
+            {
+                lock (sync)
+                {
+                    work();
+                    SetStatusBit(bit, false);
+                }
+            });
+        }
+
         void ApplyCommand()
         {
             int block = Byte(RegCommand);
@@ -298,7 +316,10 @@ namespace DeviceStandIn
                 return;
             }
             if (!isPcu)
-                return; // a ТМ-710 stand-in only serves archives
+            {
+                Command710(code, Bytes.F32(mem, block + 4), Bytes.I32(mem, block + 8));
+                return;
+            }
 
             int settings = Byte(RegSettings);
             switch (code)
@@ -316,16 +337,7 @@ namespace DeviceStandIn
                     UpdateSettingsCrc();
                     break;
                 case 2:
-                    SetStatusBit(2, true);
-                    Task.Delay(1500).ContinueWith(_ =>
-                    {
-                        lock (sync)
-                        {
-                            foreach (ArchiveSet set in archives)
-                                set.EraseAll();
-                            SetStatusBit(2, false);
-                        }
-                    });
+                    Busy(2, archives[1].EraseAll);
                     break;
                 case 50:
                     var wait = Stopwatch.StartNew();
@@ -360,9 +372,7 @@ namespace DeviceStandIn
             var date = new byte[8];
             Array.Copy(mem, block + 8, date, 0, 8);
 
-            Ring ring = null;
-            if (typeArch >= 3 && typeArch <= 8 && (typeArch - 3) / 3 < archives.Length)
-                ring = archives[(typeArch - 3) / 3].ByKind((typeArch - 3) % 3);
+            Ring ring = typeArch / 3 < archives.Length ? archives[typeArch / 3]?.ByKind(typeArch % 3) : null;
 
             int slot = -1;
             if (ring != null)

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using Termostat.Common.DATA.PCU;
 using Termostat.Common.Interfaces;
+using Termostat.Drivers;
 using Termostat.Drivers.PCU.Drivers;
 using Xunit;
 using AppContext = Termostat.units.AppContext;
@@ -189,7 +190,7 @@ namespace Termostat.Tests
         /// <summary>
         /// Архив целиком (по времени), его диапазон по первой и последней записи, архив в диапазоне [from, to].
         /// </summary>
-        private static void AssertArchive<T>(DriverPCU driver, Action read, Action range, Func<List<T>> buffer, Func<T, DateTime> date,
+        internal static void AssertArchive<T>(BaseDriver driver, Action read, Action range, Func<List<T>> buffer, Func<T, DateTime> date,
             int count, int from, int to, Action<DateTime, DateTime> useRange, Func<(DateTime, DateTime)> getRange)
         {
             PcuImages.Run(driver, read);

@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using Termostat.Common.DATA.PCU;
 using Termostat.Common.Interfaces;
+using Termostat.Drivers;
 using Termostat.Drivers.FDEV.PCU;
 using Termostat.Drivers.PCU.Drivers;
 using Unversal.SectionSettings;
@@ -37,7 +38,7 @@ namespace Termostat.Tests
         /// <summary>
         /// Запускает задание и ждет его завершения; возвращает его тип.
         /// </summary>
-        public static WorkProc_Type Run(DriverPCU driver, Action start)
+        public static WorkProc_Type Run(BaseDriver driver, Action start)
         {
             WorkProc_Type result = (WorkProc_Type)(-1);
             using (ManualResetEventSlim done = new ManualResetEventSlim())
@@ -105,7 +106,7 @@ namespace Termostat.Tests
             return crc;
         }
 
-        private static void Date(byte[] record, DateTime d)
+        public static void Date(byte[] record, DateTime d)
         {
             new byte[] { (byte)(d.Year - 2000), (byte)d.Month, (byte)d.Day, (byte)d.Hour, (byte)d.Minute, (byte)d.Second }.CopyTo(record, 0);
         }
@@ -147,19 +148,19 @@ namespace Termostat.Tests
         }
 
         /// <summary>
-        /// Кольцевой буфер: при входе в блок 4096 байт блок стирается, затем пишутся записи; count больше емкости -
-        /// буфер прошел круг.
+        /// Кольцевой буфер (в блоке 4096 байт - 4096 / length записей): при входе в блок он стирается, затем пишутся
+        /// записи; count больше емкости - буфер прошел круг.
         /// </summary>
         public static byte[] Ring(int pages, int length, int count, Func<int, byte[]> record)
         {
             byte[] ring = Enumerable.Repeat((byte)0xFF, pages * 256).ToArray();
-            int capacity = ring.Length / length, perBlock = 4096 / length;
+            int perBlock = 4096 / length, capacity = ring.Length / 4096 * perBlock;
             for (int k = 0; k < count; k++)
             {
                 int slot = k % capacity;
                 if (slot % perBlock == 0)
-                    Array.Fill(ring, (byte)0xFF, slot * length, 4096);
-                record(k).CopyTo(ring, slot * length);
+                    Array.Fill(ring, (byte)0xFF, slot / perBlock * 4096, 4096);
+                record(k).CopyTo(ring, slot / perBlock * 4096 + slot % perBlock * length);
             }
             return ring;
         }
@@ -169,7 +170,7 @@ namespace Termostat.Tests
         /// </summary>
         public static IEnumerable<int> Survivors(int pages, int length, int count)
         {
-            int capacity = pages * 256 / length, perBlock = 4096 / length;
+            int perBlock = 4096 / length, capacity = pages * 256 / 4096 * perBlock;
             int kept = count <= capacity ? count : capacity - perBlock + (count - 1) % perBlock + 1;
             return Enumerable.Range(count - kept, kept);
         }

@@ -35,6 +35,11 @@ namespace Common.ModBusBase
         /// </summary>
         public int Timeout { get; set; }
 
+        /// <summary>
+        /// Наблюдатель обмена: кадр и его направление (true - отправлен, false - принят).
+        /// </summary>
+        public Action<byte[], bool> Exchange { get; set; }
+
         public int ERRNO { get; private set; }
         public string Status { get; private set; }
 
@@ -116,6 +121,7 @@ namespace Common.ModBusBase
             {
                 _port.DiscardInBuffer();
                 _port.Write(frame, 0, frame.Length);
+                Exchange?.Invoke(frame, true);
                 Stopwatch watch = Stopwatch.StartNew();
                 while (read < answerLength && !(read >= 5 && (answer[1] & 0x80) != 0))
                 {
@@ -134,6 +140,10 @@ namespace Common.ModBusBase
             {
                 SetResult(-1, e.Message);
                 return null;
+            }
+            finally
+            {
+                if (read > 0) Exchange?.Invoke(answer[..read], false);
             }
             if (CRC16(answer, read - 2) != (ushort)(answer[read - 2] | answer[read - 1] << 8))
                 SetResult(8, "Ошибка CRC ответа");

@@ -5,6 +5,8 @@ using Termostat.Common;
 using Termostat.Common.DATA;
 using Termostat.Common.Interfaces;
 using Termostat.Interfaces;
+using UEventPools;
+using AppContext = Termostat.units.AppContext;
 
 namespace Termostat.Drivers
 {
@@ -215,6 +217,36 @@ namespace Termostat.Drivers
             if (InOutProtocol.HasError) MSG(InOutProtocol);
             tmparr.CopyTo(value, offset);
             return offset + registrs * 2;
+        }
+
+        /// <summary>
+        /// Читает count регистров с start частями (не больше 120 регистров за обмен); ошибка обмена - исключение MSG.
+        /// </summary>
+        protected byte[] ReadRegisters(ushort start, int count)
+        {
+            byte[] value = new byte[count * 2];
+            for (int done = 0; done < count; done += 120)
+                readpartofsetting(ref value, done * 2, (ushort)(start + done), (ushort)Math.Min(120, count - done));
+            return value;
+        }
+
+        /// <summary>
+        /// Выполняет обмен, открыв протокол, если он закрыт (и закрыв его после); открытый вызывающим остается открытым.
+        /// </summary>
+        protected void WithOpen(Action exchange)
+        {
+            bool wasOpen = InOutProtocol.IsActive();
+            if (!wasOpen) InOutProtocol.Open();
+            try { exchange(); }
+            finally { if (!wasOpen) InOutProtocol.Close(); }
+        }
+
+        /// <summary>
+        /// Сообщение в строку состояния.
+        /// </summary>
+        protected void StatusBar(string text)
+        {
+            AppContext.Instance.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnStatusBarMsgCame.ToString(), new ElementEventArgs(text));
         }
 
         /// <summary>

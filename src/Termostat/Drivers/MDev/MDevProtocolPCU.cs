@@ -15,8 +15,9 @@ namespace Termostat.Drivers.MDev
     /// (0 - 710, 2 - 710_2, 3 - 710_23, 4 - 710_24) и задает Device.CT.
     /// Команда - 16 байт в регистры 3000: код (uint), параметры. 3008 - слово состояния (бит n - идет команда n).
     /// Запрос записи архива - команда 40: тип запроса (ushort: 1 - первая с даты, 2 - последняя, 3 - первая,
-    /// 4 - следующая), тип архива (байт: 3 журнал, 4 часовой, 5 НС; 6-8 - они же БУН2), 0, дата (8 байт, см.
-    /// FileWorkProtocolPCU); ответ с 3010: состояние (0 - запись есть, 4 - нет), длина, запись.
+    /// 4 - следующая), тип архива (байт: 0 журнал, 1 часовой, 2 НС самого ТМ-710; 3-5 - они же БУН (БУН1 в ТМ-710),
+    /// 6-8 - БУН2), 0, дата (8 байт, см. FileWorkProtocolPCU); ответ с 3010: состояние (0 - запись есть, 4 - нет),
+    /// длина, запись (журнал 32 байта, часовая 128 байт, у ТМ-710 - 76, НС 16).
     /// </remarks>
     public class MDevProtocolPCU : ProtocolBase, IProtocol
     {
@@ -32,6 +33,15 @@ namespace Termostat.Drivers.MDev
             MDev port = (MDev)dev;
             _modbus = new ModBusRTU(port.PortName, port.BaudRate, port.Adress);
             ValidateDev();
+        }
+
+        /// <summary>
+        /// Наблюдатель кадров обмена (кадр, true - отправлен).
+        /// </summary>
+        public Action<byte[], bool> Exchange
+        {
+            get { return _modbus.Exchange; }
+            set { _modbus.Exchange = value; }
         }
 
         /// <summary>
@@ -248,7 +258,7 @@ namespace Termostat.Drivers.MDev
             block[6] = TypeArch;
             DateTime?.CopyTo(block, 8);
             if (!WriteMassiveNotReopen(CommandRegister, block, true)) return null;
-            int length = TypeArch % 3 == 0 ? 32 : TypeArch % 3 == 1 ? 128 : 16;
+            int length = TypeArch == 1 ? 76 : TypeArch % 3 == 0 ? 32 : TypeArch % 3 == 1 ? 128 : 16;
             byte[] answer = ReadBytesMassive_not_reopen(ArchiveRegister, (ushort)(2 + length / 2));
             if (answer == null) return null;
             if (BitConverter.ToUInt16(answer, 0) != 0)

@@ -18,7 +18,7 @@ namespace Termostat.Common.DATA.PCU
         public bool NeedVisibleProgress { get; }
 
         /// <summary>
-        /// Номер БУН: 1 - БУН1 или автономный, 2 - БУН2.
+        /// Номер БУН: 1 - БУН1 или автономный, 2 - БУН2; 0 - сам ТМ-710.
         /// </summary>
         public int head { get; }
     }

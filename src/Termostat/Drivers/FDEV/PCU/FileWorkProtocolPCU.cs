@@ -25,6 +25,18 @@ namespace Termostat.Drivers.FDEV.PCU
     /// запись НС, 16 байт: 0-7 дата, 8-11 маска НС после события, 12-15 0;
     /// запись журнала, 32 байта: 0-7 дата, 8-9 канал (200 - настройки), 10-11 код = номер 32-битного слова образа
     /// настроек (4-50; 100 - включение питания, 300 - установка времени), 12-15 старое и 16-19 новое значение слова, 20-31 0.
+    ///
+    /// Образ ТМ-710 (File710*): регистр r - байты 2r (листы 0-31; карта ModBusMap710b), настройки БУН1/БУН2 - листы 32-47
+    /// (копия - 48-63), архивы самого ТМ-710 - листы 1024-1407 часовой, 1408-1519 НС, 1520-1631 журнал; архивы БУН1 -
+    /// листы 2464-2847 часовой, 2848-2959 НС, 2960-3071 журнал, БУН2 - 3072-3455, 3456-3567, 3568-3679.
+    /// Архив - кольцо записей в блоках 4096 байт (в блоке 4096 / длина записей, остаток блока 0xFF); номера (с 0)
+    /// последней и первой записи колец ТМ-710 - регистры 2176/2178 часовой, 2180/2182 журнал, 2184/2186 НС (uint,
+    /// 0xFFFFFFFF - архив пуст). Файл настроек ТМ-710 - такой же образ только с регистрами 0 - слово CRC за блоком
+    /// настроек и 2000-2019 (CRC, время).
+    /// Записи ТМ-710: часовая, 76 байт: 0-7 дата, 8-9 схема, 10-11 маска датчиков, 12-15 маска НС за час, 16-31 T[4],
+    /// 32-47 Tmax[4], 48-63 Tmin[4], 64-75 Kv, KvMax, KvMin (float); НС - как у БУН (маска НС ТМ-710); журнал - как у БУН,
+    /// канал 100 - события прибора (код 100 - включение питания), 101 и выше - настройки: код - номер 32-битного слова
+    /// блока настроек с регистра 44 (0-152), 300 - установка времени.
     /// </remarks>
     public class FileWorkProtocolPCU : ProtocolBase, IProtocol
     {
@@ -334,7 +346,10 @@ namespace Termostat.Drivers.FDEV.PCU
             return end < 0 ? res : res.Remove(end);
         }
 
-        private static DateTime ToDate(byte[] value, int index)
+        /// <summary>
+        /// Дата записи архива (8 байт с index).
+        /// </summary>
+        public static DateTime ToDate(byte[] value, int index)
         {
             return new DateTime(2000 + value[index], value[index + 1], value[index + 2], value[index + 3], value[index + 4], value[index + 5]);
         }
@@ -430,14 +445,72 @@ namespace Termostat.Drivers.FDEV.PCU
         /// </summary>
         public AdmEventsRecord convertarraytoAdmEvents(byte[] value)
         {
-            AdmEventsRecord res = new AdmEventsRecord(ToDate(value, 0), BitConverter.ToUInt16(value, 8), BitConverter.ToUInt16(value, 10), value[12..16], value[16..20]);
+            AdmEventsRecord res = ToAdmEvents(value, WordValue);
             res.ChStr = res.Ch == 200 ? "Настройки БУН" : "Канал " + res.Ch;
             res.ChStrShort = res.Ch == 200 ? "Настр." : "К" + res.Ch;
             res.Text = WordName(res.Code);
-            res.OldValueShort = WordValue(res.Code, res.oldValue);
-            res.NewValueShort = WordValue(res.Code, res.newValue);
+            return res;
+        }
+
+        /// <summary>
+        /// Запись журнала ТМ-710 с текстом.
+        /// </summary>
+        public static AdmEventsRecord convertarraytoAdmEvents710(byte[] value)
+        {
+            AdmEventsRecord res = ToAdmEvents(value, WordValue710);
+            res.ChStr = res.Ch == 100 ? "ТМ-710" : "Настройки ТМ-710";
+            res.ChStrShort = res.Ch == 100 ? "Сист." : "Настр.";
+            if (res.Ch == 100)
+                res.Text = res.Code == 100 ? "Включение питания" : "Событие " + res.Code;
+            else
+                res.Text = res.Code == 300 ? "Установка времени" : res.Code < Words710.Length ? Words710[res.Code] : "Код " + res.Code;
+            return res;
+        }
+
+        private static AdmEventsRecord ToAdmEvents(byte[] value, Func<int, byte[], string> word)
+        {
+            AdmEventsRecord res = new AdmEventsRecord(ToDate(value, 0), BitConverter.ToUInt16(value, 8), BitConverter.ToUInt16(value, 10), value[12..16], value[16..20]);
+            res.OldValueShort = word(res.Code, res.oldValue);
+            res.NewValueShort = word(res.Code, res.newValue);
             res.OldValue = res.OldValueShort + " (0x" + BitConverter.ToUInt32(res.oldValue, 0).ToString("X8") + ")";
             res.NewValue = res.NewValueShort + " (0x" + BitConverter.ToUInt32(res.newValue, 0).ToString("X8") + ")";
+            return res;
+        }
+
+        /// <summary>
+        /// Часовая запись ТМ-710.
+        /// </summary>
+        public static HourRecord710 convertarraytoHour710(byte[] value)
+        {
+            HourRecord710 res = new HourRecord710
+            {
+                DateAndTime = ToDate(value, 0),
+                SR = BitConverter.ToUInt16(value, 8),
+                sens_mask = BitConverter.ToUInt16(value, 10),
+                ns = BitConverter.ToUInt32(value, 12),
+                Kv = BitConverter.ToSingle(value, 64),
+                KvMax = BitConverter.ToSingle(value, 68),
+                KvMin = BitConverter.ToSingle(value, 72)
+            };
+            for (int i = 0; i < 4; i++)
+            {
+                res.T[i] = BitConverter.ToSingle(value, 16 + i * 4);
+                res.Tmax[i] = BitConverter.ToSingle(value, 32 + i * 4);
+                res.Tmin[i] = BitConverter.ToSingle(value, 48 + i * 4);
+            }
+            return res;
+        }
+
+        /// <summary>
+        /// Запись НС ТМ-710: тексты - номера НС (бит n - НС n + 1).
+        /// </summary>
+        public static NSRecord convertarraytoNS710(byte[] value)
+        {
+            NSRecord res = new NSRecord { DateAndTime = ToDate(value, 0), ns = BitConverter.ToUInt32(value, 8) };
+            List<string> texts = new List<string>();
+            for (int bit = 0; bit < 32; bit++)
+                if (res.ns.GetBit(bit)) texts.Add("НС " + (bit + 1));
+            res.Text = texts.Count == 0 ? "Нет НС" : string.Join(", ", texts);
             return res;
         }
 
@@ -456,6 +529,41 @@ namespace Termostat.Drivers.FDEV.PCU
             if (code == 100) return "Включение питания";
             if (code == 300) return "Установка времени";
             return "Код " + code;
+        }
+
+        /// <summary>
+        /// Названия 32-битных слов блока настроек ТМ-710 (слово n - регистры 44 + 2n).
+        /// </summary>
+        private static readonly string[] Words710 = BuildWords710();
+
+        private static string[] BuildWords710()
+        {
+            List<string> w = new List<string> { "Адрес", "Скорость обмена", "Доп. адрес", "Ведущий RS-485", "Сдвиг времени", "Маска НС выхода",
+                "Тип Kv", "Тип НСХ", "Тип СИЗ", "Kv СИЗ", "Время калибровки", "Время хода", "Схема" };
+            void Add(string name, int n) { for (int i = 1; i <= n; i++) w.Add(name + i); }
+            Add("Датчик Т", 4); Add("Тнар", 6); Add("Тпод", 6); Add("Тобр", 6);
+            w.AddRange(new[] { "Тн min", "Тп max", "То max", "Тпб", "Тзад" });
+            Add("Тmax Т", 4); Add("Тmin Т", 4);
+            w.AddRange(new[] { "Коэффициент Cr", "Коэффициент Ch", "Кинт", "Кдиф", "Время регулирования", "Длинный импульс", "Короткий импульс",
+                "Тнч", "Трр", "Режим 1: Тэко", "Режим 1: отопление", "Режим 1: тип", "Режим 1: начало", "Режим 1: конец",
+                "Режим 2: Тэко", "Режим 2: отопление", "Режим 2: тип",
+                "Режим 4: Тэко", "Режим 4: отопление", "Режим 4: тип", "Режим 4: начало", "Режим 4: конец" });
+            Add("Режим 3: Тэко ", 16); Add("Режим 3: отопление ", 16); Add("Режим 3: начало ", 16); Add("Режим 3: конец ", 16);
+            w.AddRange(new[] { "Kv max", "Kv min", "Kv ср", "dТнв", "dТпм", "Адрес БУН1", "Адрес БУН2", "Адрес привода 1", "Адрес привода 2",
+                "KV_Stop", "Тип реле", "Вход реле", "Треле", "Тоткл", "dТр", "Тип 4-20", "Рпор", "Рmax", "Тип сброса" });
+            return w.ToArray();
+        }
+
+        /// <summary>
+        /// Значение слова блока настроек ТМ-710 по его типу.
+        /// </summary>
+        private static string WordValue710(int code, byte[] value)
+        {
+            bool isFloat = code >= 17 && code <= 51 || code == 55 || code == 56 || code == 57 || code == 62 || code == 65
+                || code >= 70 && code <= 85 || code >= 134 && code <= 138 || code == 150 || code == 151;
+            if (isFloat) return BitConverter.ToSingle(value, 0).ToString("0.00");
+            if (code == 147 || code == 148) return BitConverter.ToInt32(value, 0).ToString();
+            return BitConverter.ToUInt32(value, 0).ToString();
         }
 
         /// <summary>
