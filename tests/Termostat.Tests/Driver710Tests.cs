@@ -1,17 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
 using Common.ModBusBase;
 using Termostat.Common.DATA;
+using Termostat.Common.DATA._710;
 using Termostat.Common.Interfaces;
 using Termostat.Drivers._710;
 using Termostat.Drivers.FDEV;
 using Termostat.Drivers.FDEV.PCU;
 using Termostat.Drivers.PCU.Drivers;
 using Termostat.Interfaces;
+using Termostat.Unit._710;
 using Xunit;
 using AppContext = Termostat.units.AppContext;
 
@@ -64,8 +67,42 @@ namespace Termostat.Tests
                 AllSettingsBaseL s = driver.DevSettingsBuffer;
                 Assert.Equal(("71000001", 1u, 19200u, 1u, 20f, 95f, 85f), (s.sn, s.Adress, s.speed, s.SR, s.Tzad, s.Tmax[3], s.Tpod[1]));
                 Assert.Equal((1u, 19200u), (s.Prev_Adress, s.Prev_speed));
+                Assert.Equal(new uint[] { 2, 3 }, s is AllSettings710L l ? l.adr_BUN : ((AllSettings710_2L)s).adr_BUN);
+                if (s is AllSettings710_3L l3) Assert.Equal((1, 60, 10f), (l3.type_Relay, l3.Trelay, l3.Pmax));
                 Assert.Equal(s.CRC[..2], driver.InOutProtocol.ReadBytesMassive((ushort)crcWord, 1));
                 Assert.Equal("0x" + BitConverter.ToUInt16(s.CRC, 0).ToString("X4"), s.strCRC);
+            }
+        }
+
+        [Fact]
+        public void SettingsModelOfTheNodeReadsAndWritesThroughDriver0()
+        {
+            using (StandIn device = StandIn.Start("710_24"))
+            {
+                Driver driver = Connect(device, ConnectionType.Dev710_24);
+                AppContext.Instance.CT = ConnectionType.Dev710_24;
+                AppContext.Instance.GlobalProperty.SetValuebykey("iConnection", new Connection { DevDrivers = new IDriver[] { driver } });
+                AllSettings710_3 model = (AllSettings710_3)AllSettings710.ForConnection(ConnectionType.Dev710_24);
+                void run(Action job)
+                {
+                    using (var done = new System.Threading.ManualResetEventSlim())
+                    {
+                        RunWorkerCompletedEventHandler set = (sender, e) => done.Set();
+                        job();
+                        driver.WorkProc.RunWorkerCompleted += set;
+                        Assert.True(done.Wait(10000));
+                        driver.WorkProc.RunWorkerCompleted -= set;
+                    }
+                }
+
+                run(model.Read);
+                Assert.Equal((2, 60, 10f), (((BasisSettigs710)model.Base).PCU1.Value, model.Relay.Trelay.Value, model.Relay.Pmax.Value));
+                model.ShSettings.SelectShema.dTnv.Value = 2.5f;
+                run(model.Write);
+                Assert.False(driver.work_haserro);
+                run(model.Read);
+                Assert.Equal(2.5f, ((AllSettings710_3L)driver.DevSettingsBuffer).dTnv);
+                Assert.Equal(2.5f, model.ShSettings.SelectShema.dTnv.Value);
             }
         }
 

@@ -7,12 +7,17 @@ using System.Text;
 using Common.ModBusBase;
 using Termostat.Common;
 using Termostat.Common.DATA;
+using Termostat.Common.DATA._710;
+using Termostat.Common.DATA.Old;
 using Termostat.Common.DATA.PCU;
 using Termostat.Common.Interfaces;
 using Termostat.Drivers.FDEV;
 using Termostat.Drivers.FDEV.PCU;
 using Termostat.Drivers.MDev;
 using Termostat.Interfaces;
+using Termostat.Unit._710;
+using Termostat.Unit.Base;
+using Termostat.Unit.Old;
 using UEventPools;
 using AppContext = Termostat.units.AppContext;
 
@@ -86,33 +91,48 @@ namespace Termostat.Drivers
             SetProtocol(ConnectionType.noConnect_24, null);
         }
 
-        #region Варианты ТМ-710: дописать, когда соберется модель настроек (AllSettings710L / _2L / _3L)
+        #region Варианты ТМ-710
 
         /// <summary>
-        /// Буфер варианта: 0 - AllSettings710L, 2 - AllSettings710_2L, 3 и 4 - AllSettings710_3L.
+        /// Буфер варианта: 0 - AllSettings710L, 1 - AllSettingsLOld (старая прошивка), 2 - AllSettings710_2L, 3 и 4 - AllSettings710_3L.
         /// </summary>
         private static AllSettingsBaseL NewSettings(int variant)
         {
-            return new AllSettingsBaseL();
+            switch (variant)
+            {
+                case 1: return new AllSettingsLOld();
+                case 2: return new AllSettings710_2L { adr_BUN = new uint[2], adr_DRV = new uint[2] };
+                case 3: case 4: return new AllSettings710_3L { adr_BUN = new uint[2], adr_DRV = new uint[2] };
+                default: return new AllSettings710L { adr_BUN = new uint[2], adr_DRV = new uint[2] };
+            }
         }
 
         /// <summary>
-        /// Поля варианта за общими 548 байтами (u - следующий uint, f - float): 710 - dTnv, dTpm, adr_BUN[2], adr_DRV[2];
-        /// _2L - еще KV_Stop; _3L - еще type_Relay, din, Trelay, Toff, dT_culc, type_4_20, Ppor, Pmax, type_reset.
+        /// Поля варианта за общими 548 байтами (u - следующий uint, f - float), в порядке toArray0 варианта.
         /// </summary>
         private static void ReadTail(AllSettingsBaseL s, Func<uint> u, Func<float> f)
         {
+            if (s is AllSettings710L l)
+            {
+                l.dTnv = f(); l.dTpm = f();
+                l.adr_BUN[0] = u(); l.adr_BUN[1] = u(); l.adr_DRV[0] = u(); l.adr_DRV[1] = u();
+            }
+            if (!(s is AllSettings710_2L l2)) return;
+            l2.dTnv = f(); l2.dTpm = f();
+            l2.adr_BUN[0] = u(); l2.adr_BUN[1] = u(); l2.adr_DRV[0] = u(); l2.adr_DRV[1] = u();
+            l2.KV_Stop = u() != 0;
+            if (!(s is AllSettings710_3L l3)) return;
+            l3.type_Relay = (int)u(); l3.din = u(); l3.Trelay = (int)u(); l3.Toff = (int)u(); l3.dT_culc = (int)u();
+            l3.type_4_20 = (int)u(); l3.Ppor = f(); l3.Pmax = f(); l3.type_reset = (int)u();
         }
 
         /// <summary>
-        /// Настройки варианта по умолчанию: toLigth варианта над новыми объектами модели, например
-        /// AllSettings710L.toLigth(factory, new BasisSettigs710(), new Settings(), new Economy()).
+        /// Настройки варианта по умолчанию: toLigth новой модели настроек варианта.
         /// </summary>
-        private static AllSettingsBaseL DefaultSettings(int variant, byte[] factory)
+        private static AllSettingsBaseL DefaultSettings(ConnectionType ct, byte[] factory)
         {
-            AllSettingsBaseL s = NewSettings(variant);
-            factory.CopyTo(s.Factory, 0);
-            return s;
+            AllSettingsBase model = Variant(ct) == 1 ? new AllSettingsOld() : AllSettings710.ForConnection(ct);
+            return model.toLigth(factory);
         }
 
         #endregion
@@ -131,6 +151,7 @@ namespace Termostat.Drivers
         {
             switch (ct)
             {
+                case ConnectionType.Dev710Old: case ConnectionType.File710Old: return 1;
                 case ConnectionType.Dev710_2: case ConnectionType.File710_2: case ConnectionType.noConnect_: return 2;
                 case ConnectionType.Dev710_23: case ConnectionType.File710_23: return 3;
                 case ConnectionType.Dev710_24: case ConnectionType.File710_24: case ConnectionType.noConnect_24: return 4;
@@ -143,7 +164,7 @@ namespace Termostat.Drivers
         /// </summary>
         protected virtual int BlockSize
         {
-            get { return new[] { 572, 572, 576, 612, 612 }[Variant(CT)]; }
+            get { return new[] { 572, 548, 576, 612, 612 }[Variant(CT)]; }
         }
 
         private static bool IsNoConnect(ConnectionType ct)
@@ -320,7 +341,7 @@ namespace Termostat.Drivers
             switch (job)
             {
                 case WorkProc_Type.SysSettigs: StatusBar("Чтение настроек..."); ReadSettings(); break;
-                case WorkProc_Type.LoadDefaultSettings: DevSettingsBuffer = DefaultSettings(Variant(CT), DevSettingsBuffer.Factory); break;
+                case WorkProc_Type.LoadDefaultSettings: DevSettingsBuffer = DefaultSettings(CT, DevSettingsBuffer.Factory); break;
                 case WorkProc_Type.SaveToDev: StatusBar("Запись настроек..."); WriteSettings(false); break;
                 case WorkProc_Type.SetConnectParamToDev: StatusBar("Запись настроек соединения..."); WriteSettings(true); break;
                 case WorkProc_Type.SaveToFile: StatusBar("Формирование файла настроек..."); CreateSettingsFile(); break;
@@ -421,7 +442,7 @@ namespace Termostat.Drivers
         {
             if (IsNoConnect(CT))
             {
-                DevSettingsBuffer = DefaultSettings(Variant(CT), DevSettingsBuffer.Factory);
+                DevSettingsBuffer = DefaultSettings(CT, DevSettingsBuffer.Factory);
                 return;
             }
             byte[] factory = ReadRegisters(ModBusMap710b.factory_ads_ofs, 44);
@@ -517,7 +538,7 @@ namespace Termostat.Drivers
             crc.CopyTo(data, factory.Length + block.Length);
             crc.CopyTo(data, ModBusMap710b.data_crc16 * 2);
             Tm(DevSettingsBuffer.CurrentDtime).CopyTo(data, ModBusMap710b.time_mk * 2);
-            ConnectionType type = new[] { ConnectionType.File710, ConnectionType.File710, ConnectionType.File710_2, ConnectionType.File710_23, ConnectionType.File710_24 }[Variant(CT)];
+            ConnectionType type = new[] { ConnectionType.File710, ConnectionType.File710Old, ConnectionType.File710_2, ConnectionType.File710_23, ConnectionType.File710_24 }[Variant(CT)];
             File.WriteAllBytes(WorkFileName, FileWorkProtocolPCU.CreateHeader(type).Concat(data).ToArray());
         }
 
