@@ -19,6 +19,7 @@ namespace Termostat
         /// <summary>
         /// Подключает все драйверы к устройству dev типа type. Если драйвер не принял подключение (его протокол
         /// остался прежним), сообщение уже показано им, и программа остается без подключения.
+        /// У старой прошивки ТМ-710 (Dev710Old, File710Old) нет БУН: драйверы БУН остаются без связи (noConnect_24).
         /// </summary>
         public bool Connect(ConnectionType type, IDev dev)
         {
@@ -26,8 +27,9 @@ namespace Termostat
             foreach (IDriver driver in DevDrivers.Where(d => d != null))
             {
                 IProtocol before = driver.InOutProtocol;
-                driver.SetProtocol(type, dev);
-                if (driver.InOutProtocol == before || driver.InOutProtocol.Device.CT != type)
+                ConnectionType own = type.ToString().EndsWith("Old") && !(driver is Drivers.DriverBase710) ? ConnectionType.noConnect_24 : type;
+                driver.SetProtocol(own, dev);
+                if (driver.InOutProtocol == before || driver.InOutProtocol.Device.CT != own)
                 {
                     if (type != ConnectionType.noConnect_24) Connect(ConnectionType.noConnect_24, null);
                     return false;

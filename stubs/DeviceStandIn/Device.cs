@@ -138,6 +138,7 @@ namespace DeviceStandIn
             {
                 case "pcu": isPcu = true; variant = 0; break;
                 case "710": variant = 0; break;
+                case "710_old": variant = 1; break;
                 case "710_2": variant = 2; break;
                 case "710_23": variant = 3; break;
                 case "710_24": variant = 4; break;
@@ -164,7 +165,7 @@ namespace DeviceStandIn
             {
                 Bytes.U16(mem, Byte(RegId), 710);
                 Bytes.U16(mem, Byte(RegId + 1), (ushort)variant);
-                pcuBlocks = variant == 4 ? new[] { 2270, 2456 } : new[] { 2258, 2444 };
+                pcuBlocks = variant == 1 ? new int[0] : variant == 4 ? new[] { 2270, 2456 } : new[] { 2258, 2444 };
                 for (int p = 0; p < pcuBlocks.Length; p++)
                     SettingsImage.Init(mem, Byte(pcuBlocks[p]), "2001000" + (p + 1), (uint)(p + 1), 19200);
                 archives = new[] { ArchiveSet.Generate710(endHour), ArchiveSet.Generate(endHour, 1, 2.8f), ArchiveSet.Generate(endHour, 2, 3.3f) };

@@ -41,7 +41,7 @@ namespace DeviceStandIn
             catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
             {
                 Console.Error.WriteLine(e.Message);
-                Console.Error.WriteLine("usage: DeviceStandIn <port> [--type pcu|710|710_2|710_23|710_24] [--address N] [--baud B]");
+                Console.Error.WriteLine("usage: DeviceStandIn <port> [--type pcu|710|710_old|710_2|710_23|710_24] [--address N] [--baud B]");
                 return 2;
             }
 

@@ -1,6 +1,7 @@
 // Stand-in for the БУН / ТМ-710 devices, used by tests and tries; not the devices' firmware.
 // Device, ТМ-710 part: factory block and settings block of the variant with their CRC, current values, its own archive
 // pointers, the commands of the diagnostics page (ModBusMap710b; Hz, offset_2, Mode, AT, BT as DriverBase710 places them).
+// The old firmware (710_old, ModBusMapOld) is variant 1: the same, with the 548-byte block (CRC word at 318) and no БУН.
 using System;
 
 namespace DeviceStandIn
@@ -24,7 +25,7 @@ namespace DeviceStandIn
 
         void Init710(int variant, uint address, uint baud)
         {
-            blockSize = variant == 0 ? 572 : variant == 2 ? 576 : 612;
+            blockSize = new[] { 572, 548, 576, 612, 612 }[variant];
             address710 = address;
             baud710 = baud;
             for (int i = 0; i < 4; i++)

@@ -8,6 +8,7 @@ using System.Text;
 using Common.ModBusBase;
 using Termostat.Common.DATA;
 using Termostat.Common.DATA._710;
+using Termostat.Common.DATA.Old;
 using Termostat.Common.Interfaces;
 using Termostat.Drivers._710;
 using Termostat.Drivers.FDEV;
@@ -120,6 +121,28 @@ namespace Termostat.Tests
                         Assert.Equal(ct, driver.InOutProtocol.Device.CT);
                     }
                 }
+        }
+
+        [Fact]
+        public void OldFirmwareConnectsWithDriver0AloneReadsItsBlockAndHourArchiveAndItsFileOpens()
+        {
+            using (StandIn device = StandIn.Start("710_old"))
+            {
+                string home = PcuImages.NewHome();
+                Driver driver = new Driver(true);
+                Connection connection = new Connection { DevDrivers = new IDriver[] { driver, new DriverPCU(0, true, ConnectionType.noConnect_24), new DriverPCU(1, true, ConnectionType.noConnect_24), new DriverPCU(true) } };
+                Assert.True(connection.Connect(ConnectionType.Dev710Old, device.Dev()));
+                Assert.Empty(Messages(() => PcuImages.Run(driver, driver.GetSettings)));
+                AllSettingsLOld s = Assert.IsType<AllSettingsLOld>(driver.DevSettingsBuffer);
+                Assert.Equal(("71000001", 20f, 85f, 100f), (s.sn, s.Tzad, s.Tpod[1], s.KvMax));
+                Assert.Equal(s.CRC[..2], driver.InOutProtocol.ReadBytesMassive(318, 1));
+                PcuImages.Run(driver, driver.GetHourArchiv);
+                Assert.Equal(900, driver.HourArhivBuffer.Count);
+
+                driver.WorkFileName = Path.Combine(home, "old.dat");
+                PcuImages.Run(driver, driver.CreateFile);
+                Assert.True(connection.Connect(ConnectionType.File710Old, new FileDev(AppContext.Instance.iuniversalSettings) { Filename = driver.WorkFileName, CT = FileWorkProtocolPCU.FileType(driver.WorkFileName) }));
+            }
         }
 
         [Fact]

@@ -12,7 +12,7 @@ namespace Termostat.Drivers.MDev
     /// </summary>
     /// <remarks>
     /// При создании определяет прибор: регистр 2064 - тип (1 - БУН, 710 - ТМ-710), 2065 - вариант ТМ-710
-    /// (0 - 710, 2 - 710_2, 3 - 710_23, 4 - 710_24) и задает Device.CT.
+    /// (0 - 710, 1 - старая прошивка Dev710Old, карта ModBusMapOld, 2 - 710_2, 3 - 710_23, 4 - 710_24) и задает Device.CT.
     /// Команда - 16 байт в регистры 3000: код (uint), параметры. 3008 - слово состояния (бит n - идет команда n).
     /// Запрос записи архива - команда 40: тип запроса (ushort: 1 - первая с даты, 2 - последняя, 3 - первая,
     /// 4 - следующая), тип архива (байт: 0 журнал, 1 часовой, 2 НС самого ТМ-710; 3-5 - они же БУН (БУН1 в ТМ-710),
@@ -117,6 +117,8 @@ namespace Termostat.Drivers.MDev
                 Device.CT = ConnectionType.DevPCU;
             else if (type == 710 && variant == 0)
                 Device.CT = ConnectionType.Dev710;
+            else if (type == 710 && variant == 1)
+                Device.CT = ConnectionType.Dev710Old;
             else if (type == 710 && variant == 2)
                 Device.CT = ConnectionType.Dev710_2;
             else if (type == 710 && variant == 3)
@@ -195,6 +197,7 @@ namespace Termostat.Drivers.MDev
             switch (Device.CT)
             {
                 case ConnectionType.Dev710: return FileWorkProtocolPCU.CreateHeader(ConnectionType.File710);
+                case ConnectionType.Dev710Old: return FileWorkProtocolPCU.CreateHeader(ConnectionType.File710Old);
                 case ConnectionType.Dev710_2: return FileWorkProtocolPCU.CreateHeader(ConnectionType.File710_2);
                 case ConnectionType.Dev710_23: return FileWorkProtocolPCU.CreateHeader(ConnectionType.File710_23);
                 case ConnectionType.Dev710_24: return FileWorkProtocolPCU.CreateHeader(ConnectionType.File710_24);
