@@ -14,10 +14,14 @@ using Termostat.Drivers.FDEV;
 using Termostat.Drivers.FDEV.PCU;
 using Termostat.Drivers.MDev;
 using Termostat.Interfaces;
+using Termostat.Models;
 using Termostat.PCU.Models;
 using Termostat.Tree;
+using Termostat.Unit.Base;
+using Termostat.Unit.Old;
 using Termostat.Unit._710;
 using Termostat.Views;
+using Termostat.Views.OldViews;
 using Termostat5.PCU.Models;
 using UEventPools;
 using AppContext = Termostat.units.AppContext;
@@ -32,9 +36,11 @@ namespace Termostat
         public MainWindow()
         {
             InitializeComponent();
-            DevTree.DataContext = new DevTreeModel { Tm710Node(), PcuNode("БУН", 3), PcuNode("БУН1 (ТМ-710)", 1), PcuNode("БУН2 (ТМ-710)", 2) };
+            DevTree.DataContext = _tree;
+            BuildTree();
             DevTree.treeView.SelectedItemChanged += (sender, e) => ShowPage(e.NewValue as TreeNode);
             IEventPool pool = AppContext.Instance.Eventpool;
+            pool.Subscribe(EventPoolEnum.EventPoolAllowedEvents.OnConnect.ToString(), (object sender, EventArgs e) => BuildTree());
             pool.Subscribe(EventPoolEnum.EventPoolAllowedEvents.OnStatusBarMsgCame.ToString(), OnStatusBarMsgCame);
             pool.Subscribe(EventPoolEnum.EventPoolAllowedEvents.OnStatusBarArchProgress.ToString(), OnStatusBarArchProgress);
             pool.Subscribe(EventPoolEnum.EventPoolAllowedEvents.OnNeedVisibleProgress.ToString(), OnNeedVisibleProgress);
@@ -45,6 +51,32 @@ namespace Termostat
         /// </summary>
         private readonly Dictionary<TreeNode, Func<FrameworkElement>> _pageFactories = new Dictionary<TreeNode, Func<FrameworkElement>>();
         private readonly Dictionary<TreeNode, FrameworkElement> _pages = new Dictionary<TreeNode, FrameworkElement>();
+        private readonly DevTreeModel _tree = new DevTreeModel();
+
+        /// <summary>
+        /// Узлы того, что подключено (страницы - заново): БУН; ТМ-710 с БУН1 и БУН2 (старая прошивка - без них);
+        /// без связи - ТМ-710 (настройки по умолчанию, файлы настроек).
+        /// </summary>
+        private void BuildTree()
+        {
+            ConnectionType ct = AppContext.Instance.CT;
+            PageArea.Content = null;
+            _pages.Clear();
+            _pageFactories.Clear();
+            _tree.Clear();
+            if (ct == ConnectionType.DevPCU || ct == ConnectionType.FilePCU)
+            {
+                _tree.Add(PcuNode("БУН", 3));
+                return;
+            }
+            Device tm710 = Tm710Node(ct);
+            if (ct.ToString().Contains("710") && ct != ConnectionType.Dev710Old && ct != ConnectionType.File710Old)
+            {
+                tm710.Childrens.Add(PcuNode("БУН1", 1));
+                tm710.Childrens.Add(PcuNode("БУН2", 2));
+            }
+            _tree.Add(tm710);
+        }
 
         /// <summary>
         /// Узел БУН (номер драйвера point) с его страницами.
@@ -64,18 +96,31 @@ namespace Termostat
         }
 
         /// <summary>
-        /// Узел ТМ-710 (драйвер 0): страницы настроек над одной моделью настроек варианта прибора.
+        /// Узел ТМ-710 (драйвер 0) варианта ct: страницы настроек над одной моделью настроек варианта, страницы данных.
         /// </summary>
-        private Device Tm710Node()
+        private Device Tm710Node(ConnectionType ct)
         {
             Device device = new Device { Name = "ТМ-710", ID = 0, Childrens = new ObservableCollection<TreeNode>() };
-            AllSettings710 settings = AllSettings710.ForConnection(AppContext.Instance.CT);
+            bool old = ct == ConnectionType.Dev710Old || ct == ConnectionType.File710Old;
+            AllSettingsBase settings = old ? new AllSettingsOld() : AllSettings710.ForConnection(ct);
             bool is23 = settings is AllSettings710_3;
             AddPage(device, "Схема", () => is23 ? new Schems_23 { DataContext = settings } : new Schems { DataContext = settings });
             AddPage(device, "Корректор", () => new Corector { DataContext = settings });
             if (is23)
                 AddPage(device, "Реле", () => new RelayControl { DataContext = settings });
             AddPage(device, "Экономия", () => new EconomyControl { DataContext = settings });
+            if (old)
+            {
+                // страницы данных старой прошивки (CurrentDataOld, HourlyArchivesOld, ArchivesNSOld) - с ее задачей
+            }
+            else
+            {
+                AddPage(device, "Текущие значения", () => new CurrentData { DataContext = new CurrentElementsBaseModel() });
+                AddPage(device, "Часовой архив", () => new HourlyArchives { DataContext = new HourArchModel() });
+                AddPage(device, "Архив НС", () => new ArchivesNS { DataContext = new NsArchBaseModel() });
+            }
+            AddPage(device, "Журнал событий", () => new AdminEventLogOld { DataContext = new AdmJurnalModel() });
+            // AddPage(device, "Диагностика", () => new Diagnostics710 { DataContext = is23 ? new Diagnostics_23() : new Diagnostics() });
             return device;
         }
 

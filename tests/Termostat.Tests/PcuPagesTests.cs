@@ -58,6 +58,7 @@ namespace Termostat.Tests
             Assert.Equal(new[] { "Нет связи с БУН", "Неисправность датчика 5", "Сухой ход", "НС 31" }, current.Translate(0x80000421));
             Assert.Equal(new[] { "Авария насоса 2", "Давление выше Р2" }, hour.Translate(0x280));
             Assert.NotEqual(current.Header, hour.Header);
+            Assert.Equal(new[] { "НС 1", "НС 32" }, new SumNsTranslator710().Translate(0x80000001));
         }
 
         private static DataSet Schema(string name)

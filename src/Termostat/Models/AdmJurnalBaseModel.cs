@@ -225,6 +225,7 @@ namespace Termostat.Models
                 OnPropertyChanged(() => Flag13);
                 OnPropertyChanged(() => Flag14);
                 OnPropertyChanged(() => Flag15);
+                OnPropertyChanged(() => Flag16);
                 Selected();
             }
         }

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Termostat.Unit;
+using Termostat.Unit.Base;
 using Termostat.Win;
 using YearClendar;
 
@@ -22,9 +23,9 @@ namespace Termostat.Views
             Calendar.DataContext = _calendar;
         }
 
-        private AllSettings Model
+        private AllSettingsBase Model
         {
-            get { return (AllSettings)DataContext; }
+            get { return (AllSettingsBase)DataContext; }
         }
 
         private void UserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)

@@ -2,6 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Termostat.Common.Interfaces;
 using Termostat.Unit;
+using Termostat.Unit.Base;
+using Termostat.Unit.Old;
 using Termostat.Win;
 using AppContext = Termostat.units.AppContext;
 
@@ -17,9 +19,17 @@ namespace Termostat.Views
             InitializeComponent();
         }
 
-        private AllSettings Model
+        private AllSettingsBase Model
         {
-            get { return (AllSettings)DataContext; }
+            get { return (AllSettingsBase)DataContext; }
+        }
+
+        /// <summary>
+        /// Основные настройки модели ТМ-710 или старой прошивки.
+        /// </summary>
+        private BasisSettigsB Basis
+        {
+            get { return DataContext is AllSettings model ? model.Base : ((AllSettingsOld)DataContext).Base; }
         }
 
         private void Read_Click(object sender, RoutedEventArgs e)
@@ -37,7 +47,7 @@ namespace Termostat.Views
         /// </summary>
         private void SaveAs_Click(object sender, RoutedEventArgs e)
         {
-            int.TryParse(Model.Base.SerNum.Value, out int num);
+            int.TryParse(Basis.SerNum.Value, out int num);
             Model.SaveAS(num);
         }
 
@@ -55,9 +65,9 @@ namespace Termostat.Views
         {
             ConnectionType ct = AppContext.Instance.CT;
             bool is24 = ct == ConnectionType.Dev710_24 || ct == ConnectionType.File710_24 || ct == ConnectionType.noConnect_24;
-            DoutWin win = new DoutWin(Model.Base.mask_ns_out1i, is24) { Owner = Window.GetWindow(this) };
+            DoutWin win = new DoutWin(Basis.mask_ns_out1i, is24) { Owner = Window.GetWindow(this) };
             if (win.ShowDialog() == true)
-                Model.Base.mask_ns(win.Model.mask_ns_out1i);
+                Basis.mask_ns(win.Model.mask_ns_out1i);
         }
     }
 }

@@ -38,8 +38,16 @@ namespace Termostat.Common.DATA.PCU
             List<string> res = new List<string>();
             for (int bit = 0; bit < 32; bit++)
                 if (value.GetBit(bit))
-                    res.Add(bit < Texts.Length ? Texts[bit] : "НС " + bit);
+                    res.Add(Text(bit));
             return res;
+        }
+
+        /// <summary>
+        /// Текст НС бита bit.
+        /// </summary>
+        protected virtual string Text(int bit)
+        {
+            return bit < Texts.Length ? Texts[bit] : "НС " + bit;
         }
     }
 }

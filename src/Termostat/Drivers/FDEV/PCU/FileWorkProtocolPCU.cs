@@ -507,9 +507,7 @@ namespace Termostat.Drivers.FDEV.PCU
         public static NSRecord convertarraytoNS710(byte[] value)
         {
             NSRecord res = new NSRecord { DateAndTime = ToDate(value, 0), ns = BitConverter.ToUInt32(value, 8) };
-            List<string> texts = new List<string>();
-            for (int bit = 0; bit < 32; bit++)
-                if (res.ns.GetBit(bit)) texts.Add("НС " + (bit + 1));
+            List<string> texts = new SumNsTranslator710().Translate(res.ns);
             res.Text = texts.Count == 0 ? "Нет НС" : string.Join(", ", texts);
             return res;
         }
