@@ -159,5 +159,13 @@ namespace Termostat
         {
             Close();
         }
+
+        /// <summary>
+        /// Окно обмена драйвера ТМ-710 с прибором.
+        /// </summary>
+        private void DebugWindow_Click(object sender, RoutedEventArgs e)
+        {
+            new Termostat.Win.DebugWindow { Owner = this }.Show();
+        }
     }
 }

@@ -2,19 +2,13 @@ using System;
 using System.Threading;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
-using Termostat.Driver;
-using Termostat.Things.Abstract;
-using Termostat.Things.Classes;
 using Termostat.TreeBuilder;
-using Termostat.Things;
-using Termostat.ICollection;
 using Termostat.Common;
 using Termostat.Common.Interfaces;
 using Termostat.Interfaces;
 using Unversal.Interfaces;
 using Termostat.Drivers._710;
 using Termostat.units;
-using Termostat.Class;
 using Termostat.Common.DATA;
 using Termostat.ContentClasess;
 using UEventPools;
@@ -311,6 +305,8 @@ namespace Termostat.Unit
                             case WorkProc_Type.CMD16:
                             {
                                 AppContext.Instance.ErrorReportMSG("Перезагрузите прибор","", MsgType.Warning);
+                                driver.WorkProc.RunWorkerCompleted -= WorkProc_RunWorkerCompleted;
+                                command = 0;
                             }
                                 break;
                             case WorkProc_Type.GetFCurValue:
@@ -807,6 +803,7 @@ namespace Termostat.Unit
             {
                 while (isreadingnow) { DoEvents(); }
                 if (isonexit) { return; }
+                driver = getDriver(0);
                 driver.WorkProc.RunWorkerCompleted += WorkProc_RunWorkerCompleted;
                 driver.Iopen();
                 driver.SetCMD33();

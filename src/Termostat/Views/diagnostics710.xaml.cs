@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Termostat.Common.Interfaces;
 using Termostat.Unit;
 using Unversal.Interfaces;
-using Termostat.data.xml;
 using Termostat.units;
 
 namespace Termostat.Views

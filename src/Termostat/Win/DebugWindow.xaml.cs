@@ -93,9 +93,9 @@ namespace Termostat.Win
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            while (bw1.IsBusy)
+            if (bw1.IsBusy)
             {
-                System.Threading.Thread.Sleep(100);
+                return;
             }
             bw1.RunWorkerAsync();
         }
