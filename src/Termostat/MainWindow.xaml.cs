@@ -18,6 +18,7 @@ using Termostat.Models;
 using Termostat.PCU.Models;
 using Termostat.Tree;
 using Termostat.Unit.Base;
+using Termostat.Unit;
 using Termostat.Unit.Old;
 using Termostat.Unit._710;
 using Termostat.Views;
@@ -120,7 +121,8 @@ namespace Termostat
                 AddPage(device, "Архив НС", () => new ArchivesNS { DataContext = new NsArchBaseModel() });
             }
             AddPage(device, "Журнал событий", () => new AdminEventLogOld { DataContext = new AdmJurnalModel() });
-            // AddPage(device, "Диагностика", () => new Diagnostics710 { DataContext = is23 ? new Diagnostics_23() : new Diagnostics() });
+            if (!old)
+                AddPage(device, "Диагностика", () => new Diagnostics710 { DataContext = is23 ? new Diagnostics_23() : new Diagnostics() });
             return device;
         }
 
@@ -203,6 +205,14 @@ namespace Termostat
         private void Exit_Click(object sender, RoutedEventArgs e)
         {
             Close();
+        }
+
+        /// <summary>
+        /// Окно обмена драйвера ТМ-710 с прибором.
+        /// </summary>
+        private void DebugWindow_Click(object sender, RoutedEventArgs e)
+        {
+            new Termostat.Win.DebugWindow { Owner = this }.Show();
         }
     }
 }
