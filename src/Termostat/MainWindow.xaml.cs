@@ -15,6 +15,7 @@ using Termostat.Drivers.FDEV.PCU;
 using Termostat.Drivers.MDev;
 using Termostat.Interfaces;
 using Termostat.Models;
+using Termostat.Models.Old;
 using Termostat.PCU.Models;
 using Termostat.Tree;
 using Termostat.Unit.Base;
@@ -111,7 +112,9 @@ namespace Termostat
             AddPage(device, "Экономия", () => new EconomyControl { DataContext = settings });
             if (old)
             {
-                // страницы данных старой прошивки (CurrentDataOld, HourlyArchivesOld, ArchivesNSOld) - с ее задачей
+                AddPage(device, "Текущие значения", () => new CurrentDataOld { DataContext = new CurrentElementsModelOld() });
+                AddPage(device, "Часовой архив", () => new HourlyArchivesOld { DataContext = new HourArchModelOld() });
+                AddPage(device, "Архив НС", () => new ArchivesNSOld { DataContext = new NsArchModel() });
             }
             else
             {
