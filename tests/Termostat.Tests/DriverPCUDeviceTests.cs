@@ -178,7 +178,7 @@ namespace Termostat.Tests
                 {
                     PcuImages.Run(driver, driver.CalibrateT);
                     Assert.Equal(32768u, driver.param1);
-                    Thread.Sleep(2500);
+                    for (int i = 0; i < 100 && driver.getTimeK() == 32768u; i++) Thread.Sleep(100);
                     Assert.InRange(driver.getTimeK(), 32000u, 33500u);
                     Assert.NotEqual(32768u, driver.getTimeK());
 

@@ -166,7 +166,7 @@ namespace Termostat.Tests
         public void MissingFileAfterAConnectionIsReportedOnceAndLeavesNoConnection()
         {
             string home = PcuImages.NewHome();
-            Connection connection = new Connection { DevDrivers = new IDriver[] { null, new DriverPCU(0, true, ConnectionType.noConnect_24), new DriverPCU(1, true, ConnectionType.noConnect_24), new DriverPCU(true) } };
+            Connection connection = new Connection { DevDrivers = new IDriver[] { new Termostat.Drivers._710.Driver(true), new DriverPCU(0, true, ConnectionType.noConnect_24), new DriverPCU(1, true, ConnectionType.noConnect_24), new DriverPCU(true) } };
             FileDevPCU dev = new FileDevPCU(AppContext.Instance.iuniversalSettings) { Filename = PcuImages.Cfg(home, PcuImages.Settings(3)) };
             Assert.True(connection.Connect(ConnectionType.FilePCU, dev));
             AppContextTests.Answer answer = new AppContextTests.Answer();
@@ -182,7 +182,7 @@ namespace Termostat.Tests
             }
             Assert.Equal("Ошибка:Файл /нет/такого/файла.cfg не найден", Assert.Single(answer.Shown));
             Assert.Equal(ConnectionType.noConnect_24, AppContext.Instance.CT);
-            Assert.All(connection.DevDrivers.Skip(1), d => Assert.Equal(ConnectionType.noConnect_24, d.InOutProtocol.Device.CT));
+            Assert.All(connection.DevDrivers, d => Assert.Equal(ConnectionType.noConnect_24, d.InOutProtocol.Device.CT));
         }
 
         [Fact]
