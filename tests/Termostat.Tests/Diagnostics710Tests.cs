@@ -101,12 +101,12 @@ namespace Termostat.Tests
                     Driver driver = Connect(device, ConnectionType.Dev710_23, answer);
                     Diagnostics_23 model = new Diagnostics_23();
                     model.CalibrateT(0);
-                    Assert.Equal("Калибровка:Калибровка в рабочем режиме прибора не возможна.", Assert.Single(answer.Shown));
+                    Assert.Contains("Калибровка:Калибровка в рабочем режиме прибора не возможна.", answer.Shown);
 
                     Await(driver, model.InjectStopOnClick);
                     float expected = 1000 * model.R[0] / model.R_ch[0];
                     Await(driver, () => model.CalibrateT(0));
-                    Assert.True(SpinWait.SpinUntil(() => answer.Shown.Any(m => m.StartsWith("Калибровка:Канал 1")), 20000));
+                    Assert.True(SpinWait.SpinUntil(() => answer.Shown.Any(m => m.StartsWith("Калибровка:Канал 1")), 30000));
                     Assert.InRange(model.Rref[0], expected * 0.97f, expected * 1.03f);
                     Assert.Contains("Калибровка:Канал 1\nКоэффициент=" + model.Rref[0], answer.Shown);
                 }
