@@ -18,6 +18,7 @@ using Termostat.Models;
 using Termostat.Models.Old;
 using Termostat.PCU.Models;
 using Termostat.Tree;
+using Termostat.TreeBuilder;
 using Termostat.Unit.Base;
 using Termostat.Unit;
 using Termostat.Unit.Old;
@@ -104,6 +105,9 @@ namespace Termostat
         {
             Device device = new Device { Name = "ТМ-710", ID = 0, Childrens = new ObservableCollection<TreeNode>() };
             bool old = ct == ConnectionType.Dev710Old || ct == ConnectionType.File710Old;
+            // код узла прибора с ∆Тр и входом 4-20 мА (ТМ-710_23, _24): по нему Shema и Diagnostics_23 выбирают свои поля
+            Buider.TREECode = ct is ConnectionType.Dev710_23 or ConnectionType.Dev710_24 or ConnectionType.File710_23
+                or ConnectionType.File710_24 or ConnectionType.noConnect_24 ? 46082 : 0;
             AllSettingsBase settings = old ? new AllSettingsOld() : AllSettings710.ForConnection(ct);
             bool is23 = settings is AllSettings710_3;
             AddPage(device, "Схема", () => is23 ? new Schems_23 { DataContext = settings } : new Schems { DataContext = settings });
