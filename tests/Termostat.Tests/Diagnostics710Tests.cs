@@ -5,6 +5,8 @@ using System.Linq;
 using System.Threading;
 using Termostat.Common.Interfaces;
 using Termostat.Drivers._710;
+using Termostat.Drivers.FDEV;
+using Termostat.Drivers.FDEV.PCU;
 using Termostat.Interfaces;
 using Termostat.Unit;
 using UEventPools;
@@ -21,7 +23,7 @@ namespace Termostat.Tests
         /// <summary>
         /// Сообщения программы; на вопросы - "да".
         /// </summary>
-        private sealed class Yes : IsysMsg
+        internal sealed class Yes : IsysMsg
         {
             public readonly ConcurrentQueue<string> Shown = new ConcurrentQueue<string>();
             public bool ReportMsg(string text, string header, MsgType type) { Shown.Enqueue(header + ":" + text); return true; }
@@ -136,6 +138,30 @@ namespace Termostat.Tests
                 {
                     AppContext.Instance._sysMsg = null;
                 }
+        }
+
+        [Fact]
+        public void ArchiveEraseOnAFileShowsTheRefusalOnBothPages()
+        {
+            string home = PcuImages.NewHome();
+            string tm710 = PcuImages.Tm710(home, PcuImages.Settings(1), PcuImages.Settings(2)), tm710_24 = PcuImages.Tm710Settings(home);
+            Yes answer = new Yes();
+            AppContext.Instance._sysMsg = answer;
+            try
+            {
+                foreach ((string file, Func<Diagnostics> page) in new (string, Func<Diagnostics>)[] { (tm710, () => new Diagnostics()), (tm710_24, () => new Diagnostics_23()) })
+                {
+                    Driver driver = new Driver(true);
+                    driver.SetProtocol(FileWorkProtocolPCU.FileType(file), new FileDev(AppContext.Instance.iuniversalSettings) { Filename = file, CT = FileWorkProtocolPCU.FileType(file) });
+                    AppContext.Instance.GlobalProperty.SetValuebykey("iConnection", new Connection { DevDrivers = new IDriver[] { driver } });
+                    Await(driver, () => page().EraseArchive(0));
+                    Assert.Equal(":Команда выполняется только на приборе: подключитесь к прибору", answer.Shown.Last());
+                }
+            }
+            finally
+            {
+                AppContext.Instance._sysMsg = null;
+            }
         }
     }
 }

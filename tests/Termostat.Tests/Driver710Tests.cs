@@ -16,6 +16,8 @@ using Termostat.Drivers.FDEV.PCU;
 using Termostat.Drivers.PCU.Drivers;
 using Termostat.Interfaces;
 using Termostat.Unit._710;
+using Termostat.Unit.Base;
+using Termostat.Unit.Old;
 using Xunit;
 using AppContext = Termostat.units.AppContext;
 
@@ -75,26 +77,31 @@ namespace Termostat.Tests
             }
         }
 
+        /// <summary>
+        /// Действие модели настроек над drivers[0] программы; ожидание - после разбора результата моделью.
+        /// </summary>
+        private static void RunModel(Driver driver, Action job)
+        {
+            AppContext.Instance.CT = driver.InOutProtocol.Device.CT;
+            AppContext.Instance.GlobalProperty.SetValuebykey("iConnection", new Connection { DevDrivers = new IDriver[] { driver } });
+            using (var done = new System.Threading.ManualResetEventSlim())
+            {
+                RunWorkerCompletedEventHandler set = (sender, e) => done.Set();
+                job();
+                driver.WorkProc.RunWorkerCompleted += set;
+                Assert.True(done.Wait(10000));
+                driver.WorkProc.RunWorkerCompleted -= set;
+            }
+        }
+
         [Fact]
         public void SettingsModelOfTheNodeReadsAndWritesThroughDriver0()
         {
             using (StandIn device = StandIn.Start("710_24"))
             {
                 Driver driver = Connect(device, ConnectionType.Dev710_24);
-                AppContext.Instance.CT = ConnectionType.Dev710_24;
-                AppContext.Instance.GlobalProperty.SetValuebykey("iConnection", new Connection { DevDrivers = new IDriver[] { driver } });
                 AllSettings710_3 model = (AllSettings710_3)AllSettings710.ForConnection(ConnectionType.Dev710_24);
-                void run(Action job)
-                {
-                    using (var done = new System.Threading.ManualResetEventSlim())
-                    {
-                        RunWorkerCompletedEventHandler set = (sender, e) => done.Set();
-                        job();
-                        driver.WorkProc.RunWorkerCompleted += set;
-                        Assert.True(done.Wait(10000));
-                        driver.WorkProc.RunWorkerCompleted -= set;
-                    }
-                }
+                void run(Action job) => RunModel(driver, job);
 
                 run(model.Read);
                 Assert.Equal((2, 60, 10f), (((BasisSettigs710)model.Base).PCU1.Value, model.Relay.Trelay.Value, model.Relay.Pmax.Value));
@@ -105,6 +112,49 @@ namespace Termostat.Tests
                 Assert.Equal(2.5f, ((AllSettings710_3L)driver.DevSettingsBuffer).dTnv);
                 Assert.Equal(2.5f, model.ShSettings.SelectShema.dTnv.Value);
             }
+        }
+
+        [Theory]
+        [InlineData("710_24", ConnectionType.Dev710_24)]
+        [InlineData("710_old", ConnectionType.Dev710Old)]
+        public void NewThenWriteGivesTheDeviceTheStandardSettingsWithItsOwnSerialNumber(string type, ConnectionType ct)
+        {
+            Func<AllSettingsBase> model = () => ct == ConnectionType.Dev710Old ? new AllSettingsOld() : AllSettings710.ForConnection(ct);
+            byte[] block(AllSettingsBaseL s) { byte[] b = new byte[612]; s.toArray0(ref b); return b; }
+            using (StandIn device = StandIn.Start(type))
+            {
+                Driver driver = Connect(device, ct);
+                AllSettingsBase node = model();
+                AppContext.Instance._sysMsg = new Diagnostics710Tests.Yes();
+                try
+                {
+                    RunModel(driver, node.Read);
+                    RunModel(driver, node.CreateNew);
+                    RunModel(driver, node.Write);
+                    Assert.False(driver.work_haserro);
+                    RunModel(driver, node.Read);
+                }
+                finally
+                {
+                    AppContext.Instance._sysMsg = null;
+                }
+                Assert.False(driver.work_haserro);
+                Assert.Equal("71000001", driver.DevSettingsBuffer.sn);
+                byte[] standard = block(model().toLigth(new byte[88]));
+                Assert.Equal(standard, block(driver.DevSettingsBuffer));
+                Assert.Equal(standard, block(node.toLigth(driver.DevSettingsBuffer.Factory)));
+            }
+        }
+
+        [Fact]
+        public void FailedWriteToAFileKeepsTheEditAndItsMark()
+        {
+            Driver driver = Connect(PcuImages.Tm710Settings(PcuImages.NewHome()), ConnectionType.File710_24);
+            AllSettings710_3 model = (AllSettings710_3)AllSettings710.ForConnection(ConnectionType.File710_24);
+            RunModel(driver, model.Read);
+            model.ShSettings.SelectShema.dTnv.Value = 2.5f;
+            Assert.Equal("ТМ-710:Запись в файл прибора не выполняется: подключитесь к прибору", Assert.Single(Messages(() => RunModel(driver, model.Write))));
+            Assert.Equal((2.5f, true), (model.ShSettings.SelectShema.dTnv.Value, model.ShSettings.SelectShema.dTnv.HasChanged));
         }
 
         [Fact]

@@ -196,6 +196,18 @@ namespace Termostat.Tests
         }
 
         /// <summary>
+        /// Файл настроек ТМ-710_24 со стандартными настройками: CreateFile драйвера ТМ-710 без связи.
+        /// </summary>
+        public static string Tm710Settings(string folder)
+        {
+            Termostat.Drivers._710.Driver offline = new Termostat.Drivers._710.Driver(true);
+            Run(offline, offline.LoadDefaultSettings);
+            offline.WorkFileName = Path.Combine(folder, "settings.dat");
+            Run(offline, offline.CreateFile);
+            return offline.WorkFileName;
+        }
+
+        /// <summary>
         /// Файл настроек БУН: конфигурация 180 байт и ее CRC.
         /// </summary>
         public static string Cfg(string folder, AllSettingsPCUL s)

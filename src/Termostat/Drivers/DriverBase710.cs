@@ -127,12 +127,14 @@ namespace Termostat.Drivers
         }
 
         /// <summary>
-        /// Настройки варианта по умолчанию: toLigth новой модели настроек варианта.
+        /// Настройки варианта по умолчанию: toLigth новой модели настроек варианта, заводской номер - прибора.
         /// </summary>
         private static AllSettingsBaseL DefaultSettings(ConnectionType ct, byte[] factory)
         {
             AllSettingsBase model = Variant(ct) == 1 ? new AllSettingsOld() : AllSettings710.ForConnection(ct);
-            return model.toLigth(factory);
+            AllSettingsBaseL s = model.toLigth(factory);
+            s.sn = Sn(factory);
+            return s;
         }
 
         #endregion
@@ -605,9 +607,16 @@ namespace Termostat.Drivers
 
         #region Команды и часы
 
+        /// <summary>
+        /// Протокол прибора; файл или без связи - отказ в протоколе (его читают страницы) и исключение с ним.
+        /// </summary>
         private MDevProtocolPCU Device()
         {
-            return InOutProtocol as MDevProtocolPCU ?? throw new Exception("Команда выполняется только на приборе: подключитесь к прибору");
+            if (InOutProtocol is MDevProtocolPCU bus) return bus;
+            InOutProtocol.ERRNO = -5;
+            InOutProtocol.BusStatus = "Команда выполняется только на приборе: подключитесь к прибору";
+            InOutProtocol.HasError = true;
+            throw new Exception(InOutProtocol.BusStatus);
         }
 
         /// <summary>

@@ -33,6 +33,10 @@ namespace Termostat.Unit.Base
         private bool _WaitText;
         private bool _isnblock;
         private bool _HasError;
+        /// <summary>
+        /// Загружены стандартные настройки (Новый): в прибор пишутся все части настроек.
+        /// </summary>
+        private bool isnew;
 
         protected AllSettingsBase()
         {
@@ -126,6 +130,7 @@ namespace Termostat.Unit.Base
             }
             if (!Start()) return;
             AllSettingsBaseL buffer = toLigth(read.Factory);
+            if (isnew) Array.Fill(buffer.HasChanged, true, 0, 9);
             buffer.Prev_Adress = read.Prev_Adress;
             buffer.Prev_speed = read.Prev_speed;
             buffer.Prev_dop_adr = read.Prev_dop_adr;
@@ -217,7 +222,8 @@ namespace Termostat.Unit.Base
         }
 
         /// <summary>
-        /// Задание драйвера окончено: прочитанные, стандартные или записанные настройки - в модель.
+        /// Задание драйвера окончено: прочитанные, стандартные или записанные настройки - в модель; ошибка задания
+        /// (о ней драйвер уже сообщил) - модель остается как была.
         /// </summary>
         protected virtual void WorkProc_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -228,10 +234,12 @@ namespace Termostat.Unit.Base
                 Singleton<AppContext>.Instance.ErrorReportMSG(e.Error != null ? e.Error.Message : "Выполнение прервано", "Настройки", MsgType.Error);
                 return;
             }
+            if (((DriverBase710)wDriver).work_haserro) return;
             string text = "Файл настроек сохранен";
             if (e.Result is WorkProc_Type.SysSettigs or WorkProc_Type.LoadDefaultSettings or WorkProc_Type.SaveToDev)
             {
                 FromLigthBuffer(((DriverBase710)wDriver).DevSettingsBuffer);
+                isnew = e.Result is WorkProc_Type.LoadDefaultSettings;
                 HasError = HasvalError();
                 text = e.Result is WorkProc_Type.SaveToDev ? "Настройки записаны" : "Настройки загружены";
             }
