@@ -29,8 +29,8 @@ namespace YearClendar
 
         void Ranges_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            OnPropertyChanged(() => Ranges);
 	        OnPropertyChanging(() => Ranges);
+            OnPropertyChanged(() => Ranges);
         }
 
         private ObservableCollection<Tabitem> _Years;
@@ -75,6 +75,8 @@ namespace YearClendar
         {
             if (Ranges == null) 
                 Ranges = new ObservableCollection<DRande>();
+            else
+                Ranges.Clear();
             Ranges.Add(_rage);
             if (dYears != null) 
                 dYears.Clear();

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Xml.Linq;
 using Unversal.SectionSettings;
 using Unversal.SectionSettings.XmlWork;
 using Xunit;
@@ -42,6 +44,24 @@ namespace Termostat.Tests
             Assert.True(load.LoadAll());
             Assert.Equal("info", load.Result.Getbykey("LogSettings", "LogType"));
             Assert.Equal("1024000", load.Result.Getbykey("LogSettings", "LogSize"));
+        }
+
+        private class AttribReader : XmlBase
+        {
+            public float Float(string xml) { return GetFloatAtrib("v", XElement.Parse(xml)); }
+        }
+
+        [Fact]
+        public void FloatAttributeReadsTheSameUnderACultureWithCommaGroups()
+        {
+            _ = AppContext.Instance;
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                Assert.Equal(1.5f, new AttribReader().Float("<x v=\"1.5\"/>"));
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
     }
 }

@@ -265,8 +265,7 @@ namespace Unversal.SectionSettings
                 {
                     ConcurrentDictionary<string, string> sect = new ConcurrentDictionary<string, string>();
                     sect.TryAdd(_key, value);
-                    _Base.TryAdd(_section, sect);
-                    return true;
+                    return _Base.TryAdd(_section, sect) || setbykeyinsection(_section, _key, value);
                 }
             }
             catch

@@ -93,7 +93,7 @@ namespace Unversal.SectionSettings.XmlWork
             float res = 0;
             try
             {
-                float.TryParse(xnode.Attribute(atribname).Value.Replace(".", ","), out res);
+                float.TryParse(xnode.Attribute(atribname).Value.Replace(".", ","), System.Globalization.NumberStyles.Float, new System.Globalization.CultureInfo("ru-RU", false), out res);
                 return res;
             }
             catch
@@ -117,7 +117,7 @@ namespace Unversal.SectionSettings.XmlWork
             try
             {
                 DateTime res = DateTime.Now;
-                DateTime.TryParse(xnode.Attribute(atribname).Value, out res);
+                if (!DateTime.TryParse(xnode.Attribute(atribname).Value, out res)) res = DateTime.Now;
                 return res;
             }
             catch
