@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using Termostat.Common.Interfaces;
+using Termostat.Drivers;
 using Termostat.Drivers._710;
 using Termostat.Drivers.FDEV;
 using Termostat.Drivers.FDEV.PCU;
@@ -45,17 +46,39 @@ namespace Termostat.Tests
         }
 
         /// <summary>
-        /// Действие модели и задание драйвера, которое оно запустило; подписка - после модели, так что ее разбор результата уже прошел.
+        /// Поток окна: посланное ему (и завершения BackgroundWorker, запущенных на нем) выполняется по одному; DoEvents на нем - одно.
         /// </summary>
-        private static void Await(Driver driver, Action act)
+        private sealed class UiThread : SynchronizationContext
+        {
+            private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+
+            public UiThread()
+            {
+                new Thread(() => { SetSynchronizationContext(this); while (true) RunOne(Timeout.Infinite); }) { IsBackground = true }.Start();
+            }
+
+            public override void Post(SendOrPostCallback d, object state) { queue.Add(() => d(state)); }
+
+            public void RunOne(int wait)
+            {
+                if (queue.TryTake(out Action a, wait))
+                    try { a(); } catch { }
+            }
+        }
+
+        /// <summary>
+        /// Действие модели (на потоке ui, если он дан) и задание драйвера, которое оно запустило; подписка - после модели,
+        /// так что ее разбор результата уже прошел.
+        /// </summary>
+        private static void Await(Driver driver, Action act, UiThread ui = null)
         {
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
-                RunWorkerCompletedEventHandler set = (s, e) => done.Set();
-                act();
-                driver.WorkProc.RunWorkerCompleted += set;
+                RunWorkerCompletedEventHandler set = null;
+                set = (s, e) => { driver.WorkProc.RunWorkerCompleted -= set; done.Set(); };
+                Action start = () => { act(); driver.WorkProc.RunWorkerCompleted += set; };
+                if (ui == null) start(); else ui.Post(_ => start(), null);
                 Assert.True(done.Wait(10000));
-                driver.WorkProc.RunWorkerCompleted -= set;
             }
         }
 
@@ -114,6 +137,30 @@ namespace Termostat.Tests
                 }
                 finally
                 {
+                    AppContext.Instance._sysMsg = null;
+                }
+        }
+
+        [Fact]
+        public void ASecondCalibrationWithinThePauseAfterTheFirstDoesNotHangThePage()
+        {
+            Yes answer = new Yes();
+            UiThread ui = new UiThread();
+            Action doEvents = BaseDriver.DoEventsHandler;
+            BaseDriver.DoEventsHandler = () => { if (SynchronizationContext.Current == ui) ui.RunOne(10); else doEvents(); };
+            using (StandIn device = StandIn.Start("710_23"))
+                try
+                {
+                    Driver driver = Connect(device, ConnectionType.Dev710_23, answer);
+                    Diagnostics_23 model = new Diagnostics_23();
+                    Await(driver, model.InjectStopOnClick, ui);
+                    Await(driver, () => model.CalibrateT(0), ui);
+                    Await(driver, () => model.CalibrateT(1), ui);
+                    Assert.True(SpinWait.SpinUntil(() => answer.Shown.Any(m => m.StartsWith("Калибровка:Канал 2")), 10000));
+                }
+                finally
+                {
+                    BaseDriver.DoEventsHandler = doEvents;
                     AppContext.Instance._sysMsg = null;
                 }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using Common.ModBusBase;
 using Termostat.Common.DATA;
@@ -217,6 +218,44 @@ namespace Termostat.Tests
             graph.Basis.Tmin.Value = -20;
             Assert.Equal(-20 + 5, graph.Temteraturel[0].Value);
             Assert.True(graph.HasChanged);
+        }
+
+        [Fact]
+        public void TheCommonModelSavesTheSixPointsOfTheCurve()
+        {
+            AppContext.Instance.CT = ConnectionType.Dev710;
+            AllSettings model = new AllSettings();
+            AllSettingsBaseL buffer = model.toLigth(Factory);
+
+            Assert.Equal(model.ShSettings.Graph.Values1.Skip(1).Take(6).Select(v => v.Value), buffer.Tpod);
+            Assert.Equal(model.ShSettings.Graph.Values2.Skip(1).Take(6).Select(v => v.Value), buffer.Tobr);
+        }
+
+        [Fact]
+        public void TheUndoStackTellsItsCount()
+        {
+            ObservableStack<int> stack = new ObservableStack<int>();
+            int told = 0;
+            ((INotifyPropertyChanged)stack).PropertyChanged += (s, e) => told += e.PropertyName == "Count" ? 1 : 0;
+            stack.Push(1);
+            stack.Pop();
+            stack.Push(2);
+            stack.Clear();
+            Assert.Equal(4, told);
+        }
+
+        [Theory]
+        [InlineData(ConnectionType.Dev710)]
+        [InlineData(ConnectionType.Dev710_2)]
+        public void TheBlockOfThePreviousConnectionHasThePreviousRs485Type(ConnectionType ct)
+        {
+            AllSettingsBaseL buffer = Model(ct).toLigth(Factory);
+            buffer.Prev_type_rs485 = 0;
+            buffer.type_rs485 = 1;
+            byte[] block = new byte[(CrcRegister(buffer) - AllSettingsBaseL.SettingsRegister) * 2];
+            buffer.toArray1(ref block);
+
+            Assert.Equal(0u, Reg(block, Map.general_conf_type_rs485));
         }
     }
 }

@@ -81,8 +81,9 @@ namespace Termostat.Unit
                 {
                     return;
                 }
-                File.Delete(fn);
             }
+            if (!Start()) return;
+            File.Delete(fn);
 
             wDriver.WorkFileName = fn;
             Command = 5; 
@@ -103,7 +104,6 @@ namespace Termostat.Unit
                 ((DriverBase710)wDriver).DevSettingsBuffer.Prev_type_rs485 = aa.Prev_type_rs485;
             }
             
-            wDriver.WorkProc.RunWorkerCompleted+=WorkProc_RunWorkerCompleted;
             wDriver.CreateFile();
         }
 
@@ -113,6 +113,7 @@ namespace Termostat.Unit
             {
                 return;
             }
+            if (!Start()) return;
 
             isnblock = false;
             needupdate = true;
@@ -120,7 +121,6 @@ namespace Termostat.Unit
             wassave = false;  
 
             wDriver = getDriver(0);
-            wDriver.WorkProc.RunWorkerCompleted += WorkProc_RunWorkerCompleted;
             wDriver.LoadDefaultSettings();
         }
 
@@ -353,8 +353,8 @@ namespace Termostat.Unit
             allSettingsL.Tobr = new float[6];
             for (int i = 0; i < 6; i++)
             {
-                allSettingsL.Tpod[i] = ShSettings.Graph.Values1[i].Value;
-                allSettingsL.Tobr[i] = ShSettings.Graph.Values2[i].Value;
+                allSettingsL.Tpod[i] = ShSettings.Graph.Values1[i + 1].Value;
+                allSettingsL.Tobr[i] = ShSettings.Graph.Values2[i + 1].Value;
                 allSettingsL.Tnar[i] = ShSettings.Graph.temperature[i];
             }
             allSettingsL.Tnar[0] = allSettingsL.Tnmin;
@@ -438,8 +438,8 @@ namespace Termostat.Unit
             ShSettings.Graph.Basis.GraphXMax.SetValue_n(allSettingsL.Tpb + 1);
             for (int i = 0; i < 6; i++)
             {
-                ShSettings.Graph.Values1[i].Value = allSettingsL.Tpod[i];
-                ShSettings.Graph.Values2[i].Value = allSettingsL.Tobr[i];
+                ShSettings.Graph.Values1[i + 1].Value = allSettingsL.Tpod[i];
+                ShSettings.Graph.Values2[i + 1].Value = allSettingsL.Tobr[i];
             }
             //настройки энегосбережения
             economy.Emodes1.Teko.Value = allSettingsL.Teco1;
@@ -528,8 +528,8 @@ namespace Termostat.Unit
             ShSettings.Graph.Basis.Tn.PrevValue = allSettingsL.Tpb; 
             for (int i = 0; i < 6; i++)
             {
-                ShSettings.Graph.Values1[i].PrevValue = allSettingsL.Tpod[i];
-                ShSettings.Graph.Values2[i].PrevValue = allSettingsL.Tobr[i];
+                ShSettings.Graph.Values1[i + 1].PrevValue = allSettingsL.Tpod[i];
+                ShSettings.Graph.Values2[i + 1].PrevValue = allSettingsL.Tobr[i];
             }
             ShSettings.SelectedId.eHAS_Changed += new EXTContent<int>.ContentChangedHandler(SelectedId_eHAS_Changed);
             //настройки энегосбережения

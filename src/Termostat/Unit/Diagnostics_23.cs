@@ -436,7 +436,7 @@ namespace Termostat.Unit
                                     if (_BWorker.IsBusy) 
                                     { 
                                         _BWorker.CancelAsync(); 
-                                        while (_BWorker.IsBusy) { Thread.Sleep(50); need_sleep = false; } 
+                                        while (_BWorker.IsBusy) { DoEvents(); need_sleep = false; } 
                                     }
                                     _BWorker.RunWorkerAsync();
                                 }
@@ -462,7 +462,7 @@ namespace Termostat.Unit
                                     if (_BWorker.IsBusy) 
                                     {
                                         _BWorker.CancelAsync();
-                                        while (_BWorker.IsBusy) { Thread.Sleep(50); need_sleep = false; }
+                                        while (_BWorker.IsBusy) { DoEvents(); need_sleep = false; }
                                     }
                                     _BWorker.RunWorkerAsync();
                                 }
@@ -544,7 +544,7 @@ namespace Termostat.Unit
                                     if (_BWorker_2.IsBusy)
                                     { 
                                         _BWorker_2.CancelAsync(); 
-                                        while (_BWorker_2.IsBusy) { Thread.Sleep(50); need_sleep = false; }
+                                        while (_BWorker_2.IsBusy) { DoEvents(); need_sleep = false; }
                                     }
                                     _BWorker_2.RunWorkerAsync();
                                 }
@@ -583,7 +583,7 @@ namespace Termostat.Unit
                                     if (_BWorker_2.IsBusy) 
                                     { 
                                         _BWorker_2.CancelAsync();
-                                        while (_BWorker_2.IsBusy) { Thread.Sleep(50); need_sleep = false; }
+                                        while (_BWorker_2.IsBusy) { DoEvents(); need_sleep = false; }
                                     }
                                     _BWorker_2.RunWorkerAsync();
                                 }
@@ -618,7 +618,7 @@ namespace Termostat.Unit
                                 {
                                     if (_BWorker_2.IsBusy) { 
                                         _BWorker_2.CancelAsync(); 
-                                        while (_BWorker_2.IsBusy) { Thread.Sleep(50); need_sleep = false; }
+                                        while (_BWorker_2.IsBusy) { DoEvents(); need_sleep = false; }
                                     }
                                     _BWorker_2.RunWorkerAsync();
                                 }
@@ -667,12 +667,13 @@ namespace Termostat.Unit
                         }
                     }
             }
-            catch
+            catch (Exception err)
             {
                 isnblock = true;
                 isreadingnow = false;
                 LoadArhiveNow = false;
                 isnblockbutton = false;
+                AppContext.Instance.ErrorReportMSG(err.Message, "", MsgType.Warning);
             }
         }
 

@@ -43,6 +43,7 @@ namespace Termostat.Unit
         protected virtual void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
             RaiseCollectionChanged(e);
+            OnPropertyChanged(new PropertyChangedEventArgs("Count"));
         }
 
         protected virtual new event PropertyChangedEventHandler PropertyChanged;

@@ -191,7 +191,7 @@ namespace Termostat.Unit
         {
             bool _haschanged = false;
 
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < count; i++)
                 _haschanged |= values[i].HasChanged;
 
             return _haschanged;

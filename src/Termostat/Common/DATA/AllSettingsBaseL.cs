@@ -79,14 +79,14 @@ namespace Termostat.Common.DATA
         }
 
         /// <summary>
-        /// Общий блок (548 байт) с адресами adress, speed, dop_adr в части 0.
+        /// Общий блок (548 байт) с адресами adress, speed, dop_adr и типом RS-485 _type_rs485 в части 0.
         /// </summary>
-        protected void toArrayCommon(byte[] value, uint adress, uint _speed, uint _dop_adr)
+        protected void toArrayCommon(byte[] value, uint adress, uint _speed, uint _dop_adr, uint _type_rs485)
         {
             int o = put(value, 0, adress);
             o = put(value, o, _speed);
             o = put(value, o, _dop_adr);
-            foreach (uint v in new[] { type_rs485, time_shift, mask_ns_out, type_Kv, type_TC, type_Siz, Kv_Siz, time_Calib, Tmax_hod, SR })
+            foreach (uint v in new[] { _type_rs485, time_shift, mask_ns_out, type_Kv, type_TC, type_Siz, Kv_Siz, time_Calib, Tmax_hod, SR })
                 o = put(value, o, v);
             foreach (uint v in sensT) o = put(value, o, v);
             foreach (float[] arr in new[] { Tnar, Tpod, Tobr })
@@ -115,7 +115,7 @@ namespace Termostat.Common.DATA
         /// </summary>
         public virtual void toArray0(ref byte[] value)
         {
-            toArrayCommon(value, Adress, speed, dop_adr);
+            toArrayCommon(value, Adress, speed, dop_adr, type_rs485);
         }
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace Termostat.Common.DATA
         /// </summary>
         public virtual void toArray1(ref byte[] value)
         {
-            toArrayCommon(value, Prev_Adress, Prev_speed, Prev_dop_adr);
+            toArrayCommon(value, Prev_Adress, Prev_speed, Prev_dop_adr, Prev_type_rs485);
         }
 
         /// <summary>

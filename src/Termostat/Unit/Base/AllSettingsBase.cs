@@ -143,7 +143,7 @@ namespace Termostat.Unit.Base
         /// <summary>
         /// Берет драйвер ТМ-710 и ждет окончания его задания; false - драйвер занят.
         /// </summary>
-        private bool Start()
+        protected bool Start()
         {
             wDriver = getDriver(0);
             if (wDriver.WorkProc.IsBusy)
@@ -172,9 +172,9 @@ namespace Termostat.Unit.Base
             {
                 if (!Singleton<AppContext>.Instance.ErrorReportMSG("Файл с именем " + filename + " существует в указанном каталоге.\nПерезаписать файл?", "Файл настроек", MsgType.ASK))
                     return;
-                File.Delete(fn);
             }
             if (!Start()) return;
+            File.Delete(fn);
             wDriver.WorkFileName = fn;
             Command = 5;
             AllSettingsBaseL read = ((DriverBase710)wDriver).DevSettingsBuffer;

@@ -488,7 +488,7 @@ namespace Termostat.Unit.Base
             if(i==7)
                 k= Basis.Tn.Value;
            else
-                k = (float)Math.Round(TMain(temperature[i-1]), 0);
+                k = (float)Math.Round(TMain(temperature[i]), 0);
             return k;
         }
         public float CreatTValue2(int i)
@@ -500,7 +500,7 @@ namespace Termostat.Unit.Base
             if(i==7)
                 k = Basis.Tn.Value;
             else
-                k = (float)Math.Round(TO(temperature[i-1]), 0);
+                k = (float)Math.Round(TO(temperature[i]), 0);
             return k;
         }
         public virtual void recalcvalue1()
@@ -599,8 +599,8 @@ namespace Termostat.Unit.Base
                     float k = (float)Math.Round(TO(temperature[i + 1]), 0);
                     if (Values2[i + 1].Value != k)
                     {
-                        Values1[i + 1].Min = 0;
-                        Values1[i + 1].Max = 150;
+                        Values2[i + 1].Min = 0;
+                        Values2[i + 1].Max = 150;
                         Values2[i + 1].SetValue_n((float)Math.Round(TO(temperature[i + 1]), 0));
                         Values2[i + 1].Min = Basis.Tn.Value;
                         float yy = Basis.T11.Value;
@@ -611,8 +611,8 @@ namespace Termostat.Unit.Base
                 {
                     if (Values2[i + 1].Value != defaultvalue[i + _t1_])
                     {
-                        Values1[i + 1].Min = 0;
-                        Values1[i + 1].Max = 150;
+                        Values2[i + 1].Min = 0;
+                        Values2[i + 1].Max = 150;
                         Values2[i + 1].SetValue_n(defaultvalue[i + _t1_]);
                         Values2[i + 1].Min = Basis.Tn.Value;
                         float o = Basis.T11.Value;

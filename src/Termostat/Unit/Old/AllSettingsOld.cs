@@ -519,8 +519,11 @@ namespace Termostat.Unit.Old
             {
                 ShSettings.Graph.Values1[i + 1].Value = allSettingsL.Tpod[i];
                 ShSettings.Graph.Values2[i + 1].Value = allSettingsL.Tobr[i];
+                ShSettings.Graph.Temteraturel[i].SetValue_n(allSettingsL.Tnar[i]);
+                ShSettings.Graph.temperature[i + 1] = allSettingsL.Tnar[i];
 
             }
+            ShSettings.Graph.SetLabel();
 
             economy.Emodes1.Teko.Value = allSettingsL.Teco1;
             economy.Emodes1.Heating.Value = (int)allSettingsL.Pr1;

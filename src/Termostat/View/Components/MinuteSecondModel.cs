@@ -22,7 +22,6 @@ namespace Termostat.View.Components
         public MinuteSecondModel()
         {
             //Init Data   
-            TotalSeconds = 0;
             _Seconds = new List<int>();
             _tmpSeconds = new List<int>();
             _tmpSeconds_2 = new List<int>();
@@ -41,11 +40,11 @@ namespace Termostat.View.Components
             {
                 _Minutes.Add(i);
             }
+            TotalSeconds = 0;
         }
         public MinuteSecondModel(int total)
         {
             //Init Data   
-            TotalSeconds = total;
             _Seconds = new List<int>();
             _tmpSeconds = new List<int>();
             _tmpSeconds_2 = new List<int>();
@@ -65,6 +64,7 @@ namespace Termostat.View.Components
                 _Minutes.Add(i);
             }
 
+            TotalSeconds = total;
         }
         public int TotalSeconds
         {

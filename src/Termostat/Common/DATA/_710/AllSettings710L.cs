@@ -400,7 +400,7 @@ namespace Termostat.Common.DATA._710
             offset = this.setUintParam(ref value, offset, Prev_Adress);
             offset = this.setUintParam(ref value, offset, Prev_speed);
             offset = this.setUintParam(ref value, offset, Prev_dop_adr);
-            offset = this.setUintParam(ref value, offset, type_rs485);
+            offset = this.setUintParam(ref value, offset, Prev_type_rs485);
             offset = this.setUintParam(ref value, offset, time_shift);
             offset = this.setUintParam(ref value, offset, mask_ns_out);
             offset = this.setUintParam(ref value, offset, type_Kv);

@@ -369,7 +369,7 @@ namespace Termostat.Common.DATA._710
             offset = setUintParam(ref value, offset, Prev_Adress);
             offset = setUintParam(ref value, offset, Prev_speed);
             offset = setUintParam(ref value, offset, Prev_dop_adr);
-            offset = setUintParam(ref value, offset, type_rs485);
+            offset = setUintParam(ref value, offset, Prev_type_rs485);
             offset = setUintParam(ref value, offset, time_shift);
             offset = setUintParam(ref value, offset, mask_ns_out);
             offset = setUintParam(ref value, offset, type_Kv);

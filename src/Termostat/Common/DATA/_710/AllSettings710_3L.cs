@@ -436,7 +436,7 @@ namespace Termostat.Common.DATA._710
             i = setUintParam(ref value, i, this.Prev_Adress);
             i = setUintParam(ref value, i, this.Prev_speed);
             i = setUintParam(ref value, i, this.Prev_dop_adr);
-            i = setUintParam(ref value, i, this.type_rs485);
+            i = setUintParam(ref value, i, this.Prev_type_rs485);
             i = setUintParam(ref value, i, this.time_shift);//--времябрейка
             i = setUintParam(ref value, i, this.mask_ns_out);
             i = setUintParam(ref value, i, this.type_Kv);
