@@ -222,6 +222,8 @@ namespace Termostat.Tests
                 AssertArchive(d, d.GetJASArchiv, d.GetJASArchivRange, () => d.AdmEventsArhivBuffer, r => r.DateAndTime, 40, 5, 9,
                     (a, b) => { d.IsRangeUseJAS = true; d.StartJAS = a; d.StopJAS = b; }, () => (d.StartJAS, d.StopJAS));
                 Assert.All(d.AdmEventsArhivBuffer, r => Assert.False(string.IsNullOrEmpty(r.Text)));
+                using (Termostat.Drivers.MDev.MDevProtocolPCU closed = new Termostat.Drivers.MDev.MDevProtocolPCU(device.Dev()))
+                    Assert.NotNull(closed.GetArhive(null, 2, 3));
             }
         }
 

@@ -191,9 +191,23 @@ namespace Termostat.Tests
             string home = PcuImages.NewHome();
             DriverPCU driver = new DriverPCU(true);
             driver.SetProtocol(ConnectionType.FilePCU, new FileDevPCU(AppContext.Instance.iuniversalSettings) { Filename = PcuImages.Cfg(home, PcuImages.Settings(3)) });
-            Assert.Equal((WorkProc_Type)(-1), PcuImages.Run(driver, driver.SetSetting));
+            List<string> status = new List<string>();
+            UEventPools.MulticastDelegate onStatus = (s, e) => status.Add(Convert.ToString(((UEventPools.ElementEventArgs)e).Value));
+            string tag = Termostat.Common.EventPoolEnum.EventPoolAllowedEvents.OnStatusBarMsgCame.ToString();
+            AppContext.Instance.Eventpool.Subscribe(tag, onStatus);
+            try { Assert.Equal((WorkProc_Type)(-1), PcuImages.Run(driver, driver.SetSetting)); }
+            finally { AppContext.Instance.Eventpool.UnSubscribe(tag, onStatus); }
             Exception shown = Assert.ThrowsAny<Exception>(() => driver.MSG(driver.InOutProtocol));
             Assert.Equal("Запись в файл прибора не выполняется: подключитесь к прибору", shown.Message);
+            Assert.Equal("Ошибка: " + shown.Message, status.Last());
+        }
+
+        [Fact]
+        public void SettingsReadWithoutAWorkFileIsAnError()
+        {
+            PcuImages.NewHome();
+            DriverPCU driver = new DriverPCU(true);
+            Assert.Equal((WorkProc_Type)(-1), PcuImages.Run(driver, driver.GetSettings));
         }
     }
 }

@@ -163,8 +163,8 @@ namespace Termostat.Models
         }
         protected virtual void PR_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
         {
-            PR.FormClosed -= PR_FormClosed;
-            PR.Dispose();
+            ((ReportsFrame.PasportReport)sender).FormClosed -= PR_FormClosed;
+            ((ReportsFrame.PasportReport)sender).Dispose();
         }
 
         #region Flags

@@ -63,6 +63,7 @@ namespace Termostat.Views
 			}
 			catch
 			{
+				notfirst = false;
 			}
 		}
 
@@ -92,6 +93,7 @@ namespace Termostat.Views
 			}
 			catch
 			{
+				notfirst = false;
 			}
 		}
 

@@ -65,7 +65,7 @@ namespace Termostat.Views
                 this.GraphCoordinate1.XTextMapping = (x) => dateAxis1.ConvertFromDouble(x).ToString("dd.MM.yyyy HH:mm:ss");
             }
             catch
-            { }
+            { notfirst = false; }
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -87,7 +87,7 @@ namespace Termostat.Views
                 this.GraphCoordinate1.XTextMapping = (x) => dateAxis1.ConvertFromDouble(x).ToString("dd.MM.yyyy HH:mm:ss");
             }
             catch
-            { }
+            { notfirst = false; }
         }
 
         private void UserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)

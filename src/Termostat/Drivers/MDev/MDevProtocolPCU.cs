@@ -285,7 +285,7 @@ namespace Termostat.Drivers.MDev
                 DateTime d = begin.Value;
                 date = new byte[] { (byte)(d.Year - 2000), (byte)d.Month, (byte)d.Day, (byte)d.Hour, (byte)d.Minute, (byte)d.Second, 0, 0 };
             }
-            return GetArhiveNOC(TypeRequest, TypeArch, 0, date);
+            return GetArhive(TypeRequest, TypeArch, 0, date);
         }
 
         #endregion

@@ -372,6 +372,8 @@ namespace Termostat.PCU.Models
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                Singleton<Termostat.units.AppContext>.Instance.ErrorReportMSG(ex.Message, "", MsgType.Error);
+                StopReading((DriverPCU)getdriver());
             }
 
         }
@@ -398,8 +400,8 @@ namespace Termostat.PCU.Models
         /// </summary>
         private void StopReading(DriverPCU driver)
         {
-            driver.WorkProc.RunWorkerCompleted -= WorkProc_RunWorkerCompleted;
-            driver.IClose();
+            driver?.WorkProc.RunWorkerCompleted -= WorkProc_RunWorkerCompleted;
+            driver?.IClose();
             LoadArhiveNow = false;
             isreadingnow = false;
             isnblock = true;
@@ -452,9 +454,10 @@ namespace Termostat.PCU.Models
 
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                Singleton<Termostat.units.AppContext>.Instance.ErrorReportMSG(ex.Message, "", MsgType.Error);
+                StopReading(driver);
             }
 
         }

@@ -139,8 +139,8 @@ namespace Termostat5.PCU.Models
 
         protected virtual void PR_FormClosed(object sender, FormClosedEventArgs e)
         {
-            PR.FormClosed -= new FormClosedEventHandler(PR_FormClosed);
-            PR.Dispose();
+            ((PasportReport)sender).FormClosed -= new FormClosedEventHandler(PR_FormClosed);
+            ((PasportReport)sender).Dispose();
         }
         #region Flags
         private bool Culc0()
@@ -493,7 +493,11 @@ namespace Termostat5.PCU.Models
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                AppContext.Instance.ErrorReportMSG(ex.Message, "", MsgType.Error);
+                LoadArhiveNow = false; if (driver != null) driver.WorkProc.RunWorkerCompleted -= WorkProc_RunWorkerCompleted;
+            }
         }
         #region NS_specific
         public bool Isblocked

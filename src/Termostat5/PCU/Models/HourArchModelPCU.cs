@@ -175,6 +175,7 @@ namespace Termostat5.PCU.Models
                 {
                     Singleton<AppContext>.Instance.ErrorReportMSG(e.Error.Message, "", Termostat.Common.Interfaces.MsgType.Error);
                     LoadArhiveNow = false;
+                    Isblocked = true;
                     driver.WorkProc.RunWorkerCompleted -= WorkProc_RunWorkerCompleted;
                     return;
                 }
@@ -183,6 +184,7 @@ namespace Termostat5.PCU.Models
                 {
                     Singleton<AppContext>.Instance.ErrorReportMSG("Чтение прервано", "", Termostat.Common.Interfaces.MsgType.Error);
                     LoadArhiveNow = false;
+                    Isblocked = true;
                     driver.WorkProc.RunWorkerCompleted -= WorkProc_RunWorkerCompleted;
                     return;
                 }
@@ -226,8 +228,12 @@ namespace Termostat5.PCU.Models
                         break;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Singleton<AppContext>.Instance.ErrorReportMSG(ex.Message, "", Termostat.Common.Interfaces.MsgType.Error);
+                LoadArhiveNow = false;
+                Isblocked = true;
+                if (driver != null) driver.WorkProc.RunWorkerCompleted -= WorkProc_RunWorkerCompleted;
             }
         }
 
@@ -314,8 +320,8 @@ namespace Termostat5.PCU.Models
         /// </summary>
         protected void PR_FormClosed(Object sender, System.Windows.Forms.FormClosedEventArgs e)
         {
-            PR.FormClosed -= PR_FormClosed;
-            PR.Dispose();
+            ((PasportReport)sender).FormClosed -= PR_FormClosed;
+            ((PasportReport)sender).Dispose();
         }
 
         #endregion LoadArchv
@@ -698,8 +704,9 @@ namespace Termostat5.PCU.Models
                     SetGraphValue();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Singleton<AppContext>.Instance.ErrorReportMSG("Ошибка обработки архива\n" + ex.Message, "", Termostat.Common.Interfaces.MsgType.Error);
             }
             Isblocked = true;
             LoadArhiveNow = false;

@@ -716,6 +716,7 @@ namespace Termostat.Drivers.PCU.Drivers
             }
             catch
             {
+                throw new Exception();
             }
             finally
             {
@@ -729,7 +730,8 @@ namespace Termostat.Drivers.PCU.Drivers
                 }
             }
             DevSettingsBuffer.Copy(convertarraytoDevSystemSettings_Bun(tmp));
-            return tmp;
+            // блок файла настроек - конфигурация 180 байт без заголовка (sn, версия, адрес, скорость) перед ней
+            return tmp[..180];
         }
 
         private byte[] getbun()
@@ -808,10 +810,12 @@ namespace Termostat.Drivers.PCU.Drivers
                 }
                 catch
                 {
+                    if (WorkProtocol.HasError) MSG(WorkProtocol);
+                    throw;
                 }
                 byte[] CRC = new byte[2];
 
-                int startindex = 24;
+                int startindex = InOutProtocol.Device.CT == ConnectionType.FilePCU ? 0 : 24;
                 byte[] message = new byte[tmp.Length - startindex];
                 Array.Copy(tmp, startindex, message, 0, tmp.Length - startindex);
                 DevSettingsBuffer.GetCRC(message, ref CRC, 0, message.Length);
@@ -836,6 +840,7 @@ namespace Termostat.Drivers.PCU.Drivers
             }
             catch
             {
+                throw;
             }
         }
 
@@ -901,6 +906,8 @@ namespace Termostat.Drivers.PCU.Drivers
             }
             catch (Exception)
             {
+                if (tmpWP.HasError) MSG(tmpWP);
+                throw;
             }
         }
         /// <summary>
@@ -1622,8 +1629,9 @@ namespace Termostat.Drivers.PCU.Drivers
                     Singleton<AppContext>.Instance.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnStatusBarMsgCame.ToString(), new ElementEventArgs(work_msg));
                     lastPosition = Fcopyarh(fff, lastPosition, CurrentWorkProcType);
                 }
-                catch
+                catch (Exception r)
                 {
+                    throw new Exception(r.Message);
                 }
                 try
                 {
@@ -1639,8 +1647,9 @@ namespace Termostat.Drivers.PCU.Drivers
                     Singleton<AppContext>.Instance.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnStatusBarMsgCame.ToString(), new ElementEventArgs(work_msg));
                     lastPosition = Fcopyarh(fff, lastPosition, CurrentWorkProcType);
                 }
-                catch
+                catch (Exception r)
                 {
+                    throw new Exception(r.Message);
                 }
                 try
                 {
@@ -1657,8 +1666,9 @@ namespace Termostat.Drivers.PCU.Drivers
                     Singleton<AppContext>.Instance.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnStatusBarMsgCame.ToString(), new ElementEventArgs(work_msg));
                     lastPosition = Fcopyarh(fff, lastPosition, CurrentWorkProcType);
                 }
-                catch
+                catch (Exception r)
                 {
+                    throw new Exception(r.Message);
                 }
 
 
@@ -1676,6 +1686,7 @@ namespace Termostat.Drivers.PCU.Drivers
                     ((FileWorkProtocolPCU)(object)WorkProtocol).Close(1);
                 }
                 catch { }
+                throw;
             }
         }
 
@@ -1788,7 +1799,7 @@ namespace Termostat.Drivers.PCU.Drivers
                 //в новый файл
                 ((FileWorkProtocolPCU)(object)WorkProtocol).Open(1);
 
-                if (WorkProc.CancellationPending) return;
+                if (WorkProc.CancellationPending) throw new Exception("Чтение прервано");
 
                 try
                 {
@@ -1826,7 +1837,7 @@ namespace Termostat.Drivers.PCU.Drivers
                 {
                     readpartofsetting(ref arres_, i1, 2000, 2);
                 }
-                if (WorkProc.CancellationPending) return;
+                if (WorkProc.CancellationPending) throw new Exception("Чтение прервано");
                 ((FileWorkProtocolPCU)(object)WorkProtocol).AddSheet(arres_);
                 InOutProtocol.Close();
 
@@ -1844,6 +1855,7 @@ namespace Termostat.Drivers.PCU.Drivers
                     ((FileWorkProtocolPCU)(object)WorkProtocol).Close(1);
                 }
                 catch { }
+                throw;
             }
         }
 
@@ -4062,8 +4074,9 @@ namespace Termostat.Drivers.PCU.Drivers
                 ((FileWorkProtocolPCU)WorkProtocol).ConvertarrattoCurrent(ref FSettings, tmp);
 
             }
-            catch (Exception)
+            catch (Exception r)
             {
+                throw new Exception(r.Message);
             }
         }
 
@@ -4553,6 +4566,10 @@ namespace Termostat.Drivers.PCU.Drivers
             Singleton<AppContext>.Instance.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnNeedVisibleProgress.ToString(), new ElementEventArgs(_NeedVisibleProgress));
             if (e.Error != null)
             {
+                // окно с ошибкой показывает страница, запустившая задание; строка состояния - здесь
+                string text = e.Error.Message;
+                if (InOutProtocol.HasError) try { MSG(InOutProtocol); } catch (Exception m) { text = m.Message; }
+                Singleton<AppContext>.Instance.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnStatusBarMsgCame.ToString(), new ElementEventArgs("Ошибка: " + text));
                 return;
             }
             try
