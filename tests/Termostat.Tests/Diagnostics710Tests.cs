@@ -59,11 +59,28 @@ namespace Termostat.Tests
 
             public override void Post(SendOrPostCallback d, object state) { queue.Add(() => d(state)); }
 
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                using (ManualResetEventSlim done = new ManualResetEventSlim())
+                {
+                    Post(s => { try { d(s); } finally { done.Set(); } }, state);
+                    done.Wait();
+                }
+            }
+
             public void RunOne(int wait)
             {
                 if (queue.TryTake(out Action a, wait))
                     try { a(); } catch { }
             }
+        }
+
+        /// <summary>
+        /// Страница, у которой видно, идет ли ее работа: пауза, ожидание флага, задание драйвера.
+        /// </summary>
+        private sealed class Page : Diagnostics_23
+        {
+            public bool Working { get { return _BWorker.IsBusy || _BWorker_2.IsBusy || driver.WorkProc.IsBusy; } }
         }
 
         /// <summary>
@@ -152,11 +169,16 @@ namespace Termostat.Tests
                 try
                 {
                     Driver driver = Connect(device, ConnectionType.Dev710_23, answer);
-                    Diagnostics_23 model = new Diagnostics_23();
+                    Page model = new Page();
                     Await(driver, model.InjectStopOnClick, ui);
                     Await(driver, () => model.CalibrateT(0), ui);
                     Await(driver, () => model.CalibrateT(1), ui);
                     Assert.True(SpinWait.SpinUntil(() => answer.Shown.Any(m => m.StartsWith("Калибровка:Канал 2")), 10000));
+
+                    // Стоп, и страница заканчивает свою работу: после теста ничего из начатого ею не идет
+                    Await(driver, model.InjectStopOnClick, ui);
+                    bool working = true;
+                    Assert.True(SpinWait.SpinUntil(() => { ui.Send(_ => working = model.Working, null); return !working; }, 10000));
                 }
                 finally
                 {
