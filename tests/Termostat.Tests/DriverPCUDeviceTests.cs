@@ -177,7 +177,7 @@ namespace Termostat.Tests
                 try
                 {
                     PcuImages.Run(driver, driver.CalibrateT);
-                    Assert.Equal(32768u, driver.param1);
+                    Assert.Equal(32768u, driver.TimeKBeforeCalibration);
                     for (int i = 0; i < 100 && driver.getTimeK() == 32768u; i++) Thread.Sleep(100);
                     Assert.InRange(driver.getTimeK(), 32000u, 33500u);
                     Assert.NotEqual(32768u, driver.getTimeK());

@@ -41,7 +41,7 @@ namespace Termostat.Tests
             value.P[0] = 99;
 
             Assert.Equal(0u, row.flag);
-            Assert.Equal(0x41u, row.status);
+            Assert.Equal(0x41u, row.ns);
             Assert.Equal(1.5f, row.P[0]);
             Assert.Equal(5.5f, row.P[4]);
             Assert.Equal("04.03.2026 05:06:07", row.Time);

@@ -1,4 +1,4 @@
-// Typed report table for the БУН hourly archive report (ArchivePCUReport), plainest form.
+// Typed report table for the БУН hourly archive report (ArchivePCUReport).
 using System;
 using System.Data;
 

@@ -327,7 +327,7 @@ namespace Termostat.PCU.Models
         }
         internal void AllError()
         {
-            SumNSParsWindow win = new SumNSParsWindow(Translator, select.status);
+            SumNSParsWindow win = new SumNSParsWindow(Translator, select.ns);
             win.ShowDialog();
         }
         public virtual void Clear()

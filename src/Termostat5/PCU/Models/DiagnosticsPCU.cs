@@ -260,7 +260,7 @@ namespace Termostat5.PCU.Models
                         Singleton<AppContext>.Instance.ErrorReportMSG("Ошибка отправки команды на прибор", "Стандартные настройки", MsgType.Warning);
                     break;
                 case WorkProc_Type.TimePress:
-                    TimerK = driver.param1 + " (идет калибровка)";
+                    TimerK = driver.TimeKBeforeCalibration + " (идет калибровка)";
                     break;
             }
         }

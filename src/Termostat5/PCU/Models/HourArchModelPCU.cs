@@ -248,20 +248,20 @@ namespace Termostat5.PCU.Models
                 IUniversalSettings _ReportParams = new Unversal.SectionSettings.UniversalSettings();
                 rep.ReportParams = _ReportParams;
 
-                DateTime __B = this.Begin;
+                DateTime begin = this.Begin;
                 if (Result.FirstOrDefault() != null)
                 {
-                    __B = Result.FirstOrDefault().DateAndTime;
+                    begin = Result.FirstOrDefault().DateAndTime;
                 }
 
-                DateTime __E = this.End;
+                DateTime end = this.End;
                 if (Result.LastOrDefault() != null)
                 {
-                    __E = Result.LastOrDefault().DateAndTime;
+                    end = Result.LastOrDefault().DateAndTime;
                 }
                 //вывод в отчёт данных
-                rep.ReportParams.Setbykey("Archive", "Begin1", __B.ToString("dd.MM.yyyy HH:mm"));
-                rep.ReportParams.Setbykey("Archive", "End1", __E.ToString("dd.MM.yyyy HH:mm"));
+                rep.ReportParams.Setbykey("Archive", "Begin1", begin.ToString("dd.MM.yyyy HH:mm"));
+                rep.ReportParams.Setbykey("Archive", "End1", end.ToString("dd.MM.yyyy HH:mm"));
 
                 String rep_name = "ArchivePCUReport.rdlc";
                 String dir = Path.GetFullPath(System.Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) + "\\Reports\\");
@@ -287,11 +287,11 @@ namespace Termostat5.PCU.Models
             String dir = Path.GetFullPath(System.Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) + "\\Reports\\");
             ds.ReadXmlSchema(dir + "ArchivePCUDataSet" + ".xsd");
             ds.Tables.Clear();
-            Termostat._710.Reports.ArchivePCUDataSet.ArchiveDataTable _data = new Termostat._710.Reports.ArchivePCUDataSet.ArchiveDataTable();
+            Termostat._710.Reports.ArchivePCUDataSet.ArchiveDataTable table = new Termostat._710.Reports.ArchivePCUDataSet.ArchiveDataTable();
             int num = 1;
             foreach (PCUArchive Arhive in this.Result)
             {
-                _data.AddArchiveRow(Arhive.DateAndTime,//1
+                table.AddArchiveRow(Arhive.DateAndTime,//1
                     Arhive.PMinStr1,
                     Arhive.PStr1,
                     Arhive.PMaxStr1,
@@ -312,7 +312,7 @@ namespace Termostat5.PCU.Models
 
                 num++;
             }
-            ds.Tables.Add(_data);
+            ds.Tables.Add(table);
             return ds;
         }
         /// <summary>
@@ -534,7 +534,7 @@ namespace Termostat5.PCU.Models
 
         private void SetPens()
         {
-            System.Windows.Media.Pen[] ss = new System.Windows.Media.Pen[]
+            System.Windows.Media.Pen[] pens = new System.Windows.Media.Pen[]
 	        {
 		        new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)
                 System.Windows.Media.ColorConverter.ConvertFromString("#FFF34336")),3d),
@@ -548,7 +548,7 @@ namespace Termostat5.PCU.Models
                 System.Windows.Media.ColorConverter.ConvertFromString("#FF593BC1")),3d)
 	        };
 
-            Pens = ss.ToRObservableCollection<System.Windows.Media.Pen>();
+            Pens = pens.ToRObservableCollection<System.Windows.Media.Pen>();
         }
 
         protected virtual void SetDescriptions()

@@ -15,7 +15,7 @@ namespace Termostat5.PCU.Unit
             Dtime = value.Dtime;
             P = (float[])value.P.Clone();
             flag = value.flag;
-            status = value.ns;
+            ns = value.ns;
             pumps = value.pumps;
         }
 
@@ -26,7 +26,7 @@ namespace Termostat5.PCU.Unit
         public uint flag { get; }
 
         /// <summary>Маска активных НС.</summary>
-        public uint status { get; }
+        public uint ns { get; }
 
         /// <summary>Насосы (бит 0 - насос 1, бит 1 - насос 2).</summary>
         public uint pumps { get; }
@@ -46,7 +46,7 @@ namespace Termostat5.PCU.Unit
             get
             {
                 return "Насос 1 " + ((pumps & 1) != 0 ? "вкл" : "выкл") + ", насос 2 " + ((pumps & 2) != 0 ? "вкл" : "выкл")
-                    + (status == 0 ? ", НС нет" : ", НС есть");
+                    + (ns == 0 ? ", НС нет" : ", НС есть");
             }
         }
 

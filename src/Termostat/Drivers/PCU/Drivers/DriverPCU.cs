@@ -74,7 +74,7 @@ namespace Termostat.Drivers.PCU.Drivers
         /// <summary>
         /// Значение таймера, прочитанное перед калибровкой
         /// </summary>
-        public uint param1 = 0;
+        public uint TimeKBeforeCalibration = 0;
         /// <summary>
         /// Тип подключения устройства
         /// </summary>
@@ -129,7 +129,7 @@ namespace Termostat.Drivers.PCU.Drivers
         void SetCMD50n(object sender, DoWorkEventArgs e)
         {
             e.Result = (WorkProc_Type)e.Argument;
-            param1 = getTimeK();
+            TimeKBeforeCalibration = getTimeK();
             if (CMD50n())
             {
                 Singleton<AppContext>.Instance.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnStatusBarMsgCame.ToString(), new ElementEventArgs("Команда калибровки таймера отправлена ожидайте 100 с"));
@@ -1037,7 +1037,7 @@ namespace Termostat.Drivers.PCU.Drivers
             return InOutProtocol.WriteMassiveNotReopen(3000, Writearray, true);
         }
 
-        protected string tmp;
+        protected string newSerNum;
 
         /// <summary>
         /// Задать заводской номер
@@ -1045,9 +1045,9 @@ namespace Termostat.Drivers.PCU.Drivers
         /// <param name="Value"></param>
         public override void SetSerNum(string Value)
         {
-            tmp = Value;
+            newSerNum = Value;
             if (WorkProc.IsBusy) return;
-            tmp = Value;
+            newSerNum = Value;
             WorkProc.RunWorkerAsync(WorkProc_Type.CMD22);
         }
 
@@ -1057,7 +1057,7 @@ namespace Termostat.Drivers.PCU.Drivers
         void SetCMD22n(object sender, DoWorkEventArgs e)
         {
             e.Result = (WorkProc_Type)e.Argument;
-            if (CMD22n(tmp))
+            if (CMD22n(newSerNum))
             {
                 Singleton<AppContext>.Instance.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnStatusBarMsgCame.ToString(), new ElementEventArgs("Новый заводской номер отправлен на прибор"));
             }
@@ -1614,20 +1614,20 @@ namespace Termostat.Drivers.PCU.Drivers
                 ((FileWorkProtocolPCU)(object)WorkProtocol).Close(1);
 
                 lastPosition = 0;
-                ushort fff = 0;
+                ushort archLen = 0;
                 WorkProc_Type CurrentWorkProcType = WorkProc_Type.HourCopy_To;
                 string work_msg = "Копирование данных часовых архивов...";
 
                 try
                 {
-                    fff = 383;
+                    archLen = 383;
                     lastPosition = 2464;
                     if (Offset == 2444 || Offset == 2456)
                     {
                         lastPosition = 3072;
                     }
                     Singleton<AppContext>.Instance.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnStatusBarMsgCame.ToString(), new ElementEventArgs(work_msg));
-                    lastPosition = Fcopyarh(fff, lastPosition, CurrentWorkProcType);
+                    lastPosition = Fcopyarh(archLen, lastPosition, CurrentWorkProcType);
                 }
                 catch (Exception r)
                 {
@@ -1636,7 +1636,7 @@ namespace Termostat.Drivers.PCU.Drivers
                 try
                 {
                     CurrentWorkProcType = WorkProc_Type.NSCopy_To;
-                    fff = 111;
+                    archLen = 111;
                     lastPosition = 2848;
                     if (Offset == 2444 || Offset == 2456)
                     {
@@ -1645,7 +1645,7 @@ namespace Termostat.Drivers.PCU.Drivers
                     work_msg = "Копирование данных архивов НС...";
 
                     Singleton<AppContext>.Instance.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnStatusBarMsgCame.ToString(), new ElementEventArgs(work_msg));
-                    lastPosition = Fcopyarh(fff, lastPosition, CurrentWorkProcType);
+                    lastPosition = Fcopyarh(archLen, lastPosition, CurrentWorkProcType);
                 }
                 catch (Exception r)
                 {
@@ -1655,7 +1655,7 @@ namespace Termostat.Drivers.PCU.Drivers
                 {
 
                     CurrentWorkProcType = WorkProc_Type.JASCopy_To;
-                    fff = 111;
+                    archLen = 111;
                     lastPosition = 2960;
                     if (Offset == 2444 || Offset == 2456)
                     {
@@ -1664,7 +1664,7 @@ namespace Termostat.Drivers.PCU.Drivers
                     work_msg = "Копирование данных журнала событий...";
 
                     Singleton<AppContext>.Instance.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnStatusBarMsgCame.ToString(), new ElementEventArgs(work_msg));
-                    lastPosition = Fcopyarh(fff, lastPosition, CurrentWorkProcType);
+                    lastPosition = Fcopyarh(archLen, lastPosition, CurrentWorkProcType);
                 }
                 catch (Exception r)
                 {
@@ -1823,19 +1823,19 @@ namespace Termostat.Drivers.PCU.Drivers
                 {
                     arres_[i] = 0xFF;
                 }
-                int i1 = 0;
-                ushort i_ = 0;
+                int position = 0;
+                ushort register = 0;
                 do
                 {
-                    i1 = readpartofsetting(ref arres_, i1, (ushort)(i_ + Offset), 60);
-                    i_ += 60;
-                    Current = i1;
-                } while (i_ < 120);
+                    position = readpartofsetting(ref arres_, position, (ushort)(register + Offset), 60);
+                    register += 60;
+                    Current = position;
+                } while (register < 120);
 
-                i1 = readpartofsetting(ref arres_, i1, (ushort)(120 + Offset), 2);
+                position = readpartofsetting(ref arres_, position, (ushort)(120 + Offset), 2);
                 if (Offset == 0)
                 {
-                    readpartofsetting(ref arres_, i1, 2000, 2);
+                    readpartofsetting(ref arres_, position, 2000, 2);
                 }
                 if (WorkProc.CancellationPending) throw new Exception("Чтение прервано");
                 ((FileWorkProtocolPCU)(object)WorkProtocol).AddSheet(arres_);
@@ -2009,11 +2009,11 @@ namespace Termostat.Drivers.PCU.Drivers
                     }
                 }
 
-                bool g = true;
+                bool readFirst = true;
                 bool run = true;
                 do
                 {
-                    if (g)
+                    if (readFirst)
                     {
                         AdmEventsRecord first = ReadFirstJASArchive();
                         if (first != null)
@@ -2033,7 +2033,7 @@ namespace Termostat.Drivers.PCU.Drivers
                             else
                             {
                                 AdmEventsArhivBuffer.Add(new AdmEventsRecord(first));
-                                g = false;
+                                readFirst = false;
                             }
                         }
                         else if (InOutProtocol.HasError)
@@ -2430,11 +2430,11 @@ namespace Termostat.Drivers.PCU.Drivers
                     }
                 }
 
-                bool g = true;
+                bool readFirst = true;
                 bool run = true;
                 do
                 {
-                    if (g)
+                    if (readFirst)
                     {
                         AdmEventsRecord first = ReadFirstJASArchiveD(StartJAS);
                         if (first != null)
@@ -2459,7 +2459,7 @@ namespace Termostat.Drivers.PCU.Drivers
                             }
                             else
                             {
-                                g = false;
+                                readFirst = false;
                             }
                         }
                         else if (InOutProtocol.HasError)
@@ -2740,11 +2740,11 @@ namespace Termostat.Drivers.PCU.Drivers
                     }
                 }
 
-                bool g = true;
+                bool readFirst = true;
                 bool run = true;
                 do
                 {
-                    if (g)
+                    if (readFirst)
                     {
                         NSRecord first = ReadFirstNSArchive();
                         if (first != null)
@@ -2766,7 +2766,7 @@ namespace Termostat.Drivers.PCU.Drivers
                             {
                                 NSArhivBuffer.Add(new NSRecord(first));
                                 iCount = NSArhivBuffer.Count;
-                                g = false;
+                                readFirst = false;
                             }
                         }
                         else if (InOutProtocol.HasError)
@@ -3094,11 +3094,11 @@ namespace Termostat.Drivers.PCU.Drivers
                     }
                 }
 
-                bool g = true;
+                bool readFirst = true;
                 bool run = true;
                 do
                 {
-                    if (g)
+                    if (readFirst)
                     {
                         NSRecord first = ReadFirstNSArchiveD(StartNS);
                         if (first != null)
@@ -3122,7 +3122,7 @@ namespace Termostat.Drivers.PCU.Drivers
                             }
                             else
                             {
-                                g = false;
+                                readFirst = false;
                             }
                         }
                         else if (InOutProtocol.HasError)
@@ -3400,11 +3400,11 @@ namespace Termostat.Drivers.PCU.Drivers
                     }
                 }
 
-                bool g = true;
+                bool readFirst = true;
                 bool run = true;
                 do
                 {
-                    if (g)
+                    if (readFirst)
                     {
                         PCUArchive first = ReadFirstHourArchive();
                         if (first != null)
@@ -3428,7 +3428,7 @@ namespace Termostat.Drivers.PCU.Drivers
                             {
                                 HourArhivBufferPCU.Add(new PCUArchive(first));
                                 iCount = HourArhivBufferPCU.Count;
-                                g = false;
+                                readFirst = false;
                             }
                         }
                         else if (InOutProtocol.HasError)
@@ -3764,11 +3764,11 @@ namespace Termostat.Drivers.PCU.Drivers
                     }
                 }
 
-                bool g = true;
+                bool readFirst = true;
                 bool run = true;
                 do
                 {
-                    if (g)
+                    if (readFirst)
                     {
                         PCUArchive first = ReadFirstHourArchiveD(StartHour);
                         if (first != null)
@@ -3792,7 +3792,7 @@ namespace Termostat.Drivers.PCU.Drivers
                             }
                             else
                             {
-                                g = false;
+                                readFirst = false;
                             }
                         }
                         else if (InOutProtocol.HasError)
@@ -4152,16 +4152,16 @@ namespace Termostat.Drivers.PCU.Drivers
         private void CreateParamsFile(object sender, DoWorkEventArgs e)
         {
             e.Result = (WorkProc_Type)e.Argument;
-            FileWorkProtocolPCU tmpWPtmpWP = new FileWorkProtocolPCU(new FileDevPCU(Unversal.Interfaces.Singleton<AppContext>.Instance.iuniversalSettings));
-            tmpWPtmpWP.Device.CT = ConnectionType.noConnect;
-            Unversal.Interfaces.Singleton<AppContext>.Instance.CT = tmpWPtmpWP.Device.CT;
-            ((FileDevPCU)(object)(tmpWPtmpWP.Device)).Filename = WorkFileName;
-            ((FileDevPCU)(object)(tmpWPtmpWP.Device)).defaultFilename = WorkFileName;
+            FileWorkProtocolPCU tmpWP = new FileWorkProtocolPCU(new FileDevPCU(Unversal.Interfaces.Singleton<AppContext>.Instance.iuniversalSettings));
+            tmpWP.Device.CT = ConnectionType.noConnect;
+            Unversal.Interfaces.Singleton<AppContext>.Instance.CT = tmpWP.Device.CT;
+            ((FileDevPCU)(object)(tmpWP.Device)).Filename = WorkFileName;
+            ((FileDevPCU)(object)(tmpWP.Device)).defaultFilename = WorkFileName;
             if (!File.Exists(WorkFileName)) File.Create(WorkFileName).Close();
             CreateParams();
-            tmpWPtmpWP.Open(1);
-            tmpWPtmpWP.AddSheet(settingsarray);
-            tmpWPtmpWP.Close(1);
+            tmpWP.Open(1);
+            tmpWP.AddSheet(settingsarray);
+            tmpWP.Close(1);
         }
 
         internal void Create_Param()
@@ -4194,7 +4194,7 @@ namespace Termostat.Drivers.PCU.Drivers
         }
 
 
-        private ushort setStart()
+        private ushort ConnectionFlagRegister()
         {
             UInt16 conn_start;
             if (InOutProtocol.Device.CT == ConnectionType.Dev710_24 || InOutProtocol.Device.CT == ConnectionType.File710_24)
@@ -4229,7 +4229,7 @@ namespace Termostat.Drivers.PCU.Drivers
             InOutProtocol.Open();
             try
             {
-                ushort conn_start = setStart();
+                ushort conn_start = ConnectionFlagRegister();
 
                 byte[] tmp = InOutProtocol.ReadBytesMassive_not_reopen(conn_start, 2);
                 if (InOutProtocol.HasError) return false;
