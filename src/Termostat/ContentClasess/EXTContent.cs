@@ -92,8 +92,8 @@ namespace Termostat.ContentClasess
 
         public object Value_2 { get => Value; set => Value = (T)value; }
         public object PrevValue_2 { get => PrevValue; set => PrevValue = (T)value; }
-        public bool Count1 { get { return _undo.Count > 0; } }
-        public bool Count2 { get { return _redo.Count > 0; } }
+        public bool CanUndo { get { return _undo.Count > 0; } }
+        public bool CanRedo { get { return _redo.Count > 0; } }
 
         /// <summary>
         /// Верно ли значение.
@@ -115,14 +115,14 @@ namespace Termostat.ContentClasess
 
         public void Undo()
         {
-            if (!Count1) return;
+            if (!CanUndo) return;
             _redo.Push(_Value);
             SetValue(_undo.Pop());
         }
 
         public void Redo()
         {
-            if (!Count2) return;
+            if (!CanRedo) return;
             _undo.Push(_Value);
             SetValue(_redo.Pop());
         }

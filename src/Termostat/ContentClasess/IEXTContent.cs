@@ -13,8 +13,8 @@ namespace Termostat.ContentClasess
         void Redo();
         void Clear();
         void TruncateHistory();
-        bool Count1 { get; }
-        bool Count2 { get; }
+        bool CanUndo { get; }
+        bool CanRedo { get; }
 
         // describes a value-pair
         object Value_2 { get; set; }

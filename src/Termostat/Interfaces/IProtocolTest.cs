@@ -25,6 +25,6 @@ namespace Termostat.Interfaces
         string BusStatus { get; set; }
 
         byte[] ReadSheetOffset(ushort i);
-        bool WriteMassiveNotReopen(ushort mask_ns_out, byte[] value2, bool v);
+        bool WriteMassiveNotReopen(ushort start, byte[] value, bool NeedTransposition);
     }
 }

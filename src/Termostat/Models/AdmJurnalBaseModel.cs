@@ -60,38 +60,38 @@ namespace Termostat.Models
                 Flags[i] = true; 
             }
             code = new Dictionary<int, List<int>>();
-            List<int> tmp;
+            List<int> codes;
 
             code.Add(4, new List<int>() { 0, 1, 2, 3, 4, 5, 7, 8, 12, 139, 140, 141, 142, 300 });
-            tmp = new List<int>();
+            codes = new List<int>();
             for (int i = 17; i < 38; i++)
             {
-                tmp.Add(i);
+                codes.Add(i);
             }
-            code.Add(5, tmp);
+            code.Add(5, codes);
             code.Add(6, new List<int>() { 39, 48, 49, 50, 51, 137, 138 });
-            tmp = new List<int>() { 6, 9, 10, 11 };
+            codes = new List<int>() { 6, 9, 10, 11 };
             for (int i = 52; i < 57; i++)
             {
-                tmp.Add(i);
+                codes.Add(i);
             }
             for (int i = 134; i < 137; i++)
             {
-                tmp.Add(i);
+                codes.Add(i);
             }
-            code.Add(7, tmp);
+            code.Add(7, codes);
             code.Add(8, new List<int>() { 13, 40, 44 });
             code.Add(9, new List<int>() { 14, 41, 45 });
             code.Add(10, new List<int>() { 15, 42, 46 });
             code.Add(11, new List<int>() { 16, 43, 47 });
             code.Add(12, new List<int>() { 57, 58, 59, 60, 61 });
             code.Add(13, new List<int>() { 62, 63, 64 });
-            tmp = new List<int>();
+            codes = new List<int>();
             for (int i = 70; i < 134; i++)
             {
-                tmp.Add(i);
+                codes.Add(i);
             }
-            code.Add(14, tmp);
+            code.Add(14, codes);
             code.Add(15, new List<int>() { 65, 66, 67, 68, 69 });
 
             reportName = "AdmJurnalReport.rdlc";
@@ -676,21 +676,21 @@ namespace Termostat.Models
             _Result.Clear();
             try
             {
-                List<AdmEventsRecord> tmp = driver.AdmEventsArhivBuffer;
+                List<AdmEventsRecord> records = driver.AdmEventsArhivBuffer;
 
                 if (!Flag16)
                 {
 
-                    bool f = false;
+                    bool anyGroup = false;
                     for (int i = 4; i < 16; i++)
                     {
-                        f = f | Flags[i];
+                        anyGroup = anyGroup | Flags[i];
                     }
 
-                    if (f)
+                    if (anyGroup)
                     {
-                        if (Flag0) tmp = tmp.Where(it => it.Ch == 100 || it.Ch > 100).ToList();
-                        else tmp = tmp.Where(it => it.Ch > 100).ToList();
+                        if (Flag0) records = records.Where(it => it.Ch == 100 || it.Ch > 100).ToList();
+                        else records = records.Where(it => it.Ch > 100).ToList();
 
                         List<int> content = new List<int>();
                         for (int i = 4; i < 16; i++)
@@ -698,16 +698,16 @@ namespace Termostat.Models
                             if (Flags[i]) content.AddRange(code[i]);
                         }
 
-                        if (Flag0) tmp = tmp.Where(it => it.Ch == 100 || (it.Ch > 100 && content.Contains(it.Code))).ToList();
-                        else tmp = tmp.Where(it => it.Ch > 100 && content.Contains(it.Code)).ToList();
+                        if (Flag0) records = records.Where(it => it.Ch == 100 || (it.Ch > 100 && content.Contains(it.Code))).ToList();
+                        else records = records.Where(it => it.Ch > 100 && content.Contains(it.Code)).ToList();
                     }
                     else
                     {
-                        tmp = tmp.Where(it => it.Ch == 100 && Flag0).ToList();
+                        records = records.Where(it => it.Ch == 100 && Flag0).ToList();
                     }
                 }
 
-                Result = tmp.ToObservableCollection();
+                Result = records.ToObservableCollection();
             }
             catch { }
             LoadArhiveNow = false;

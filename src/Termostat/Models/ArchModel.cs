@@ -158,9 +158,9 @@ namespace Termostat.Models
                 report.Show();
                 report.FormClosed += (sender, e) => report.Dispose();
             }
-            catch (Exception tex)
+            catch (Exception ex)
             {
-                Singleton<AppContext>.Instance.ErrorReportMSG("Ошибка формирования отчета\n" + tex.Message, "Печать Архивов", MsgType.Error);
+                Singleton<AppContext>.Instance.ErrorReportMSG("Ошибка формирования отчета\n" + ex.Message, "Печать Архивов", MsgType.Error);
             }
         }
     }

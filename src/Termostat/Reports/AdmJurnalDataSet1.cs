@@ -1,4 +1,4 @@
-// Typed report table for the administrative journal report (AdmJurnalReport), plainest form.
+// Typed report table for the administrative journal report (AdmJurnalReport).
 using System.Data;
 
 namespace Termostat.Reports

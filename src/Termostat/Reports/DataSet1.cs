@@ -1,4 +1,4 @@
-// Typed report tables for the ТМ-710 settings passport (ReportSettings), plainest form.
+// Typed report tables for the ТМ-710 settings passport (ReportSettings).
 using System;
 using System.Data;
 

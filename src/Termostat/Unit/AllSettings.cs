@@ -90,18 +90,18 @@ namespace Termostat.Unit
             isnblock = false;
             var factory = new byte[88];
             ((DriverBase710)wDriver).DevSettingsBuffer.Factory.CopyTo(factory, 0);
-            AllSettingsL aa = new AllSettingsL();
+            AllSettingsL read = new AllSettingsL();
             if (wDriver.InOutProtocol.Device.CT != ConnectionType.noConnect)
             {
-                aa.Copy(((DriverBase710)wDriver).DevSettingsBuffer);
+                read.Copy(((DriverBase710)wDriver).DevSettingsBuffer);
             }
             ((DriverBase710)wDriver).DevSettingsBuffer = toLigth(factory);
             if (wDriver.InOutProtocol.Device.CT != ConnectionType.noConnect)
             {
-                ((DriverBase710)wDriver).DevSettingsBuffer.Prev_Adress = aa.Prev_Adress;
-                ((DriverBase710)wDriver).DevSettingsBuffer.Prev_speed = aa.Prev_speed;
-                ((DriverBase710)wDriver).DevSettingsBuffer.Prev_dop_adr = aa.Prev_dop_adr;
-                ((DriverBase710)wDriver).DevSettingsBuffer.Prev_type_rs485 = aa.Prev_type_rs485;
+                ((DriverBase710)wDriver).DevSettingsBuffer.Prev_Adress = read.Prev_Adress;
+                ((DriverBase710)wDriver).DevSettingsBuffer.Prev_speed = read.Prev_speed;
+                ((DriverBase710)wDriver).DevSettingsBuffer.Prev_dop_adr = read.Prev_dop_adr;
+                ((DriverBase710)wDriver).DevSettingsBuffer.Prev_type_rs485 = read.Prev_type_rs485;
             }
             
             wDriver.CreateFile();
@@ -138,17 +138,17 @@ namespace Termostat.Unit
         {
             try
             {
-                IxneTra.GUI.UserControls.Element.Report_info r_i = new IxneTra.GUI.UserControls.Element.Report_info();
+                IxneTra.GUI.UserControls.Element.Report_info reportInfo = new IxneTra.GUI.UserControls.Element.Report_info();
                 var ReportParams = new Unversal.SectionSettings.UniversalSettings();
-                r_i.ReportParams = ReportParams;
-                r_i.ReportParams.Setbykey("Settings", "Sernum", this.Base.SerNum.Value);
+                reportInfo.ReportParams = ReportParams;
+                reportInfo.ReportParams.Setbykey("Settings", "Sernum", this.Base.SerNum.Value);
                 string rep = "ReportSettings.rdlc";
-                string search = Path.GetFullPath(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) +
+                string reportPath = Path.GetFullPath(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) +
                                                  @"\Reports\");
-                r_i.filename1 = search + rep;
+                reportInfo.filename1 = reportPath + rep;
 
 
-                PR = new PasportReport(r_i);  
+                PR = new PasportReport(reportInfo);  
 
                 List<DataSet> datasets = new List<DataSet>();
                 datasets.Add(CreateBaseDS());
@@ -182,9 +182,9 @@ namespace Termostat.Unit
         {
             var ds = new DataSet();
             ds.DataSetName = "DataSet1";
-            var search = Path.GetFullPath(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) +
+            var reportPath = Path.GetFullPath(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) +
                                           @"\Reports\");
-            ds.ReadXmlSchema(search + "DataSet1.xsd");
+            ds.ReadXmlSchema(reportPath + "DataSet1.xsd");
             ds.Tables.Clear();
              
             var tp = new Termostat._710.Reports.DataSet1.EconomyDataTable();
@@ -203,8 +203,8 @@ namespace Termostat.Unit
         protected override DataSet GraphDS()
         {
             var ds = new DataSet() { DataSetName = "DataSet1" };
-            var search = Path.GetFullPath(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) + @"\Reports\");
-            ds.ReadXmlSchema(search + "DataSet1.xsd");
+            var reportPath = Path.GetFullPath(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) + @"\Reports\");
+            ds.ReadXmlSchema(reportPath + "DataSet1.xsd");
             ds.Tables.Clear();
             var tp = new Termostat._710.Reports.DataSet1.GraphDataTable();
             tp.AddGraphRow((int)ShSettings.Graph.Basis.Tmin.Value, (int)ShSettings.Graph.Basis.Tn.Value, (int)ShSettings.Graph.Basis.T11.Value, (int)ShSettings.Graph.Basis.T21.Value, (int)ShSettings.Graph.Temteraturel[0].Value, (int)ShSettings.Graph.Temteraturel[1].Value, (int)ShSettings.Graph.Temteraturel[2].Value, (int)ShSettings.Graph.Temteraturel[3].Value, (int)ShSettings.Graph.Temteraturel[4].Value, (int)ShSettings.Graph.Temteraturel[5].Value, (int)ShSettings.Graph.Values1[1].Value, (int)ShSettings.Graph.Values1[2].Value, (int)ShSettings.Graph.Values1[3].Value, (int)ShSettings.Graph.Values1[4].Value, (int)ShSettings.Graph.Values1[5].Value, (int)ShSettings.Graph.Values1[6].Value, (int)ShSettings.Graph.Values2[1].Value, (int)ShSettings.Graph.Values2[2].Value, (int)ShSettings.Graph.Values2[3].Value, (int)ShSettings.Graph.Values2[4].Value, (int)ShSettings.Graph.Values2[5].Value, (int)ShSettings.Graph.Values2[6].Value);
@@ -215,8 +215,8 @@ namespace Termostat.Unit
         protected override DataSet ValveServiceDS()
         {
             var ds = new DataSet() { DataSetName = "DataSet1" };
-            var search = Path.GetFullPath(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) + @"\Reports\");
-            ds.ReadXmlSchema(search + "DataSet1.xsd");
+            var reportPath = Path.GetFullPath(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) + @"\Reports\");
+            ds.ReadXmlSchema(reportPath + "DataSet1.xsd");
             ds.Tables.Clear();
 
             var tp = new Termostat._710.Reports.DataSet1.ValveServiceDataTable();
@@ -228,8 +228,8 @@ namespace Termostat.Unit
         protected override DataSet ValveControlDS()
         {
             var ds = new DataSet() { DataSetName = "DataSet1" };
-            var search = Path.GetFullPath(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) + @"\Reports\");
-            ds.ReadXmlSchema(search + "DataSet1.xsd");
+            var reportPath = Path.GetFullPath(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) + @"\Reports\");
+            ds.ReadXmlSchema(reportPath + "DataSet1.xsd");
             ds.Tables.Clear();
 
             var tp = new Termostat._710.Reports.DataSet1.ValveControlDataTable();
@@ -241,8 +241,8 @@ namespace Termostat.Unit
         protected override DataSet CreateShemaDS()
         {
             var ds = new DataSet() { DataSetName = "DataSet1" };
-            var search = Path.GetFullPath(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) + @"\Reports\");
-            ds.ReadXmlSchema(search + "DataSet1.xsd");
+            var reportPath = Path.GetFullPath(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) + @"\Reports\");
+            ds.ReadXmlSchema(reportPath + "DataSet1.xsd");
             ds.Tables.Clear();
              
             var tp = new Termostat._710.Reports.DataSet1.ShemaDataTable();
@@ -257,8 +257,8 @@ namespace Termostat.Unit
         protected override DataSet CreateBaseDS()
         {
             var ds = new DataSet() { DataSetName = "DataSet1" };
-            var search = Path.GetFullPath(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) + @"\Reports\");
-            ds.ReadXmlSchema(search + "DataSet1.xsd");
+            var reportPath = Path.GetFullPath(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) + @"\Reports\");
+            ds.ReadXmlSchema(reportPath + "DataSet1.xsd");
             ds.Tables.Clear();
             var tp = new Termostat._710.Reports.DataSet1.BaseDataTable();
             tp.AddBaseRow(Base.Address.Value, Base.BaudRate.Value, Base.Address2.Value, Base.RS485maste.Value, Base.TimeBreake.Value, Base.mask_ns_out1); 

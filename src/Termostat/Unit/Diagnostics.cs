@@ -160,8 +160,8 @@ namespace Termostat.Unit
 
         public virtual Driver getDriver(int _point)
         {
-            IConnection icon = (IConnection)AppContext.Instance.GlobalProperty.GetValuebykey("iConnection");
-            return (Driver)icon.DevDrivers[_point];
+            IConnection connection = (IConnection)AppContext.Instance.GlobalProperty.GetValuebykey("iConnection");
+            return (Driver)connection.DevDrivers[_point];
         }
 
         #region Опрос

@@ -246,9 +246,9 @@ namespace Termostat.Unit
         /// </returns>
         public override Termostat.Drivers._710.Driver getDriver(int _point)
         {
-            IConnection icon = (IConnection)AppContext.Instance.GlobalProperty.GetValuebykey("iConnection");
-            if (icon.DevDrivers[_point] != null)
-                return (Termostat.Drivers._710.Driver)icon.DevDrivers[_point];
+            IConnection connection = (IConnection)AppContext.Instance.GlobalProperty.GetValuebykey("iConnection");
+            if (connection.DevDrivers[_point] != null)
+                return (Termostat.Drivers._710.Driver)connection.DevDrivers[_point];
             else
                 return null;
         }
@@ -677,7 +677,7 @@ namespace Termostat.Unit
             }
         }
 
-        private bool HZnorm(uint value)
+        private bool HzOutOfNorm(uint value)
         {
             uint referenc=32768;
             if (Math.Abs((decimal)referenc - value) > 5)
@@ -720,7 +720,7 @@ namespace Termostat.Unit
             ManulControlWork = GetMCW(driver.BufferCurrent.st_vlv);
             SerNum.SetValue_n(driver.FSettings.SN);
             Hz = driver.BufferCurrent.Hz;
-            HzError = HZnorm(Hz);
+            HzError = HzOutOfNorm(Hz);
             offset_2 = driver.BufferCurrent.offset_2;
             if (command == 1)
             {

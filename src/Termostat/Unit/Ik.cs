@@ -121,8 +121,8 @@ namespace Termostat.Unit
             _Text = text;
             coulditbedisabled = __coulditbedisabled;
             Header = CreatHeader();
-            var delme = new BoolContent(__isEnabled, "", Header, "", IsEnabled.indexarray);
-            IsEnabled = new BoolContent(delme);
+            var enabled = new BoolContent(__isEnabled, "", Header, "", IsEnabled.indexarray);
+            IsEnabled = new BoolContent(enabled);
             IsEnabled.Name = Header;
             IsEnabled.Content = Header;
         }

@@ -76,10 +76,10 @@ namespace Termostat.Unit
                 SelectShema.IKs[i].Min = min;
                 SelectShema.IKs[i].Max = max;
                 SelectShema.IKs[i].Header = SelectShema.IKs[i].CreatHeader();
-                var delme = new BoolContent(defaultboolvalue[i], "", SelectShema.IKs[i].Header, "", indexarray++);
-                delme.eHAS_Error += item_eHAS_Error;
-                delme.eHAS_Changed += item_eHAS_Changed;
-                SelectShema.IKs[i].IsEnabled = delme;
+                var isEnabled = new BoolContent(defaultboolvalue[i], "", SelectShema.IKs[i].Header, "", indexarray++);
+                isEnabled.eHAS_Error += item_eHAS_Error;
+                isEnabled.eHAS_Changed += item_eHAS_Changed;
+                SelectShema.IKs[i].IsEnabled = isEnabled;
             }
             tindex = -1;
             ShemsCollections = data.ConvertTODlShemaDict();

@@ -54,14 +54,14 @@ namespace Termostat.Views
 
             try
             {
-                CurrentElementsBaseModel imodel = DataContext as CurrentElementsBaseModel;
+                CurrentElementsBaseModel model = DataContext as CurrentElementsBaseModel;
                 PlotterTest1.Legend.LegendLeft = 60;
                 PlotterTest1.NewLegendVisible = false;
                 PlotterTest1.Legend.Visibility = Visibility.Collapsed;
-                imodel.Value1.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
-                imodel.Value2.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
-                imodel.Value3.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
-                imodel.Value4.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
+                model.Value1.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
+                model.Value2.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
+                model.Value3.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
+                model.Value4.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
                 this.GraphCoordinate1.XTextMapping = (x) => dateAxis1.ConvertFromDouble(x).ToString("dd.MM.yyyy HH:mm:ss");
             }
             catch
@@ -76,14 +76,14 @@ namespace Termostat.Views
 
             try
             {
-                CurrentElementsBaseModel imodel = DataContext as CurrentElementsBaseModel;
+                CurrentElementsBaseModel model = DataContext as CurrentElementsBaseModel;
                 PlotterTest1.Legend.LegendLeft = 60;
                 PlotterTest1.NewLegendVisible = false;
                 PlotterTest1.Legend.Visibility = Visibility.Collapsed;
-                imodel.Value1.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
-                imodel.Value2.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
-                imodel.Value3.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
-                imodel.Value4.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
+                model.Value1.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
+                model.Value2.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
+                model.Value3.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
+                model.Value4.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
                 this.GraphCoordinate1.XTextMapping = (x) => dateAxis1.ConvertFromDouble(x).ToString("dd.MM.yyyy HH:mm:ss");
             }
             catch

@@ -57,16 +57,16 @@ namespace Termostat.Views
             notfirst = true;
             try
             {
-                var aaa = (Models.HourArchModel)this.DataContext;
+                var model = (Models.HourArchModel)this.DataContext;
 
                 PlotterTest1.Legend.LegendLeft = 60;
                 PlotterTest1.NewLegendVisible = false;
                 PlotterTest1.Legend.Visibility = System.Windows.Visibility.Hidden;
 
-                aaa.Value1.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
-                aaa.Value2.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
-                aaa.Value3.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
-                aaa.Value4.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
+                model.Value1.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
+                model.Value2.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
+                model.Value3.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
+                model.Value4.SetXYMapping(ci => new Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
 
                 GraphCoordinate1.XTextMapping = x =>
                 {

@@ -133,12 +133,12 @@ namespace Termostat.Views
             ((Diagnostics)DataContext).Resetcalibr();
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Quartzcalibr_Click(object sender, RoutedEventArgs e)
         {
             ((Diagnostics)DataContext).Quartzcalibr();
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void Reboot_Click(object sender, RoutedEventArgs e)
         {
             ((Diagnostics_23)DataContext).Reboot();
         }

@@ -36,7 +36,7 @@ namespace Termostat.Win
             }
         }
 
-        private void Canсel_Click(object sender, RoutedEventArgs e)
+        private void Cancel_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;
             Close();

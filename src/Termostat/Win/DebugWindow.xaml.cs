@@ -21,7 +21,7 @@ namespace Termostat.Win
 	/// </summary>
 	public partial class DebugWindow : Window
 	{
-        BackgroundWorker bw1;
+        BackgroundWorker clearWorker;
 
         private Driver _Curdev;
         public Driver Curdev
@@ -47,15 +47,15 @@ namespace Termostat.Win
             Curdev = (Driver)AppContext.Instance.GlobalProperty.GetValuebykey("wDriver");
             AppContext.Instance.Eventpool.Subscribe(EventPoolEnum.EventPoolAllowedEvents.OnConnect.ToString(), OnConnect);
             AppContext.Instance.Eventpool.Subscribe(EventPoolEnum.EventPoolAllowedEvents.OnExit.ToString(), OnExit);
-            bw1 = new BackgroundWorker();
-            bw1.DoWork += new DoWorkEventHandler(bw1_DoWork);
+            clearWorker = new BackgroundWorker();
+            clearWorker.DoWork += new DoWorkEventHandler(clearWorker_DoWork);
 		}
 
         private void OnExit(object sender, EventArgs e)
         {
             AppContext.Instance.Eventpool.UnSubscribe(EventPoolEnum.EventPoolAllowedEvents.OnConnect.ToString(), OnConnect);
             AppContext.Instance.Eventpool.UnSubscribe(EventPoolEnum.EventPoolAllowedEvents.OnExit.ToString(), OnExit);
-            bw1.DoWork -= new DoWorkEventHandler(bw1_DoWork);
+            clearWorker.DoWork -= new DoWorkEventHandler(clearWorker_DoWork);
             Clear();
             Close();
         }
@@ -73,9 +73,9 @@ namespace Termostat.Win
                       new Action(delegate { SetNew(e.Message); }));
         }
 
-        protected virtual void Dispose(bool param)
+        protected virtual void Dispose(bool disposing)
         {
-            if (param)
+            if (disposing)
             {
                 if (Curdev != null) { Curdev.MsgEvent -= Curdev_MsgEvent; }
                 AppContext.Instance.Eventpool.UnSubscribe(EventPoolEnum.EventPoolAllowedEvents.OnConnect.ToString(), OnConnect);
@@ -91,16 +91,16 @@ namespace Termostat.Win
 
 
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void ClearButton_Click(object sender, RoutedEventArgs e)
         {
-            if (bw1.IsBusy)
+            if (clearWorker.IsBusy)
             {
                 return;
             }
-            bw1.RunWorkerAsync();
+            clearWorker.RunWorkerAsync();
         }
 
-        private void bw1_DoWork(object sender, DoWorkEventArgs e)
+        private void clearWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             Clear();
         }

@@ -22,7 +22,7 @@ namespace Termostat.Win
             Model = new DoutModel(__mask_ns_outi, is24);
         }
 
-        private void button_Click_1(object sender, RoutedEventArgs e)
+        private void OkButton_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
             Close();

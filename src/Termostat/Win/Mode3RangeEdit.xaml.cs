@@ -36,13 +36,13 @@ namespace Termostat.Win
             IsNonCloseButtonClicked = false;
             Model = new Mode3RangeEditModel();
         }
-        public Mode3RangeEdit(EconomyTHRande _tmp)
+        public Mode3RangeEdit(EconomyTHRande range)
         {
             InitializeComponent();
             IsNonCloseButtonClicked = false;
-            Model = new Mode3RangeEditModel(_tmp);
+            Model = new Mode3RangeEditModel(range);
         }
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void OkButton_Click(object sender, RoutedEventArgs e)
         {
             IsNonCloseButtonClicked = true;
             if (Model.Value.HasError)

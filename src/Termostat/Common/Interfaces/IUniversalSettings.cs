@@ -24,10 +24,10 @@ namespace Termostat.Common.Interfaces
         /// <summary>
         /// Суть есть ключ
         /// </summary>
-        /// <param name="_key0"></param>
-        /// <param name="_key1"></param>
+        /// <param name="_section"></param>
+        /// <param name="_key"></param>
         /// <returns></returns>
-        string Getbykey(string _key0, string _key1);
+        string Getbykey(string _section, string _key);
 
         /// <summary>
         /// Задает знаачение для опрделенной секции и ключа в ней
@@ -60,7 +60,7 @@ namespace Termostat.Common.Interfaces
         /// <summary>
         /// Читает целое число из секции.
         /// </summary>
-        long GetLongExFromSettings(string p1, string p2);
+        long GetLongExFromSettings(string _section, string _Name);
 
         /// <summary>
         /// Читает вещественное число одинарной точности.

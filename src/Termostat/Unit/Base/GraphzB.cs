@@ -954,9 +954,9 @@ namespace Termostat.Unit.Base
 
         protected virtual void Item2_eHAS_Changed(object sender, ElementEventArgs eventArgs)
         {
-            var k =(FloatContent)sender;
-            if(k.indexarray_2 >=6 && k.indexarray_2<11)
-                Values2[k.indexarray_2 - 3].Validate();
+            var point =(FloatContent)sender;
+            if(point.indexarray_2 >=6 && point.indexarray_2<11)
+                Values2[point.indexarray_2 - 3].Validate();
         }
     }
 }

@@ -61,8 +61,8 @@ namespace Termostat.Unit.Base
         {
             Num = 1;
             IKs = new IK[4];
-            HASChanged = new bool[fx];
-            HASError = new bool[fx];
+            HASChanged = new bool[valueCount];
+            HASError = new bool[valueCount];
             defaultvalue = new Dictionary<int, float>();
             createdefaul();
             Text = "";
@@ -71,7 +71,7 @@ namespace Termostat.Unit.Base
             HasGraph = true;
             HasCorector = true;
             int I = 0;
-            values = new IEXTContent[fx];
+            values = new IEXTContent[valueCount];
             values[_Vl_p_] = new FloatContent(defaultvalue[_Vl_p_], "Кпм", 0, 100, "{0:#0}", _Vl_p_);
             values[_Vl_o_] = new FloatContent(defaultvalue[_Vl_o_], "К21", 0, 100, "{0:#0}", _Vl_o_);
             values[_Kdif_] = new FloatContent(defaultvalue[_Kdif_], "K диф", 0, 10, "{0:#0.0}", _Kdif_);
@@ -111,7 +111,7 @@ namespace Termostat.Unit.Base
                 }
             }
         }
-        protected int fx = 6;
+        protected int valueCount = 6;
         protected int[] r0 = new int[8] { 1, 2, 3, 4, 5, 6, 7, 8 };
         protected int[] r1 = new int[3] { 9, 10, 11 };
         public ShemaB()
@@ -136,7 +136,7 @@ namespace Termostat.Unit.Base
         }
         public virtual void Unchanged()
         {
-            for(int I=0;I< fx; I++)
+            for(int I=0;I< valueCount; I++)
             {
                 values[I].Unchanged();
                 HASError[I] = false;
@@ -245,8 +245,8 @@ namespace Termostat.Unit.Base
         {
             try
             {
-                IEXTContent CONTNT = (IEXTContent)sender;
-                HASError[CONTNT.indexarray_2] =ElementEventArgs.GetBoolValueFromEventArg(eventArgs);
+                IEXTContent content = (IEXTContent)sender;
+                HASError[content.indexarray_2] =ElementEventArgs.GetBoolValueFromEventArg(eventArgs);
             }
             catch (Exception)
             {
@@ -258,8 +258,8 @@ namespace Termostat.Unit.Base
         {
             try
             {
-                IEXTContent CONTNT = (IEXTContent)sender;
-                HASChanged[CONTNT.indexarray_2] = ElementEventArgs.GetBoolValueFromEventArg(eventArgs);
+                IEXTContent content = (IEXTContent)sender;
+                HASChanged[content.indexarray_2] = ElementEventArgs.GetBoolValueFromEventArg(eventArgs);
             }
             catch (Exception)
             {
@@ -292,31 +292,31 @@ namespace Termostat.Unit.Base
 
         public virtual bool HasEnabledCh()
         {                     
-            bool y = false;
-            foreach (IK u in IKs)
+            bool haschanged = false;
+            foreach (IK ik in IKs)
             {
-                y |= u.IsEnabled.HasChanged;
+                haschanged |= ik.IsEnabled.HasChanged;
             }
-            return y;
+            return haschanged;
         }
         public virtual bool HasTMaxMinCh()
         {
-            bool y = false;
-            foreach (IK u in IKs)
+            bool haschanged = false;
+            foreach (IK ik in IKs)
             {
-                y |= u.Max.HasChanged;
-                y |= u.Min.HasChanged;
+                haschanged |= ik.Max.HasChanged;
+                haschanged |= ik.Min.HasChanged;
             }
-            return y;
+            return haschanged;
         }
         public virtual bool HasCoefCh()
         {
-            bool y = false;
-            foreach (IEXTContent u in values)
+            bool haschanged = false;
+            foreach (IEXTContent item in values)
             {
-                y |= u.HasChanged;
+                haschanged |= item.HasChanged;
             }
-            return y;
+            return haschanged;
         }
 
         public virtual string StrGetPreVal()

@@ -20,14 +20,14 @@ namespace Termostat.Views.OldViews
 
         private void ArchButton_Click(object sender, RoutedEventArgs e)
         {
-            var H = (HourArchModelOld)DataContext;
-            H.GetArhives();
+            var model = (HourArchModelOld)DataContext;
+            model.GetArhives();
         }
 
         private void ArchPeriodButton_Click(object sender, RoutedEventArgs e)
         {
-            var H = (HourArchModelOld)DataContext;
-            H.GetRange();
+            var model = (HourArchModelOld)DataContext;
+            model.GetRange();
         }
 
         private void PrintArchButton_Click(object sender, RoutedEventArgs e)
@@ -48,8 +48,8 @@ namespace Termostat.Views.OldViews
         {
             if (e.ClickCount == 2)
             {
-                var H = (HourArchModelOld)DataContext;
-                H.SelectedElementNS();
+                var model = (HourArchModelOld)DataContext;
+                model.SelectedElementNS();
             }
         }
 
@@ -67,14 +67,14 @@ namespace Termostat.Views.OldViews
             notfirst = true;
             try
             {
-                var H = (HourArchModelOld)DataContext;
+                var model = (HourArchModelOld)DataContext;
                 this.PlotterTest1.Legend.LegendLeft = 60;
                 this.PlotterTest1.NewLegendVisible = false;
                 this.PlotterTest1.Legend.Visibility = System.Windows.Visibility.Hidden;
-                H.Value1.SetXYMapping(ci => new System.Windows.Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
-                H.Value2.SetXYMapping(ci => new System.Windows.Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
-                H.Value3.SetXYMapping(ci => new System.Windows.Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
-                H.Value4.SetXYMapping(ci => new System.Windows.Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
+                model.Value1.SetXYMapping(ci => new System.Windows.Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
+                model.Value2.SetXYMapping(ci => new System.Windows.Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
+                model.Value3.SetXYMapping(ci => new System.Windows.Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
+                model.Value4.SetXYMapping(ci => new System.Windows.Point(dateAxis1.ConvertToDouble(ci.Date), ci.Value));
 
                 GraphCoordinate1.XTextMapping = x => dateAxis1.ConvertFromDouble(x).ToString("dd.MM.yyyy HH:mm:ss");
             }
@@ -83,8 +83,8 @@ namespace Termostat.Views.OldViews
 
         private void PrintSettings_Click(object sender, RoutedEventArgs e)
         {
-            var H = (HourArchModelOld)DataContext;
-            H.Print();
+            var model = (HourArchModelOld)DataContext;
+            model.Print();
         }
 
         private void DataGrid_Loaded(object sender, RoutedEventArgs e)
