@@ -9,11 +9,11 @@ namespace YearClendar
             Begin = new DateTime();
             End = new DateTime();
         }
-        public DRande(int v, DateTime dateTime1, DateTime dateTime2)
+        public DRande(int num, DateTime begin, DateTime end)
         {
-            this.num = v;
-            this.Begin = dateTime1;
-            this.End = dateTime2;
+            this.num = num;
+            this.Begin = begin;
+            this.End = end;
         }
         public int num { get; set; }
         public DateTime Begin { get; set; }

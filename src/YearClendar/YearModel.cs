@@ -55,11 +55,11 @@ namespace YearClendar
                 Year[7] = value;
                 OnPropertyChanged(() => this.Aug);
             } }
-        public MonthModel Cep { get {
+        public MonthModel Sep { get {
                 return Year[8]; } set
 			{
                 Year[8] = value;
-                OnPropertyChanged(() => this.Cep);
+                OnPropertyChanged(() => this.Sep);
             } }
         public MonthModel Oct { get {
                 return Year[9]; } set
@@ -115,14 +115,14 @@ namespace YearClendar
                 stepBar = stepBar.AddDays(1);
 
             } while (stepBar <= End);
-            foreach (var yac in Year)
-                yac.Update();
+            foreach (var month in Year)
+                month.Update();
         }
 
         public void ONupdate()
         {
-            foreach (var yac in Year)
-                yac.Update();
+            foreach (var month in Year)
+                month.Update();
         }
 
         int _Yearheader;

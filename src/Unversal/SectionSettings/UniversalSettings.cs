@@ -76,11 +76,11 @@ namespace Unversal.SectionSettings
             return res;
         }
 
-        public string Getbykey(string _key0, string _key1)
+        public string Getbykey(string _section, string _key)
         {
             //проверка ключей
-            if (string.IsNullOrEmpty(_key0)) return null;
-            if (string.IsNullOrEmpty(_key1)) return null;
+            if (string.IsNullOrEmpty(_section)) return null;
+            if (string.IsNullOrEmpty(_key)) return null;
 
 
             string res;
@@ -88,7 +88,7 @@ namespace Unversal.SectionSettings
             //если есть понадобиться, то нужно будет перехватывать исключение, да.
             try
             {
-                res = _Base[_key0][_key1];
+                res = _Base[_section][_key];
             }
             catch (KeyNotFoundException)
             {
@@ -278,14 +278,14 @@ namespace Unversal.SectionSettings
         public bool DelElement(string _section, string _key)
         {
             //проверка ключей
-            string y;
+            string removed;
             if (string.IsNullOrEmpty(_section))
                 return false;
             if (string.IsNullOrEmpty(_key))
                 return false;
             try
             {
-                return _Base[_section].TryRemove(_key, out y);
+                return _Base[_section].TryRemove(_key, out removed);
             }
             catch (KeyNotFoundException)
             {

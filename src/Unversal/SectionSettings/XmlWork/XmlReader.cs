@@ -9,11 +9,11 @@ namespace Unversal.SectionSettings.XmlWork
 
         public void save()
         {
-            UniversalSettings resultx = new UniversalSettings();
-            resultx.Setbykey("LogSettings", "LogType", "info");
-            resultx.Setbykey("LogSettings", "LogSize", "1024000");
+            UniversalSettings defaults = new UniversalSettings();
+            defaults.Setbykey("LogSettings", "LogType", "info");
+            defaults.Setbykey("LogSettings", "LogSize", "1024000");
             _path = System.IO.Path.GetFullPath(System.Convert.ToString(System.AppDomain.CurrentDomain.GetData("APPBASE")));
-            XmlSave save = new XmlSave(_path + _filenameconst) { Result = resultx };
+            XmlSave save = new XmlSave(_path + _filenameconst) { Result = defaults };
             save.Save();
             XmlLoad load = new XmlLoad(_path + _filenameconst);
             load.LoadAll();
