@@ -24,14 +24,12 @@ namespace Termostat.Views
 
         private void ArchButton_Click(object sender, RoutedEventArgs e)
         {
-            HourArchModelPCU c = (HourArchModelPCU)this.DataContext;
-            c.GetArhives();
+            ((HourArchModelPCU)this.DataContext).GetArhives();
         }
 
         private void ArchPeriodButton_Click(object sender, RoutedEventArgs e)
         {
-            HourArchModelPCU c = (HourArchModelPCU)this.DataContext;
-            c.GetRange();
+            ((HourArchModelPCU)this.DataContext).GetRange();
 
         }
 
@@ -56,8 +54,7 @@ namespace Termostat.Views
             // check for double clicking
             if (e.ClickCount == 2)
             {
-                HourArchModelPCU c = (HourArchModelPCU)this.DataContext;
-                c.SelectedElementNS();
+                ((HourArchModelPCU)this.DataContext).SelectedElementNS();
 
             }
         }
@@ -96,9 +93,7 @@ namespace Termostat.Views
 
         private void PrintSettings_Click(object sender, RoutedEventArgs e)
         {
-            HourArchModelPCU c = (HourArchModelPCU)this.DataContext;
-
-            c.Print();
+            ((HourArchModelPCU)this.DataContext).Print();
         }
 
         private void DataGrid_Loaded(object sender, RoutedEventArgs e)

@@ -307,7 +307,6 @@ namespace Termostat.PCU.Models
                 }
                 if (wait_time >= timeout)
                 {
-                    flag = false;
                     return;
                 }
                 Thread.Sleep(step);
@@ -327,8 +326,7 @@ namespace Termostat.PCU.Models
         }
         internal void AllError()
         {
-            SumNSParsWindow win = new SumNSParsWindow(Translator, select.ns);
-            win.ShowDialog();
+            new SumNSParsWindow(Translator, select.ns).ShowDialog();
         }
         public virtual void Clear()
         {

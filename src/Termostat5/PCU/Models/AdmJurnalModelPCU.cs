@@ -78,9 +78,7 @@ namespace Termostat5.PCU.Models
             try
             {
                 Report_info ri = new Report_info();
-                IUniversalSettings ps = new UniversalSettings();
-
-                ri.ReportParams = ps;
+                ri.ReportParams = new UniversalSettings();
 
                 DateTime begin = Begin;
                 AdmEventsRecord first = Result.FirstOrDefault();
@@ -91,9 +89,8 @@ namespace Termostat5.PCU.Models
 
                 ri.ReportParams.Setbykey("Jurnal", "Begin1", begin.ToString("dd.MM.yyyy HH:mm"));
                 ri.ReportParams.Setbykey("Jurnal", "End1", end.ToString("dd.MM.yyyy HH:mm"));
-                string fName = reportName;
                 string reportDir = Path.GetFullPath(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) + "\\Reports\\");
-                ri.filename1 = reportDir + fName;
+                ri.filename1 = reportDir + reportName;
 
                 PR = new PasportReport(ri);
 
@@ -448,8 +445,7 @@ namespace Termostat5.PCU.Models
                 }
                 else
                 {
-                    WorkProc_Type typo = (WorkProc_Type)e.Result;
-                    switch (typo)
+                    switch ((WorkProc_Type)e.Result)
                     {
                         case WorkProc_Type.ReadJASArhivFromDev: case WorkProc_Type.DevReadJAS: case WorkProc_Type.DevReadWithBorderJAS:
                             case WorkProc_Type.FileReadJAS: case WorkProc_Type.FileReadWithBorderJAS:
@@ -559,13 +555,13 @@ namespace Termostat5.PCU.Models
         private BaseDriver getDriver(int _point)
         {
             IConnection connection = (IConnection)AppContext.Instance.GlobalProperty.GetValuebykey("iConnection");
-            if (connection.DevDrivers[_point] != null) return (BaseDriver)(object)connection.DevDrivers[_point];
+            if (connection.DevDrivers[_point] != null) return (BaseDriver)connection.DevDrivers[_point];
             return null;
         }
 
         public virtual void GetArhives()
         {
-            driver = (DriverPCU)(object)getDriver(point); comand = 0;
+            driver = (DriverPCU)getDriver(point); comand = 0;
             if (!driver.WorkProc.IsBusy)
             {
                 driver.WorkProc.RunWorkerCompleted += new RunWorkerCompletedEventHandler(WorkProc_RunWorkerCompleted);
@@ -584,7 +580,7 @@ namespace Termostat5.PCU.Models
 
         public virtual void GetRange()
         {
-            driver = (DriverPCU)(object)getDriver(point);
+            driver = (DriverPCU)getDriver(point);
             if (!driver.WorkProc.IsBusy)
             {
                 driver.WorkProc.RunWorkerCompleted += new RunWorkerCompletedEventHandler(WorkProc_RunWorkerCompleted);

@@ -245,8 +245,7 @@ namespace Termostat5.PCU.Models
             try
             {
                 Report_info rep = new Report_info();
-                IUniversalSettings _ReportParams = new Unversal.SectionSettings.UniversalSettings();
-                rep.ReportParams = _ReportParams;
+                rep.ReportParams = new Unversal.SectionSettings.UniversalSettings();
 
                 DateTime begin = this.Begin;
                 if (Result.FirstOrDefault() != null)
@@ -291,7 +290,7 @@ namespace Termostat5.PCU.Models
             int num = 1;
             foreach (PCUArchive Arhive in this.Result)
             {
-                table.AddArchiveRow(Arhive.DateAndTime,//1
+                table.AddArchiveRow(Arhive.DateAndTime,
                     Arhive.PMinStr1,
                     Arhive.PStr1,
                     Arhive.PMaxStr1,
@@ -512,11 +511,11 @@ namespace Termostat5.PCU.Models
 
             for (int i = 0; i < _Result.Count; i++)
             {
-                _value1.Add(new GraphPoint(this._Result[i].DateAndTime, (double)this._Result[i].P1));
-                _value2.Add(new GraphPoint(this._Result[i].DateAndTime, (double)this._Result[i].P2));
-                _value3.Add(new GraphPoint(this._Result[i].DateAndTime, (double)this._Result[i].P3));
-                _value4.Add(new GraphPoint(this._Result[i].DateAndTime, (double)this._Result[i].P4));
-                _value5.Add(new GraphPoint(this._Result[i].DateAndTime, (double)this._Result[i].P5));
+                _value1.Add(new GraphPoint(this._Result[i].DateAndTime, this._Result[i].P1));
+                _value2.Add(new GraphPoint(this._Result[i].DateAndTime, this._Result[i].P2));
+                _value3.Add(new GraphPoint(this._Result[i].DateAndTime, this._Result[i].P3));
+                _value4.Add(new GraphPoint(this._Result[i].DateAndTime, this._Result[i].P4));
+                _value5.Add(new GraphPoint(this._Result[i].DateAndTime, this._Result[i].P5));
             }
 
             Value1.AppendMany(_value1);
@@ -696,8 +695,7 @@ namespace Termostat5.PCU.Models
             try
             {
                 driver = getDriver(point);
-                List<PCUArchive> res = ((DriverPCU)driver).HourArhivBufferPCU;
-                Result = res.ToObservableCollection<PCUArchive>();
+                Result = ((DriverPCU)driver).HourArhivBufferPCU.ToObservableCollection<PCUArchive>();
 
                 if (_Result != null)
                 {
@@ -765,8 +763,7 @@ namespace Termostat5.PCU.Models
 
         public void SelectedElementNS()
         {
-            SumNSParsWindow win = new SumNSParsWindow(TranslatorSUMPCU, SelectedRecored.ns);
-            win.ShowDialog();
+            new SumNSParsWindow(TranslatorSUMPCU, SelectedRecored.ns).ShowDialog();
         }
         #endregion NS
 

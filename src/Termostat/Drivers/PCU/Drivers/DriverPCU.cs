@@ -118,7 +118,7 @@ namespace Termostat.Drivers.PCU.Drivers
             byte[] Writearray = new byte[16];
             byte[] arr = BitConverter.GetBytes(50u);
             for (int i = 0; i < arr.Count(); i++) Writearray[i] = arr[i];
-            return InOutProtocol.WriteMassiveNotReopen(3000, Writearray, true);
+            return InOutProtocol.WriteMassiveNotReopen(MDevProtocolPCU.CommandRegister, Writearray, true);
         }
 
         public uint getTimeK()
@@ -155,7 +155,7 @@ namespace Termostat.Drivers.PCU.Drivers
             byte[] Writearray = new byte[16];
             byte[] arr = BitConverter.GetBytes(66u);
             for (int i = 0; i < arr.Count(); i++) Writearray[i] = arr[i];
-            return InOutProtocol.WriteMassiveNotReopen(3000, Writearray, true);
+            return InOutProtocol.WriteMassiveNotReopen(MDevProtocolPCU.CommandRegister, Writearray, true);
         }
 
         void SetCMD66n(object sender, DoWorkEventArgs e)
@@ -174,16 +174,12 @@ namespace Termostat.Drivers.PCU.Drivers
 
         public void OnCreate_2()
         {
-            string pth = @System.IO.Path.GetFullPath(Environment.GetFolderPath(Environment.SpecialFolder.Personal));
-            const string _work = "Термостат_v5";
-            string _workPath = Path.Combine(@System.IO.Path.GetFullPath(Environment.GetFolderPath(Environment.SpecialFolder.Personal)), _work);
+            string _workPath = Path.Combine(@System.IO.Path.GetFullPath(Environment.GetFolderPath(Environment.SpecialFolder.Personal)), Constants.PONAME);
             if (!Directory.Exists(_workPath))
             {
                 Directory.CreateDirectory(_workPath);
             }
-            const string wName_ = "WorkPlace";
-            string workSubFolderName = wName_;
-            string subdir = Path.Combine(_workPath, workSubFolderName);
+            string subdir = Path.Combine(_workPath, Constants.defaultFolderName);
             if (!Directory.Exists(subdir))
             {
                 Directory.CreateDirectory(subdir);
@@ -192,27 +188,25 @@ namespace Termostat.Drivers.PCU.Drivers
             string deviceSubFolderName = defaultSubFolderName_;
             if (Offset != 0)
             {
-                deviceSubFolderName = string.Format(deviceSubFolderName + "_{0}", (object)offsetType);
+                deviceSubFolderName = string.Format(deviceSubFolderName + "_{0}", offsetType);
             }
             string subdir2 = Path.Combine(_workPath, deviceSubFolderName);
             if (!Directory.Exists(subdir2))
             {
                 Directory.CreateDirectory(subdir2);
             }
-            string workpath = Path.Combine(subdir2, defaultfilename);
-
-            defaultpath = workpath;
+            defaultpath = Path.Combine(subdir2, defaultfilename);
             WorkProtocol = new Termostat.Drivers.FDEV.PCU.FileWorkProtocolPCU(new Termostat.Drivers.FDEV.PCU.FileDevPCU(Unversal.Interfaces.Singleton<AppContext>.Instance.iuniversalSettings));
             WorkProtocol.Device.CT = Termostat.Common.Interfaces.ConnectionType.noConnect_24;
             Unversal.Interfaces.Singleton<AppContext>.Instance.CT = WorkProtocol.Device.CT; 
-            ((FileDevPCU)(object)(WorkProtocol.Device)).Filename = defaultpath;
-            ((FileDevPCU)(object)(WorkProtocol.Device)).defaultFilename = defaultpath;
+            ((FileDevPCU)WorkProtocol.Device).Filename = defaultpath;
+            ((FileDevPCU)WorkProtocol.Device).defaultFilename = defaultpath;
 
             InOutProtocol = new FileWorkProtocolPCU(new FileDevPCU(Unversal.Interfaces.Singleton<AppContext>.Instance.iuniversalSettings));
             InOutProtocol.Device.CT = Termostat.Common.Interfaces.ConnectionType.noConnect_24;
             Unversal.Interfaces.Singleton<AppContext>.Instance.CT = InOutProtocol.Device.CT;
-            ((FileDevPCU)(object)(InOutProtocol.Device)).Filename = defaultpath;
-            ((FileDevPCU)(object)(InOutProtocol.Device)).defaultFilename = defaultpath; 
+            ((FileDevPCU)InOutProtocol.Device).Filename = defaultpath;
+            ((FileDevPCU)InOutProtocol.Device).defaultFilename = defaultpath; 
         }
 
         /// <summary>
@@ -302,7 +296,7 @@ namespace Termostat.Drivers.PCU.Drivers
             try
             {
                 serial = Encoding.GetEncoding(1251).GetString(tmp);
-                serial = serial.Remove(serial.IndexOf('\0')).ToString();
+                serial = serial.Remove(serial.IndexOf('\0'));
             }
             catch
             {
@@ -872,15 +866,13 @@ namespace Termostat.Drivers.PCU.Drivers
             int device = 0;
             try
             {
-                ((FileDevPCU)(object)(tmpWP.Device)).Filename = WorkFileName;
-                ((FileDevPCU)(object)(tmpWP.Device)).defaultFilename = WorkFileName;
+                ((FileDevPCU)tmpWP.Device).Filename = WorkFileName;
+                ((FileDevPCU)tmpWP.Device).defaultFilename = WorkFileName;
                 tmpWP.Open(device);
                 try
                 {
-                    ushort Startregister = 32;
+                    ushort Startregister = 0;
                     ushort NumOfRegToRead = 90;
-                    Startregister = 0;
-                    NumOfRegToRead = 90;
                     byte[] tmp = tmpWP.ReadBytesMassive_not_reopen(Startregister, (ushort)(NumOfRegToRead + 2));
                     if (tmpWP.HasError) throw new Exception();
                     DevSettingsBuffer.Copy(convertarraytoDevSystemSettingscfg(tmp));
@@ -1020,7 +1012,7 @@ namespace Termostat.Drivers.PCU.Drivers
             for (int i = 0; i < arr.Count(); i++) Writearray[i] = arr[i];
             byte[] sernumarr = Encoding.GetEncoding(1251).GetBytes(sernum);
             for (int i = 0; i < sernumarr.Count(); i++) Writearray[i + arr.Count()] = sernumarr[i];
-            return InOutProtocol.WriteMassive(3000, Writearray, true);
+            return InOutProtocol.WriteMassive(MDevProtocolPCU.CommandRegister, Writearray, true);
         }
 
         /// <summary>
@@ -1034,7 +1026,7 @@ namespace Termostat.Drivers.PCU.Drivers
             for (int i = 0; i < arr.Count(); i++) Writearray[i] = arr[i];
             byte[] sernumarr = Encoding.GetEncoding(1251).GetBytes(sernum);
             for (int i = 0; i < sernumarr.Count(); i++) Writearray[i + arr.Count()] = sernumarr[i];
-            return InOutProtocol.WriteMassiveNotReopen(3000, Writearray, true);
+            return InOutProtocol.WriteMassiveNotReopen(MDevProtocolPCU.CommandRegister, Writearray, true);
         }
 
         protected string newSerNum;
@@ -1047,7 +1039,6 @@ namespace Termostat.Drivers.PCU.Drivers
         {
             newSerNum = Value;
             if (WorkProc.IsBusy) return;
-            newSerNum = Value;
             WorkProc.RunWorkerAsync(WorkProc_Type.CMD22);
         }
 
@@ -1108,7 +1099,7 @@ namespace Termostat.Drivers.PCU.Drivers
             try
             {
                 serial = Encoding.GetEncoding(1251).GetString(tmp);
-                serial = serial.Remove(serial.IndexOf('\0')).ToString();
+                serial = serial.Remove(serial.IndexOf('\0'));
             }
             catch
             {
@@ -1166,8 +1157,8 @@ namespace Termostat.Drivers.PCU.Drivers
                         FileWorkProtocolPCU tmc1 = new FileWorkProtocolPCU(new FileDevPCU(Unversal.Interfaces.Singleton<AppContext>.Instance.iuniversalSettings));
                         tmc1.Device.CT = ConnectionType.noConnect_24;
                         Unversal.Interfaces.Singleton<AppContext>.Instance.CT = tmc1.Device.CT;
-                        ((FileDevPCU)(object)(tmc1.Device)).Filename = defaultpath;
-                        ((FileDevPCU)(object)(tmc1.Device)).defaultFilename = defaultpath;
+                        ((FileDevPCU)tmc1.Device).Filename = defaultpath;
+                        ((FileDevPCU)tmc1.Device).defaultFilename = defaultpath;
                         if (InOutProtocol != null)
                         {
                             try
@@ -1184,8 +1175,8 @@ namespace Termostat.Drivers.PCU.Drivers
                         FileWorkProtocolPCU tmc1 = new FileWorkProtocolPCU(new FileDevPCU(Unversal.Interfaces.Singleton<AppContext>.Instance.iuniversalSettings));
                         tmc1.Device.CT = ConnectionType.noConnect_;
                         Unversal.Interfaces.Singleton<AppContext>.Instance.CT = tmc1.Device.CT;
-                        ((FileDevPCU)(object)(tmc1.Device)).Filename = defaultpath;
-                        ((FileDevPCU)(object)(tmc1.Device)).defaultFilename = defaultpath;
+                        ((FileDevPCU)tmc1.Device).Filename = defaultpath;
+                        ((FileDevPCU)tmc1.Device).defaultFilename = defaultpath;
                         if (InOutProtocol != null)
                         {
                             try
@@ -1202,8 +1193,8 @@ namespace Termostat.Drivers.PCU.Drivers
                         FileWorkProtocolPCU tmc1 = new FileWorkProtocolPCU(new FileDevPCU(Unversal.Interfaces.Singleton<AppContext>.Instance.iuniversalSettings));
                         tmc1.Device.CT = ConnectionType.noConnect_24;
                         Unversal.Interfaces.Singleton<AppContext>.Instance.CT = tmc1.Device.CT;
-                        ((FileDevPCU)(object)(tmc1.Device)).Filename = defaultpath;
-                        ((FileDevPCU)(object)(tmc1.Device)).defaultFilename = defaultpath;
+                        ((FileDevPCU)tmc1.Device).Filename = defaultpath;
+                        ((FileDevPCU)tmc1.Device).defaultFilename = defaultpath;
                         if (InOutProtocol != null)
                         {
                             try
@@ -1389,7 +1380,6 @@ namespace Termostat.Drivers.PCU.Drivers
             try
             {
                 MDevProtocolPCU temp = new MDevProtocolPCU(_DEV);
-                if (temp == null) return null;
                 if (temp.HasError)
                 {
                     try
@@ -1417,7 +1407,6 @@ namespace Termostat.Drivers.PCU.Drivers
             try
             {
                 FileWorkProtocolPCU temp = new FileWorkProtocolPCU(_DEV);
-                if (temp == null) return null;
 
                 if (temp.HasError)
                 {
@@ -1521,13 +1510,13 @@ namespace Termostat.Drivers.PCU.Drivers
 
                 Min = 0;
                 Max = arrayLength;
-                ((FileWorkProtocolPCU)(object)WorkProtocol).ReCreateDefFile(Offset, offsetType);
+                ((FileWorkProtocolPCU)WorkProtocol).ReCreateDefFile(Offset, offsetType);
                 InOutProtocol.Open();
                 //в новый файл
-                ((FileWorkProtocolPCU)(object)WorkProtocol).Open(1);
+                ((FileWorkProtocolPCU)WorkProtocol).Open(1);
                 try
                 {
-                    ((FileWorkProtocolPCU)(object)WorkProtocol).AddSheet(InOutProtocol.Creatheader());
+                    ((FileWorkProtocolPCU)WorkProtocol).AddSheet(InOutProtocol.Creatheader());
                 }
                 catch (Exception)
                 {
@@ -1549,9 +1538,9 @@ namespace Termostat.Drivers.PCU.Drivers
                     index += readpartofsetting_notcopy(ref arres_, index, 0, 96);
 
 
-                    ((FileWorkProtocolPCU)(object)WorkProtocol).AddSheet(arres_);
+                    ((FileWorkProtocolPCU)WorkProtocol).AddSheet(arres_);
 
-                    ((FileWorkProtocolPCU)(object)WorkProtocol).Close(1);
+                    ((FileWorkProtocolPCU)WorkProtocol).Close(1);
                     InOutProtocol.Close(0);
                     return;
                 }
@@ -1592,28 +1581,27 @@ namespace Termostat.Drivers.PCU.Drivers
                         {
                             if (!BConverter.HasFF(arres2))
                             {
-                                ((FileWorkProtocolPCU)(object)WorkProtocol).AddSheet(arres2);
+                                ((FileWorkProtocolPCU)WorkProtocol).AddSheet(arres2);
                             }
                             else
                             {
                                 CreateDefaultArray(ref arres_, 0);
-                                ((FileWorkProtocolPCU)(object)WorkProtocol).AddSheet(arres_);
+                                ((FileWorkProtocolPCU)WorkProtocol).AddSheet(arres_);
                             }
                         }
                         else
                         {
-                            ((FileWorkProtocolPCU)(object)WorkProtocol).AddSheet(arres_);
+                            ((FileWorkProtocolPCU)WorkProtocol).AddSheet(arres_);
                         }
                     }
                     catch
                     {
-                        ((FileWorkProtocolPCU)(object)WorkProtocol).AddSheet(arres_);
+                        ((FileWorkProtocolPCU)WorkProtocol).AddSheet(arres_);
                     }
                 }
 
-                ((FileWorkProtocolPCU)(object)WorkProtocol).Close(1);
+                ((FileWorkProtocolPCU)WorkProtocol).Close(1);
 
-                lastPosition = 0;
                 ushort archLen = 0;
                 WorkProc_Type CurrentWorkProcType = WorkProc_Type.HourCopy_To;
                 string work_msg = "Копирование данных часовых архивов...";
@@ -1683,7 +1671,7 @@ namespace Termostat.Drivers.PCU.Drivers
                 catch { }
                 try
                 {
-                    ((FileWorkProtocolPCU)(object)WorkProtocol).Close(1);
+                    ((FileWorkProtocolPCU)WorkProtocol).Close(1);
                 }
                 catch { }
                 throw;
@@ -1698,7 +1686,7 @@ namespace Termostat.Drivers.PCU.Drivers
             int device = 1;
             try
             {
-                ((FileWorkProtocolPCU)(object)WorkProtocol).ReCreateDefOneFile((int)ArhType - 13, Offset, offsetType);
+                ((FileWorkProtocolPCU)WorkProtocol).ReCreateDefOneFile((int)ArhType - 13, Offset, offsetType);
             }
             catch (Exception r)
             {
@@ -1707,7 +1695,7 @@ namespace Termostat.Drivers.PCU.Drivers
             try
             {
                 device = (int)ArhType - 3;
-                ((FileWorkProtocolPCU)(object)WorkProtocol).Open(device);
+                ((FileWorkProtocolPCU)WorkProtocol).Open(device);
                 ushort position = offset;
                 int ffcount = 0;
                 int blockcount = 0;
@@ -1715,7 +1703,7 @@ namespace Termostat.Drivers.PCU.Drivers
                 {
                     if (blockcount >= 2)
                     {
-                        ((FileWorkProtocolPCU)(object)WorkProtocol).AddSheet(((FileWorkProtocolPCU)(object)WorkProtocol).SetFFSheet(block * 16, Len + 1));
+                        ((FileWorkProtocolPCU)WorkProtocol).AddSheet(((FileWorkProtocolPCU)WorkProtocol).SetFFSheet(block * 16, Len + 1));
                         Current = Len + offset;
                         position = Len;
                         ffcount = 0;
@@ -1733,7 +1721,7 @@ namespace Termostat.Drivers.PCU.Drivers
                             ffcount++;
                             if (ffcount >= 2)
                             {
-                                ((FileWorkProtocolPCU)(object)WorkProtocol).AddSheet(((FileWorkProtocolPCU)(object)WorkProtocol).SetFFSheet(block * 16 + sheet, (block + 1) * 16));
+                                ((FileWorkProtocolPCU)WorkProtocol).AddSheet(((FileWorkProtocolPCU)WorkProtocol).SetFFSheet(block * 16 + sheet, (block + 1) * 16));
                                 Current = (block + 1) * 16 + offset;
                                 position = (ushort)((block + 1) * 16);
                                 ffcount = 0;
@@ -1741,7 +1729,7 @@ namespace Termostat.Drivers.PCU.Drivers
                                 break;
                             }
                         }
-                        ((FileWorkProtocolPCU)(object)WorkProtocol).AddSheet(buf);
+                        ((FileWorkProtocolPCU)WorkProtocol).AddSheet(buf);
                     }
                 }
                 return (ushort)(position + offset + 1);
@@ -1752,7 +1740,7 @@ namespace Termostat.Drivers.PCU.Drivers
             }
             finally
             {
-                ((FileWorkProtocolPCU)(object)WorkProtocol).Close(device);
+                ((FileWorkProtocolPCU)WorkProtocol).Close(device);
             }
         }
 
@@ -1760,7 +1748,6 @@ namespace Termostat.Drivers.PCU.Drivers
         {
             e.Result = (WorkProc_Type)e.Argument;
             Singleton<AppContext>.Instance.Eventpool.FireEvent(EventPoolEnum.EventPoolAllowedEvents.OnStatusBarMsgCame.ToString(), new ElementEventArgs("Копирование данных..."));
-            UInt16 sgh_ = 120;
 
             needRecreateHourbuffer = true;
             needRecreateNSbuffer = true;
@@ -1769,7 +1756,7 @@ namespace Termostat.Drivers.PCU.Drivers
             try
             {
                 Min = 0;
-                Max = sgh_;
+                Max = 120;
 
 
                 if (InOutProtocol.Device.CT == ConnectionType.Dev710_24)
@@ -1794,10 +1781,10 @@ namespace Termostat.Drivers.PCU.Drivers
                         Offset = 2444;
                     }
                 }
-                ((FileWorkProtocolPCU)(object)WorkProtocol).ReCreateDefFile(Offset, offsetType);
+                ((FileWorkProtocolPCU)WorkProtocol).ReCreateDefFile(Offset, offsetType);
                 InOutProtocol.Open();
                 //в новый файл
-                ((FileWorkProtocolPCU)(object)WorkProtocol).Open(1);
+                ((FileWorkProtocolPCU)WorkProtocol).Open(1);
 
                 if (WorkProc.CancellationPending) throw new Exception("Чтение прервано");
 
@@ -1805,11 +1792,11 @@ namespace Termostat.Drivers.PCU.Drivers
                 {
                     if (Offset == 0)
                     {
-                        ((FileWorkProtocolPCU)(object)WorkProtocol).AddSheet(InOutProtocol.Creatheader());
+                        ((FileWorkProtocolPCU)WorkProtocol).AddSheet(InOutProtocol.Creatheader());
                     }
                     else
                     {
-                        ((FileWorkProtocolPCU)(object)WorkProtocol).AddSheet(((FileWorkProtocolPCU)WorkProtocol).CreatheaderVirtual());
+                        ((FileWorkProtocolPCU)WorkProtocol).AddSheet(((FileWorkProtocolPCU)WorkProtocol).CreatheaderVirtual());
                     }
                 }
                 catch
@@ -1838,10 +1825,10 @@ namespace Termostat.Drivers.PCU.Drivers
                     readpartofsetting(ref arres_, position, 2000, 2);
                 }
                 if (WorkProc.CancellationPending) throw new Exception("Чтение прервано");
-                ((FileWorkProtocolPCU)(object)WorkProtocol).AddSheet(arres_);
+                ((FileWorkProtocolPCU)WorkProtocol).AddSheet(arres_);
                 InOutProtocol.Close();
 
-                ((FileWorkProtocolPCU)(object)WorkProtocol).Close(1);
+                ((FileWorkProtocolPCU)WorkProtocol).Close(1);
             }
             catch (Exception)
             {
@@ -1852,7 +1839,7 @@ namespace Termostat.Drivers.PCU.Drivers
                 catch { }
                 try
                 {
-                    ((FileWorkProtocolPCU)(object)WorkProtocol).Close(1);
+                    ((FileWorkProtocolPCU)WorkProtocol).Close(1);
                 }
                 catch { }
                 throw;
@@ -1883,7 +1870,7 @@ namespace Termostat.Drivers.PCU.Drivers
                 {
                     throw new Exception(r.Message);
                 }
-                ((FileWorkProtocolPCU)(object)WorkProtocol).ConvertarrattoFactory(arr, ref FSettings);
+                ((FileWorkProtocolPCU)WorkProtocol).ConvertarrattoFactory(arr, ref FSettings);
             }
             catch (Exception)
             {
@@ -1903,7 +1890,7 @@ namespace Termostat.Drivers.PCU.Drivers
             byte[] tmp = InOutProtocol.GetArhive(null, 2, head);
             if (tmp != null)
             {
-                return ((FileWorkProtocolPCU)(object)WorkProtocol).convertarraytoAdmEvents(tmp);
+                return ((FileWorkProtocolPCU)WorkProtocol).convertarraytoAdmEvents(tmp);
             }
              return null;
         }
@@ -1922,7 +1909,7 @@ namespace Termostat.Drivers.PCU.Drivers
             byte[] tmp = InOutProtocol.GetArhive(null, 3, head);
             if (tmp != null)
             {
-                return ((FileWorkProtocolPCU)(object)WorkProtocol).convertarraytoAdmEvents(tmp);
+                return ((FileWorkProtocolPCU)WorkProtocol).convertarraytoAdmEvents(tmp);
             }
              return null;
         }
@@ -1940,7 +1927,7 @@ namespace Termostat.Drivers.PCU.Drivers
             byte[] tmp = InOutProtocol.GetArhive(DT, 1, head);
             if (tmp != null)
             {
-                return ((FileWorkProtocolPCU)(object)WorkProtocol).convertarraytoAdmEvents(tmp);
+                return ((FileWorkProtocolPCU)WorkProtocol).convertarraytoAdmEvents(tmp);
             }
             else return null;
 
@@ -1959,7 +1946,7 @@ namespace Termostat.Drivers.PCU.Drivers
             byte[] tmp = InOutProtocol.GetArhive(null, 4, head);
             if (tmp != null)
             {
-                return ((FileWorkProtocolPCU)(object)WorkProtocol).convertarraytoAdmEvents(tmp);
+                return ((FileWorkProtocolPCU)WorkProtocol).convertarraytoAdmEvents(tmp);
             }
             return null;
         }
@@ -2140,7 +2127,6 @@ namespace Termostat.Drivers.PCU.Drivers
                 }
 
                 //надо проверить надо ли отсекать часть начала блока если файл проходил цикл
-                int offset1 = 0;
                 run = true;
                 if (offset < elementscount)
                 {
@@ -2167,7 +2153,6 @@ namespace Termostat.Drivers.PCU.Drivers
                             resrev.Add(new AdmEventsRecord(temp_rec));
                         }
                         offset++;
-                        offset1++;
                     }
                 }
                 if (offset < elementscount)
@@ -2279,9 +2264,7 @@ namespace Termostat.Drivers.PCU.Drivers
 
             AdmEventsArhivBuffer?.Clear();
 
-            List<AdmEventsRecord> tmpres = CreateJASBuffer();
-
-            AdmEventsArhivBuffer = tmpres.Where(it => it.DateAndTime >= StartJAS && it.DateAndTime <= StopJAS).ToList();
+            AdmEventsArhivBuffer = CreateJASBuffer().Where(it => it.DateAndTime >= StartJAS && it.DateAndTime <= StopJAS).ToList();
         }
 
         /// <summary>
@@ -2872,7 +2855,6 @@ namespace Termostat.Drivers.PCU.Drivers
                 }
 
                 //надо проверить надо ли отсекать часть начала блока если файл проходил цикл
-                int offset1 = 0;
                 run = true;
                 if (offset < elementscount)
                 {
@@ -2899,7 +2881,6 @@ namespace Termostat.Drivers.PCU.Drivers
                             resrev.Add(new NSRecord(temp_rec));
                         }
                         offset++;
-                        offset1++;
                     }
                 }
                 if (offset < elementscount)
@@ -3011,9 +2992,7 @@ namespace Termostat.Drivers.PCU.Drivers
             NSArhivBuffer?.Clear();
 
 
-            List<NSRecord> tmpres = CreateNSBuffer();
-
-            NSArhivBuffer = tmpres.Where(it => it.DateAndTime >= StartNS && it.DateAndTime <= StopNS).ToList();
+            NSArhivBuffer = CreateNSBuffer().Where(it => it.DateAndTime >= StartNS && it.DateAndTime <= StopNS).ToList();
         }
         /// <summary>
         /// Чтение фиксированной даты устройства нс
@@ -3539,7 +3518,6 @@ namespace Termostat.Drivers.PCU.Drivers
                 }
 
                 //надо проверить надо ли отсекать часть начала блока если файл проходил цикл
-                int offset1 = 0;
                 run = true;
                 if (offset < elementscount)
                 {
@@ -3566,7 +3544,6 @@ namespace Termostat.Drivers.PCU.Drivers
                             resrev.Add(new PCUArchive(temp_rec));
                         }
                         offset++;
-                        offset1++;
                     }
                 }
                 if (offset < elementscount)
@@ -3678,9 +3655,7 @@ namespace Termostat.Drivers.PCU.Drivers
             HourArhivBufferPCU?.Clear();
 
 
-            List<PCUArchive> tmpres = CreateHourBuffer();
-
-            HourArhivBufferPCU = tmpres.Where(it => it.DateAndTime >= StartHour && it.DateAndTime <= StopHour).ToList();
+            HourArhivBufferPCU = CreateHourBuffer().Where(it => it.DateAndTime >= StartHour && it.DateAndTime <= StopHour).ToList();
 
 
         }
@@ -3981,22 +3956,22 @@ namespace Termostat.Drivers.PCU.Drivers
                         {
                             if (offsetType == 0)
                             {
-                                mod_startmodbus = 2372;
+                                mod_startmodbus = ModBusMap710b.PCU1_Current_24;
                             }
                             else
                             {
-                                mod_startmodbus = 2558;
+                                mod_startmodbus = ModBusMap710b.PCU2_Current_24;
                             }
                         }
                         else
                         {
                             if (offsetType == 0)
                             {
-                                mod_startmodbus = 2360;
+                                mod_startmodbus = ModBusMap710b.PCU1_Current;
                             }
                             else
                             {
-                                mod_startmodbus = 2546;
+                                mod_startmodbus = ModBusMap710b.PCU2_Current;
                             }
                         }
                     }
@@ -4006,7 +3981,7 @@ namespace Termostat.Drivers.PCU.Drivers
                     //modbus 2002-2023
                     if (Offset != 0)
                     {
-                        tmpdata = InOutProtocol.ReadBytesMassive_not_reopen((2002), (ushort)(tmpregnum2));
+                        tmpdata = InOutProtocol.ReadBytesMassive_not_reopen(ModBusMap710b.time_mk, (ushort)(tmpregnum2));
                         if (InOutProtocol.HasError) MSG(InOutProtocol);
                     }
                 }
@@ -4021,8 +3996,7 @@ namespace Termostat.Drivers.PCU.Drivers
                     _BufferCurrent.Dtime = DateTime.Now;
                 else
                 {
-                    DateTime tmpdatetime = tmpdata.getcurentDtime1(0);
-                    _BufferCurrent.Dtime = tmpdatetime;
+                    _BufferCurrent.Dtime = tmpdata.getcurentDtime1(0);
                 }
 
             }
@@ -4107,11 +4081,11 @@ namespace Termostat.Drivers.PCU.Drivers
                     {
                         if (Offset == 2270)
                         {
-                            InOutProtocol.WriteMassiveNotReopen(2282, Value, true);
+                            InOutProtocol.WriteMassiveNotReopen(ModBusMap710b.PCU1_out_mng_24, Value, true);
                         }
                         else
                         {
-                            InOutProtocol.WriteMassiveNotReopen(2468, Value, true);
+                            InOutProtocol.WriteMassiveNotReopen(ModBusMap710b.PCU2_out_mng_24, Value, true);
                         }
 
                     }
@@ -4120,12 +4094,12 @@ namespace Termostat.Drivers.PCU.Drivers
 
                         if (Offset == 2258)
                         {
-                            InOutProtocol.WriteMassiveNotReopen(2270, Value, true);
+                            InOutProtocol.WriteMassiveNotReopen(ModBusMap710b.PCU1_out_mng, Value, true);
                         }
                         else
                         {
 
-                            InOutProtocol.WriteMassiveNotReopen(2456, Value, true);
+                            InOutProtocol.WriteMassiveNotReopen(ModBusMap710b.PCU2_out_mng, Value, true);
                         }
                     }
                 }
@@ -4155,8 +4129,8 @@ namespace Termostat.Drivers.PCU.Drivers
             FileWorkProtocolPCU tmpWP = new FileWorkProtocolPCU(new FileDevPCU(Unversal.Interfaces.Singleton<AppContext>.Instance.iuniversalSettings));
             tmpWP.Device.CT = ConnectionType.noConnect;
             Unversal.Interfaces.Singleton<AppContext>.Instance.CT = tmpWP.Device.CT;
-            ((FileDevPCU)(object)(tmpWP.Device)).Filename = WorkFileName;
-            ((FileDevPCU)(object)(tmpWP.Device)).defaultFilename = WorkFileName;
+            ((FileDevPCU)tmpWP.Device).Filename = WorkFileName;
+            ((FileDevPCU)tmpWP.Device).defaultFilename = WorkFileName;
             if (!File.Exists(WorkFileName)) File.Create(WorkFileName).Close();
             CreateParams();
             tmpWP.Open(1);
@@ -4201,22 +4175,22 @@ namespace Termostat.Drivers.PCU.Drivers
             {
                 if (Offset == 2456)
                 {
-                    conn_start = 2590;
+                    conn_start = ModBusMap710b.PCU2_Current_Flag_24;
                 }
                 else
                 {
-                    conn_start = 2404;
+                    conn_start = ModBusMap710b.PCU1_Current_Flag_24;
                 }
             }
             else
             {
                 if (Offset == 2444)
                 {
-                    conn_start = 2578;
+                    conn_start = ModBusMap710b.PCU2_Current_Flag;
                 }
                 else
                 {
-                    conn_start = 2392;
+                    conn_start = ModBusMap710b.PCU1_Current_Flag;
                 }
             }
             return conn_start;
@@ -4635,11 +4609,9 @@ namespace Termostat.Drivers.PCU.Drivers
         public void GetCRC(byte[] message, ref byte[] CRC, int start, int length)
         {
             ushort crc = 0xFFFF;
-            byte CRC1 = 0xff;
-            byte CRC2 = 0xff;
             for (int pos = start; pos < length; pos++)
             {
-                crc ^= (ushort)message[pos];              // XOR byte into least sig. byte of crc
+                crc ^= message[pos];              // XOR byte into least sig. byte of crc
                 for (int i = 0; i < 8; i++)
                 {
                     // Loop over each bit
@@ -4651,8 +4623,8 @@ namespace Termostat.Drivers.PCU.Drivers
                 }
 
             }
-            CRC[1] = CRC1 = (byte)((crc >> 8) & 0xFF);
-            CRC[0] = CRC2 = (byte)(crc & 0xFF);
+            CRC[1] = (byte)((crc >> 8) & 0xFF);
+            CRC[0] = (byte)(crc & 0xFF);
 
         }
     }
