@@ -104,8 +104,7 @@ namespace Termostat.Models
             {
                 // Определение параметров формы
                 ElementFrame.Report_info report_info = new ElementFrame.Report_info();
-                IUniversalSettings settings = new Unversal.SectionSettings.UniversalSettings();
-                report_info.ReportParams = settings;
+                report_info.ReportParams = new Unversal.SectionSettings.UniversalSettings();
 
                 DateTime begin = Begin;
                 AdmEventsRecord first = this.Result.FirstOrDefault();
@@ -124,9 +123,8 @@ namespace Termostat.Models
                 report_info.ReportParams.Setbykey("Jurnal", "End1", end.ToString("dd.MM.yyyy HH:mm"));
 
 
-                string file = reportName;
                 string appBase = System.IO.Path.GetFullPath(System.AppDomain.CurrentDomain.GetData("APPBASE") + @"\Reports\");
-                report_info.filename1 = appBase + file;
+                report_info.filename1 = appBase + reportName;
 
                 PR = new ReportsFrame.PasportReport(report_info);
 

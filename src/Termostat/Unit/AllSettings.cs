@@ -139,8 +139,7 @@ namespace Termostat.Unit
             try
             {
                 IxneTra.GUI.UserControls.Element.Report_info reportInfo = new IxneTra.GUI.UserControls.Element.Report_info();
-                var ReportParams = new Unversal.SectionSettings.UniversalSettings();
-                reportInfo.ReportParams = ReportParams;
+                reportInfo.ReportParams = new Unversal.SectionSettings.UniversalSettings();
                 reportInfo.ReportParams.Setbykey("Settings", "Sernum", this.Base.SerNum.Value);
                 string rep = "ReportSettings.rdlc";
                 string reportPath = Path.GetFullPath(Convert.ToString(AppDomain.CurrentDomain.GetData("APPBASE")) +
@@ -336,7 +335,7 @@ namespace Termostat.Unit
             {
                 allSettingsL.Tmax[i] = ShSettings.SelectShema.IKs[i].Max.Value;
                 allSettingsL.Tmin[i] = ShSettings.SelectShema.IKs[i].Min.Value;
-                allSettingsL.sensT[i] = ShSettings.SelectShema.IKs[i].IsEnabled.Value == true ? 1 : (uint)0;
+                allSettingsL.sensT[i] = ShSettings.SelectShema.IKs[i].IsEnabled.Value == true ? 1 : 0u;
             }
             allSettingsL.Vl_o = ShSettings.SelectShema.Ch.Value;
             allSettingsL.Vl_p = ShSettings.SelectShema.Cr.Value;
@@ -420,7 +419,7 @@ namespace Termostat.Unit
             {
                 ShSettings.SelectShema.IKs[i].Max.Value = allSettingsL.Tmax[i];
                 ShSettings.SelectShema.IKs[i].Min.Value = allSettingsL.Tmin[i];
-                ShSettings.SelectShema.IKs[i].IsEnabled.Value = allSettingsL.sensT[i] == 1 ? true : false;
+                ShSettings.SelectShema.IKs[i].IsEnabled.Value = allSettingsL.sensT[i] == 1;
             }
 
             ShSettings.SelectShema.Ch.Value = allSettingsL.Vl_o;
@@ -512,7 +511,7 @@ namespace Termostat.Unit
             {
                 ShSettings.SelectShema.IKs[i].Max.PrevValue = allSettingsL.Tmax[i];
                 ShSettings.SelectShema.IKs[i].Min.PrevValue = allSettingsL.Tmin[i];
-                ShSettings.SelectShema.IKs[i].IsEnabled.SetPrevValue1(allSettingsL.sensT[i] == 1 ? true : false );
+                ShSettings.SelectShema.IKs[i].IsEnabled.SetPrevValue1(allSettingsL.sensT[i] == 1 );
             }
 
             ShSettings.SelectShema.Ch.PrevValue = allSettingsL.Vl_o;
@@ -593,7 +592,7 @@ namespace Termostat.Unit
             {
                 ShSettings.SelectShema.IKs[i].Max.SetValue_n(allSettingsL.Tmax[i]);
                 ShSettings.SelectShema.IKs[i].Min.SetValue_n(allSettingsL.Tmin[i]);
-                ShSettings.SelectShema.IKs[i].IsEnabled.SetValue_n(allSettingsL.sensT[i] == 1 ? true : false);
+                ShSettings.SelectShema.IKs[i].IsEnabled.SetValue_n(allSettingsL.sensT[i] == 1);
             }
 
             ShSettings.SelectShema.Ch.SetValue_n(allSettingsL.Vl_o);

@@ -187,7 +187,7 @@ namespace Termostat.Unit
             min1 = new GraduationPoint(1, 4.0f, true);
             max1 = new GraduationPoint(1, 20.0f, false);
             min1T = new GraduationPoint(1, 1000.0f, true);
-            max1T = new GraduationPoint(1, (float)1573.30, false);
+            max1T = new GraduationPoint(1, 1573.30f, false);
             _Vi = 0;
             _Kvi = 0;
             NeedWait = false;
@@ -292,7 +292,6 @@ namespace Termostat.Unit
                         {
                             case WorkProc_Type.SaveToFile:
                             case WorkProc_Type.CMD61:
-                            {  }
                                 break;
                             case WorkProc_Type.GetRCurValue:
                             case WorkProc_Type.GetCalibratePoint:
@@ -300,7 +299,6 @@ namespace Termostat.Unit
                             case WorkProc_Type.SysSettigs_tmp:
                             case WorkProc_Type.CMD66:
                             case WorkProc_Type.TimePress:
-                            {  }
                                 break;
                             case WorkProc_Type.CMD16:
                             {
@@ -748,8 +746,7 @@ namespace Termostat.Unit
             { AppContext.Instance.ErrorReportMSG("Калибровка канала температуры в режиме не возможна.", "Калибровка", MsgType.Warning); }
             else
             {
-                MsgType m = MsgType.Question;
-                if (AppContext.Instance.ErrorReportMSG("Выбранное действие повлияет на\nметрологические характеристики прибора\nПродолжить?", "Калибровка", m))
+                if (AppContext.Instance.ErrorReportMSG("Выбранное действие повлияет на\nметрологические характеристики прибора\nПродолжить?", "Калибровка", MsgType.Question))
                 {
                     if (isreadingnow) { IsPeriod = false; }
                     while (isreadingnow) { DoEvents(); }
@@ -775,8 +772,7 @@ namespace Termostat.Unit
                 { AppContext.Instance.ErrorReportMSG("Данная операция\nв рабочем режиме не возможена.", "", MsgType.Warning); }
                 else
                 {
-                    MsgType m = MsgType.Question;
-                    if (AppContext.Instance.ErrorReportMSG("Отправить команду на прибор\nПродолжить?", "Калибровка", m))
+                    if (AppContext.Instance.ErrorReportMSG("Отправить команду на прибор\nПродолжить?", "Калибровка", MsgType.Question))
                     {
                         if (isreadingnow)
                             IsPeriod = false; 
@@ -799,8 +795,7 @@ namespace Termostat.Unit
 
         public override void Reboot()
         {
-            MsgType m=MsgType.Question;
-            if(AppContext.Instance.ErrorReportMSG("Перезагрузить прибор\nПродолжить?","Комманда",m))
+            if(AppContext.Instance.ErrorReportMSG("Перезагрузить прибор\nПродолжить?","Комманда",MsgType.Question))
             {
                 while (isreadingnow) { DoEvents(); }
                 if (isonexit) { return; }

@@ -60,14 +60,14 @@ namespace Termostat.Unit
         protected override void createdefaul()
         {
 
-            defaultvalue.Add(0, 0);
-            defaultvalue.Add(1, 0);
-            defaultvalue.Add(2, 0.2f);
-            defaultvalue.Add(3, 0.5f);
-            defaultvalue.Add(5, 20);
+            defaultvalue.Add(_Vl_p_, 0);
+            defaultvalue.Add(_Vl_o_, 0);
+            defaultvalue.Add(_Kdif_, 0.2f);
+            defaultvalue.Add(_Kint_, 0.5f);
+            defaultvalue.Add(_TC_, 20);
             #region dT
-            defaultvalue.Add(6, 0f);
-            defaultvalue.Add(7, 0f);
+            defaultvalue.Add(_dTnv_, 0f);
+            defaultvalue.Add(_dTpm_, 0f);
 
             #endregion
         }
@@ -102,9 +102,9 @@ namespace Termostat.Unit
 
             values = new ContentClasess.IEXTContent[count];
 
-            values[0] = new ContentClasess.FloatContent(defaultvalue[0], "Кпм", 0, 100, "{0:#0}", 0);
+            values[_Vl_p_] = new ContentClasess.FloatContent(defaultvalue[_Vl_p_], "Кпм", 0, 100, "{0:#0}", _Vl_p_);
 
-            values[1] = new ContentClasess.FloatContent(defaultvalue[1], "К21", 0, 100, "{0:#0}", 1);
+            values[_Vl_o_] = new ContentClasess.FloatContent(defaultvalue[_Vl_o_], "К21", 0, 100, "{0:#0}", _Vl_o_);
             float pid1 = 0.2f;
             float pid2 = 0.5f;
             string preid = "{0:#0.0}";
@@ -123,68 +123,67 @@ namespace Termostat.Unit
                 maxpid1 = 10;
                 maxpid2 = 10;
             }
-            values[2] = new ContentClasess.FloatContent(pid1, "K диф", min, maxpid1, preid, 2);
-            values[3] = new ContentClasess.FloatContent(pid2, "K прп", min, maxpid2, preid, 3);
+            values[_Kdif_] = new ContentClasess.FloatContent(pid1, "K диф", min, maxpid1, preid, _Kdif_);
+            values[_Kint_] = new ContentClasess.FloatContent(pid2, "K прп", min, maxpid2, preid, _Kint_);
             #region dT
 
-            values[6] = new ContentClasess.FloatContent(defaultvalue[6], "dТнв", -15, 15, "{0:#0}", _dTnv_);
-            values[7] = new ContentClasess.FloatContent(defaultvalue[7], "dТпм", -15, 15, "{0:#0}", _dTpm_);
+            values[_dTnv_] = new ContentClasess.FloatContent(defaultvalue[_dTnv_], "dТнв", -15, 15, "{0:#0}", _dTnv_);
+            values[_dTpm_] = new ContentClasess.FloatContent(defaultvalue[_dTpm_], "dТпм", -15, 15, "{0:#0}", _dTpm_);
             #endregion
 
             values[4] = new ContentClasess.IntContent(0, "Тип НСХ", 4);
             ((ContentClasess.IntContent)values[4]).Max = 1;
             ((ContentClasess.IntContent)values[4]).Min = 0;
             ((ContentClasess.IntContent)values[4]).OnlyOneStep = true;
-            ((ContentClasess.IntContent)values[4]).FunctionStrGetVal = new System.Func<string>(StrGetVal);
-            ((ContentClasess.IntContent)values[4]).FunctionStrGetPreVal = new System.Func<string>(StrGetPreVal);
-            ((ContentClasess.IntContent)values[4]).OnlyOneStep = true;
+            ((ContentClasess.IntContent)values[4]).FunctionStrGetVal = StrGetVal;
+            ((ContentClasess.IntContent)values[4]).FunctionStrGetPreVal = StrGetPreVal;
 
             if (IKs[2] != null)
             {
-                values[5] = new ContentClasess.FloatContent(defaultvalue[5], "Tкомфорта", d3.Min.Value, d3.Max.Value, "{0:#0}"
-                    , 5);
+                values[_TC_] = new ContentClasess.FloatContent(defaultvalue[_TC_], "Tкомфорта", d3.Min.Value, d3.Max.Value, "{0:#0}"
+                    , _TC_);
             }
             else
             {
-                values[5] = new ContentClasess.FloatContent(defaultvalue[5], "Tкомфорта", 0, 70, "{0:#0}"
-                    , 5);
+                values[_TC_] = new ContentClasess.FloatContent(defaultvalue[_TC_], "Tкомфорта", 0, 70, "{0:#0}"
+                    , _TC_);
             }
 
             // Параметр "Точность регулирования"
-            values[8] = new ContentClasess.IntContent(0, new string("∆Тр".ToCharArray()), -5, 5, 8);
-            ((ContentClasess.IntContent)values[8]).OnlyOneStep = true;
+            values[_dTp_] = new ContentClasess.IntContent(0, "∆Тр", -5, 5, _dTp_);
+            ((ContentClasess.IntContent)values[_dTp_]).OnlyOneStep = true;
         }
 
         public override void subscribe()
         {
             Unsubscribe();
 
-            ((ContentClasess.FloatContent)values[0]).eHAS_Changed += Shema_eHAS_Changed;
-            ((ContentClasess.FloatContent)values[1]).eHAS_Changed += Shema_eHAS_Changed;
-            ((ContentClasess.FloatContent)values[2]).eHAS_Changed += Shema_eHAS_Changed;
-            ((ContentClasess.FloatContent)values[3]).eHAS_Changed += Shema_eHAS_Changed;
-            ((ContentClasess.FloatContent)values[5]).eHAS_Changed += Shema_eHAS_Changed;
+            ((ContentClasess.FloatContent)values[_Vl_p_]).eHAS_Changed += Shema_eHAS_Changed;
+            ((ContentClasess.FloatContent)values[_Vl_o_]).eHAS_Changed += Shema_eHAS_Changed;
+            ((ContentClasess.FloatContent)values[_Kdif_]).eHAS_Changed += Shema_eHAS_Changed;
+            ((ContentClasess.FloatContent)values[_Kint_]).eHAS_Changed += Shema_eHAS_Changed;
+            ((ContentClasess.FloatContent)values[_TC_]).eHAS_Changed += Shema_eHAS_Changed;
             #region dT
-            ((ContentClasess.FloatContent)values[6]).eHAS_Changed += Shema_eHAS_Changed;
-            ((ContentClasess.FloatContent)values[7]).eHAS_Changed += Shema_eHAS_Changed;
+            ((ContentClasess.FloatContent)values[_dTnv_]).eHAS_Changed += Shema_eHAS_Changed;
+            ((ContentClasess.FloatContent)values[_dTpm_]).eHAS_Changed += Shema_eHAS_Changed;
 
             #endregion
 
-            ((ContentClasess.FloatContent)values[0]).eHAS_Error += Shema_eHAS_Error;
-            ((ContentClasess.FloatContent)values[1]).eHAS_Error += Shema_eHAS_Error;
-            ((ContentClasess.FloatContent)values[2]).eHAS_Error += Shema_eHAS_Error;
-            ((ContentClasess.FloatContent)values[3]).eHAS_Error += Shema_eHAS_Error;
-            ((ContentClasess.FloatContent)values[5]).eHAS_Error += Shema_eHAS_Error;
+            ((ContentClasess.FloatContent)values[_Vl_p_]).eHAS_Error += Shema_eHAS_Error;
+            ((ContentClasess.FloatContent)values[_Vl_o_]).eHAS_Error += Shema_eHAS_Error;
+            ((ContentClasess.FloatContent)values[_Kdif_]).eHAS_Error += Shema_eHAS_Error;
+            ((ContentClasess.FloatContent)values[_Kint_]).eHAS_Error += Shema_eHAS_Error;
+            ((ContentClasess.FloatContent)values[_TC_]).eHAS_Error += Shema_eHAS_Error;
             #region dT
-            ((ContentClasess.FloatContent)values[6]).eHAS_Error += Shema_eHAS_Error;
-            ((ContentClasess.FloatContent)values[7]).eHAS_Error += Shema_eHAS_Error;
+            ((ContentClasess.FloatContent)values[_dTnv_]).eHAS_Error += Shema_eHAS_Error;
+            ((ContentClasess.FloatContent)values[_dTpm_]).eHAS_Error += Shema_eHAS_Error;
 
             #endregion
 
-            ((ContentClasess.FloatContent)values[5]).eHAS_Changed += ShemaB_eHAS_Changed;
+            ((ContentClasess.FloatContent)values[_TC_]).eHAS_Changed += ShemaB_eHAS_Changed;
             // Параметр "Точность регулирования"
-            ((ContentClasess.IntContent)values[8]).eHAS_Changed += Shema_eHAS_Changed;
-            ((ContentClasess.IntContent)values[8]).eHAS_Error += Shema_eHAS_Error;
+            ((ContentClasess.IntContent)values[_dTp_]).eHAS_Changed += Shema_eHAS_Changed;
+            ((ContentClasess.IntContent)values[_dTp_]).eHAS_Error += Shema_eHAS_Error;
         }
 
         public bool HasItCorrectorChenged()
@@ -228,65 +227,65 @@ namespace Termostat.Unit
         {
             try
             {
-                ((ContentClasess.FloatContent)values[5]).eHAS_Changed -= ShemaB_eHAS_Changed;
+                ((ContentClasess.FloatContent)values[_TC_]).eHAS_Changed -= ShemaB_eHAS_Changed;
             }
             catch { }
 
             try
             {
-                ((ContentClasess.FloatContent)values[0]).eHAS_Changed -= Shema_eHAS_Changed;
+                ((ContentClasess.FloatContent)values[_Vl_p_]).eHAS_Changed -= Shema_eHAS_Changed;
             }
             catch { }
             try
             {
-                ((ContentClasess.FloatContent)values[1]).eHAS_Changed -= Shema_eHAS_Changed;
+                ((ContentClasess.FloatContent)values[_Vl_o_]).eHAS_Changed -= Shema_eHAS_Changed;
             }
             catch { }
             try
             {
-                ((ContentClasess.FloatContent)values[2]).eHAS_Changed -= Shema_eHAS_Changed;
+                ((ContentClasess.FloatContent)values[_Kdif_]).eHAS_Changed -= Shema_eHAS_Changed;
             }
             catch { }
             try
             {
-                ((ContentClasess.FloatContent)values[3]).eHAS_Changed -= Shema_eHAS_Changed;
+                ((ContentClasess.FloatContent)values[_Kint_]).eHAS_Changed -= Shema_eHAS_Changed;
             }
             catch { }
             try
             {
-                ((ContentClasess.FloatContent)values[5]).eHAS_Changed -= Shema_eHAS_Changed;
+                ((ContentClasess.FloatContent)values[_TC_]).eHAS_Changed -= Shema_eHAS_Changed;
             }
             catch { }
 
             try
             {
-                ((ContentClasess.FloatContent)values[0]).eHAS_Error -= Shema_eHAS_Error;
+                ((ContentClasess.FloatContent)values[_Vl_p_]).eHAS_Error -= Shema_eHAS_Error;
             }
             catch { }
             try
             {
-                ((ContentClasess.FloatContent)values[1]).eHAS_Error -= Shema_eHAS_Error;
+                ((ContentClasess.FloatContent)values[_Vl_o_]).eHAS_Error -= Shema_eHAS_Error;
             }
             catch { }
             try
             {
-                ((ContentClasess.FloatContent)values[2]).eHAS_Error -= Shema_eHAS_Error;
+                ((ContentClasess.FloatContent)values[_Kdif_]).eHAS_Error -= Shema_eHAS_Error;
             }
             catch { }
             try
             {
-                ((ContentClasess.FloatContent)values[3]).eHAS_Error -= Shema_eHAS_Error;
+                ((ContentClasess.FloatContent)values[_Kint_]).eHAS_Error -= Shema_eHAS_Error;
             }
             catch { }
             try
             {
-                ((ContentClasess.FloatContent)values[5]).eHAS_Error -= Shema_eHAS_Error;
+                ((ContentClasess.FloatContent)values[_TC_]).eHAS_Error -= Shema_eHAS_Error;
             }
             catch { }
             #region dT
             try
             {
-                ((ContentClasess.FloatContent)values[6]).eHAS_Error -= Shema_eHAS_Error;
+                ((ContentClasess.FloatContent)values[_dTnv_]).eHAS_Error -= Shema_eHAS_Error;
             }
             catch { }
 
@@ -295,33 +294,33 @@ namespace Termostat.Unit
             #region dT
             try
             {
-                ((ContentClasess.FloatContent)values[6]).eHAS_Changed -= Shema_eHAS_Changed;
+                ((ContentClasess.FloatContent)values[_dTnv_]).eHAS_Changed -= Shema_eHAS_Changed;
             }
             catch { }
             #endregion
             #region dT
             try
             {
-                ((ContentClasess.FloatContent)values[7]).eHAS_Error -= Shema_eHAS_Error;
+                ((ContentClasess.FloatContent)values[_dTpm_]).eHAS_Error -= Shema_eHAS_Error;
             }
             catch { }
             #endregion
             #region dT
             try
             {
-                ((ContentClasess.FloatContent)values[7]).eHAS_Changed -= Shema_eHAS_Changed;
+                ((ContentClasess.FloatContent)values[_dTpm_]).eHAS_Changed -= Shema_eHAS_Changed;
             }
             catch { }
             #endregion
             // Точность регулирования
             try
             {
-                ((ContentClasess.IntContent)values[8]).eHAS_Error -= Shema_eHAS_Error;
+                ((ContentClasess.IntContent)values[_dTp_]).eHAS_Error -= Shema_eHAS_Error;
             }
             catch { }
             try
             {
-                ((ContentClasess.IntContent)values[8]).eHAS_Changed -= Shema_eHAS_Changed;
+                ((ContentClasess.IntContent)values[_dTp_]).eHAS_Changed -= Shema_eHAS_Changed;
             }
             catch { }
         }
@@ -398,8 +397,8 @@ namespace Termostat.Unit
         }
         protected override void setDefaultvalue()
         {
-            Cr.SetValue_n(defaultvalue[0]);
-            Ch.SetValue_n(defaultvalue[1]);
+            Cr.SetValue_n(defaultvalue[_Vl_p_]);
+            Ch.SetValue_n(defaultvalue[_Vl_o_]);
             if (AppContext.Instance.CT == Termostat.Common.Interfaces.ConnectionType.File710_24 ||
                 AppContext.Instance.CT == Termostat.Common.Interfaces.ConnectionType.Dev710_24 ||
                 AppContext.Instance.CT == Termostat.Common.Interfaces.ConnectionType.noConnect_24
@@ -413,8 +412,8 @@ namespace Termostat.Unit
             }
             else
             {
-                PIDcdif.SetValue_n(defaultvalue[2]);
-                PIDcint.SetValue_n(defaultvalue[3]);
+                PIDcdif.SetValue_n(defaultvalue[_Kdif_]);
+                PIDcint.SetValue_n(defaultvalue[_Kint_]);
                 string preid = "{0:#0.0}";
                 PIDcdif.Format = preid;
                 PIDcint.Format = preid;
@@ -533,7 +532,7 @@ namespace Termostat.Unit
 
                     TC.Min = d3.Min.Value;
                     TC.Max = 30;
-                    TC.SetValue_n(defaultvalue[5]);
+                    TC.SetValue_n(defaultvalue[_TC_]);
                     TC.Validate();
                 }
                 else
@@ -640,7 +639,7 @@ namespace Termostat.Unit
                 d3.CopyValues(3, Copy.IKs[3].Text, Copy.IKs[3].isEnabled, Copy.IKs[3].Coulditbedisabled, 15, 30);
                 d4.CopyValues(4, Copy.IKs[4].Text, Copy.IKs[4].isEnabled, Copy.IKs[4].Coulditbedisabled, -30, 10);
 
-                TC.SetValue_n(defaultvalue[5]);
+                TC.SetValue_n(defaultvalue[_TC_]);
 
                 d1.Min.Min = 0;
                 d2.Min.Min = 0;

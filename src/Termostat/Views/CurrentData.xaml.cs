@@ -110,10 +110,10 @@ namespace Termostat.Views
 
         private void DGCurrenValue_Loaded(object sender, RoutedEventArgs e)
         {
-            DGCurrenValue.Columns[9].Header = string.Format("Кv,\n%");
-            DGCurrenValue.Columns[10].Header = string.Format("Шаг,\nсек");
-            DGCurrenValue.Columns[11].Header = string.Format("Сост.\nреле");
-            DGCurrenValue.Columns[12].Header = string.Format("Давление,\nкгс/см\xB2");
+            DGCurrenValue.Columns[9].Header = "Кv,\n%";
+            DGCurrenValue.Columns[10].Header = "Шаг,\nсек";
+            DGCurrenValue.Columns[11].Header = "Сост.\nреле";
+            DGCurrenValue.Columns[12].Header = "Давление,\nкгс/см\xB2";
         }
     }
 }

@@ -96,13 +96,13 @@ namespace Termostat.Views
                 colPos += 3;
             }
 
-            myDataGrid.Columns[colPos++].Header = string.Format("Kvmin,\n%");
-            myDataGrid.Columns[colPos++].Header = string.Format("Kv,\n%");
-            myDataGrid.Columns[colPos++].Header = string.Format("Kvmax,\n%");
-            myDataGrid.Columns[colPos++].Header = string.Format("Pmin,\nкгс/см²");
-            myDataGrid.Columns[colPos++].Header = string.Format("P,\nкгс/см²");
-            myDataGrid.Columns[colPos++].Header = string.Format("Pmax,\nкгс/см²");
-            myDataGrid.Columns[colPos++].Header = string.Format("Моточасы,\nч");
+            myDataGrid.Columns[colPos++].Header = "Kvmin,\n%";
+            myDataGrid.Columns[colPos++].Header = "Kv,\n%";
+            myDataGrid.Columns[colPos++].Header = "Kvmax,\n%";
+            myDataGrid.Columns[colPos++].Header = "Pmin,\nкгс/см²";
+            myDataGrid.Columns[colPos++].Header = "P,\nкгс/см²";
+            myDataGrid.Columns[colPos++].Header = "Pmax,\nкгс/см²";
+            myDataGrid.Columns[colPos++].Header = "Моточасы,\nч";
         }
     }
 }

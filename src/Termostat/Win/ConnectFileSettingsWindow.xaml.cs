@@ -9,8 +9,8 @@ namespace Termostat.Win
     /// </summary>
     public partial class ConnectFileSettingsWindow : Window
     {
-        private global::Termostat.Win.models.SetFileNameModel _model;
-        public global::Termostat.Win.models.SetFileNameModel Model
+        private models.SetFileNameModel _model;
+        public models.SetFileNameModel Model
         {
             get { return _model; }
             set { _model = value; this.DataContext = _model; }

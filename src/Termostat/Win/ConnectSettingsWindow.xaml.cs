@@ -12,8 +12,8 @@ namespace Termostat.Win
 	/// </summary>
 	public partial class ConnectSettingsWindow : Window
 	{
-        private global::Termostat.Win.models.ConnectSettingsModel _model;
-        public global::Termostat.Win.models.ConnectSettingsModel Model 
+        private ConnectSettingsModel _model;
+        public ConnectSettingsModel Model 
         {
             get { return _model; }
             set { _model = value; this.DataContext = _model; }

@@ -143,7 +143,7 @@ namespace Termostat.Common.DATA
                 local += sizes[i];
                 offset += (ushort)(sizes[i] / 2);
             }
-            WritePart snpart = new WritePart { Num = 9, NeedRecorded = HasChanged[9], part = new byte[12], WriteOffset = 38 };
+            WritePart snpart = new WritePart { Num = 9, NeedRecorded = HasChanged[9], part = new byte[12], WriteOffset = Drivers.ModBusMap710b.factory_sn };
             if (!string.IsNullOrEmpty(sn))
             {
                 byte[] b = System.Text.Encoding.GetEncoding(1251).GetBytes(sn);

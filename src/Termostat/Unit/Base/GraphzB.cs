@@ -28,7 +28,7 @@ namespace Termostat.Unit.Base
         protected Dictionary<int, string> keis;
         protected Dictionary<int, float> defaultvalue;
 
-        protected const float my = (float)0.8;
+        protected const float my = 0.8f;
 
         protected const int _tn_ = 0;
         protected const int _th_ = 1;
@@ -393,8 +393,7 @@ namespace Termostat.Unit.Base
             CreateTemperatureTnv();
             for (int i = 0; i < 6; i++)
             {
-                float val = 0;
-                val = temperature[i + 1];
+                float val = temperature[i + 1];
                 Temteraturel[i].Min = float.MinValue; Temteraturel[i].Max = float.MaxValue;
                 Temteraturel[i].Value = val;
             }
@@ -567,11 +566,9 @@ namespace Termostat.Unit.Base
             for (int i = 0; i < 6; i++)
                 try
                 {
-                    float k = (float)Math.Round(TO(temperature[i + 1]), 0);
                     {
                         Values2[i + 1].Min = Basis.Tn.Value;
-                        float x=Basis.T11.Value;
-                        Values2[i + 1].Max = x;
+                        Values2[i + 1].Max = Basis.T11.Value;
                         Values2[i + 1].Value = (float)Math.Round(TO(temperature[i + 1]), 0);
                     }
                 }
@@ -603,8 +600,7 @@ namespace Termostat.Unit.Base
                         Values2[i + 1].Max = 150;
                         Values2[i + 1].SetValue_n((float)Math.Round(TO(temperature[i + 1]), 0));
                         Values2[i + 1].Min = Basis.Tn.Value;
-                        float yy = Basis.T11.Value;
-                        Values2[i + 1].Max = yy;
+                        Values2[i + 1].Max = Basis.T11.Value;
                     }
                 }
                 catch
@@ -615,8 +611,7 @@ namespace Termostat.Unit.Base
                         Values2[i + 1].Max = 150;
                         Values2[i + 1].SetValue_n(defaultvalue[i + _t1_]);
                         Values2[i + 1].Min = Basis.Tn.Value;
-                        float o = Basis.T11.Value;
-                        Values2[i + 1].Max = o;
+                        Values2[i + 1].Max = Basis.T11.Value;
                     }
                 }
             if (Values2[7].Value != Basis.Tn.Value)
@@ -630,11 +625,10 @@ namespace Termostat.Unit.Base
             for (int i = 0; i < 6; i++)
                 try
                 {
-                    float x= Basis.T11.Value;
                     FloatContent el = new FloatContent(
                         (float)Math.Round(TO(temperature[i + 1]), 0),
                         temperature[i + 1].ToString("f0"),
-                        Basis.Tn.Value + 1, x, "{0:#0}",
+                        Basis.Tn.Value + 1, Basis.T11.Value, "{0:#0}",
                         (8 + i)
                         );
                     Values2.Add(el);
@@ -949,7 +943,6 @@ namespace Termostat.Unit.Base
 
         protected virtual void Item1_eHAS_Changed(object sender, ElementEventArgs eventArgs)
         {
-            var k=((FloatContent)sender).indexarray_2;
         }
 
         protected virtual void Item2_eHAS_Changed(object sender, ElementEventArgs eventArgs)

@@ -70,7 +70,6 @@ namespace Termostat.Unit.Base
             isitHeating = true;
             HasGraph = true;
             HasCorector = true;
-            int I = 0;
             values = new IEXTContent[valueCount];
             values[_Vl_p_] = new FloatContent(defaultvalue[_Vl_p_], "Кпм", 0, 100, "{0:#0}", _Vl_p_);
             values[_Vl_o_] = new FloatContent(defaultvalue[_Vl_o_], "К21", 0, 100, "{0:#0}", _Vl_o_);
@@ -80,7 +79,6 @@ namespace Termostat.Unit.Base
             ((IntContent)values[4]).OnlyOneStep = true;
             ((IntContent)values[4]).FunctionStrGetVal = StrGetVal;
             ((IntContent)values[4]).FunctionStrGetPreVal = StrGetPreVal;
-            ((IntContent)values[4]).OnlyOneStep = true;
             if (IKs[2] != null)
             {
                 values[_TC_] = new FloatContent(defaultvalue[_TC_], "Tкомфорта", d3.Min.Value, d3.Max.Value, "{0:#0}", _TC_);

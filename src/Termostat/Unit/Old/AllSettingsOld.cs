@@ -107,9 +107,7 @@ namespace Termostat.Unit.Old
             {
                 Report_info report_Info = new Report_info();
 
-                IUniversalSettings parameters = new UniversalSettings();
-
-                report_Info.ReportParams = parameters;
+                report_Info.ReportParams = new UniversalSettings();
 
                 report_Info.ReportParams.Setbykey("Settings", "Sernum", Base.SerNum.Value);
 

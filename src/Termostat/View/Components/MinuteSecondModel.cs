@@ -84,26 +84,26 @@ namespace Termostat.View.Components
         public void _setts()
         {
             ts = TimeSpan.FromSeconds(TotalSeconds);
-            float b = (float)ts.Seconds / (float)30;
+            float b = (float)ts.Seconds / 30f;
             if (b == 0 && ts.Minutes == 0)
             {
                 CurentSeconds = 30;
                 CurentMinutes = 0;
                
             }
-            else if (b >= (float)1.5)
+            else if (b >= 1.5f)
             {
                 this._CurentSeconds = 0;
                 this._CurentMinutes = ts.Minutes + 1;
 
             }
-            else if (b >= (float)0.5 && b < (float)1.5)
+            else if (b >= 0.5f && b < 1.5f)
             {
                 this._CurentSeconds = 30;
                 this._CurentMinutes = ts.Minutes;
 
             }
-            else if (b <= (float)0.5)
+            else if (b <= 0.5f)
             {
                 this._CurentSeconds = 0;
                 this._CurentMinutes = ts.Minutes;
@@ -117,26 +117,26 @@ namespace Termostat.View.Components
         public void setts()
         {
             ts = TimeSpan.FromSeconds(TotalSeconds);
-            float b = (float)ts.Seconds / (float)30;
+            float b = (float)ts.Seconds / 30f;
             if (b == 0 && ts.Minutes == 0)
             {
                 CurentSeconds = 30;
                 CurentMinutes = 0;
 
             }
-            else if (b >= (float)1.5)
+            else if (b >= 1.5f)
             {
                 this.CurentSeconds = 0;
                 this.CurentMinutes = ts.Minutes + 1;
 
             }
-            else if (b >= (float)0.5 && b < (float)1.5)
+            else if (b >= 0.5f && b < 1.5f)
             {
                 this.CurentSeconds = 30;
                 this.CurentMinutes = ts.Minutes;
 
             }
-            else if (b <= (float)0.5)
+            else if (b <= 0.5f)
             {
                 this.CurentSeconds = 0;
                 this.CurentMinutes = ts.Minutes;

@@ -98,9 +98,9 @@ namespace Termostat.Views.OldViews
                 n += 3;
             }
 
-            myDataGrid.Columns[n].Header = $"KvMin,\n%";
-            myDataGrid.Columns[n + 1].Header = $"Kv,\n%";
-            myDataGrid.Columns[n + 2].Header = $"KvMax,\n%";
+            myDataGrid.Columns[n].Header = "KvMin,\n%";
+            myDataGrid.Columns[n + 1].Header = "Kv,\n%";
+            myDataGrid.Columns[n + 2].Header = "KvMax,\n%";
         }
     }
 }

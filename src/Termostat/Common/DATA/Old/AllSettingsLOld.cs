@@ -72,7 +72,6 @@ namespace Termostat.Common.DATA.Old
             start_Eco4 = __copy.start_Eco4;
             stop_Eco4 = __copy.stop_Eco4;
  			
-            Teco3 = __copy.Teco3;
             Teco3 = new float[16];
             __copy.Teco3.CopyTo(Teco3, 0);
             Pr3 = new uint[16];

@@ -216,7 +216,6 @@ namespace Termostat.Common.DATA._710
             this.start_Eco4 = __copy.start_Eco4;
             this.stop_Eco4 = __copy.stop_Eco4;
 
-            this.Teco3 = __copy.Teco3;
             this.Teco3 = new float[16];
             if (__copy.Teco3 != null) __copy.Teco3.CopyTo(this.Teco3, 0);
 
@@ -490,12 +489,11 @@ namespace Termostat.Common.DATA._710
         {
 			int[] PartCount = new int[10] { 12, 36, 108, 52, 20, 52, 128, 128, 36, 12 };
 
-			int totalCount = 44;
 			List<WritePart> temp = new List<WritePart>();
 			// Локальная переменная для смещения массива
 			int _local = 0;
 
-			ushort _offset = (ushort)totalCount;
+			ushort _offset = SettingsRegister;
 			for (int i = 0; i < 9; i++)
 			{
 				var _temp = new WritePart();
@@ -518,9 +516,8 @@ namespace Termostat.Common.DATA._710
 			_temp2.NeedRecorded = HasChanged[_temp2.Num];
 			_temp2.part = new byte[PartCount[9]];
 			// WriteOffset = фиксированный для этой части
-			_temp2.WriteOffset = 38;
+			_temp2.WriteOffset = Drivers.ModBusMap710b.factory_sn;
 			temp.Add(_temp2);
-			_local += PartCount[9];
 
 			return temp;
         }
@@ -528,7 +525,6 @@ namespace Termostat.Common.DATA._710
         public void GetCRC(byte[] message, ref byte[] CRC, int start, int length)
         {
             ushort CRCFull = 0xFFFF;
-            byte CRCHigh = 0xFF, CRCLow = 0xFF;
             // see Modbus over Serial Line, chapter 6.2
             for (int i = start; i < length; i++)
             {
@@ -542,8 +538,8 @@ namespace Termostat.Common.DATA._710
                         CRCFull ^= 0xA001;
                 }
             }
-            CRC[1] = CRCHigh = (byte)((CRCFull >> 8) & 0xFF);
-            CRC[0] = CRCLow = (byte)(CRCFull & 0xFF);
+            CRC[1] = (byte)((CRCFull >> 8) & 0xFF);
+            CRC[0] = (byte)(CRCFull & 0xFF);
         }
         public override void CreateCRC(ref byte[] value, ref byte[] crc, bool canCnCH)
         {
@@ -556,7 +552,6 @@ namespace Termostat.Common.DATA._710
             Array.Copy(value, 0, _tempBase, 88, settingCount);
 
             GetCRC(_tempBase, ref crc, 0, totalCount * 2);
-            return;
         }
     }
 }

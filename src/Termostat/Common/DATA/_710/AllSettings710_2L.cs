@@ -193,7 +193,6 @@ namespace Termostat.Common.DATA._710
             start_Eco4 = __copy.start_Eco4;
             stop_Eco4 = __copy.stop_Eco4;
 
-            Teco3 = __copy.Teco3;
             Teco3 = new float[16];
             if (__copy.Teco3 != null) __copy.Teco3.CopyTo(Teco3, 0);
             Pr3 = new UInt32[16];
@@ -360,7 +359,7 @@ namespace Termostat.Common.DATA._710
             offset = setUintParam(ref value, offset, adr_DRV[0]);
             offset = setUintParam(ref value, offset, adr_DRV[1]);
 
-            offset = setUintParam(ref value, offset, KV_Stop==true?(uint)1:(uint)0);
+            offset = setUintParam(ref value, offset, KV_Stop ? 1u : 0u);
             
         }
         public override void toArray1(ref byte[] value)
@@ -444,17 +443,16 @@ namespace Termostat.Common.DATA._710
             offset = setUintParam(ref value, offset, adr_DRV[0]);
             offset = setUintParam(ref value, offset, adr_DRV[1]);
 
-            offset = setUintParam(ref value, offset, KV_Stop==true?(uint)1:(uint)0);
+            offset = setUintParam(ref value, offset, KV_Stop ? 1u : 0u);
         }
 
         public override List<WritePart> SplitbyWtritepart(ref byte[] value)
         {
            
             int[] partsize={12,36,108,52,20,52,128,128,40,12};
-            int partlenght2 = 44;
             List<WritePart> result = new List<WritePart>();
             int biases = 0;
-            ushort curbiases = (ushort)partlenght2;
+            ushort curbiases = SettingsRegister;
             for (int cnt = 0; cnt < 9; cnt++)
             {
                 WritePart tmp;
@@ -473,9 +471,8 @@ namespace Termostat.Common.DATA._710
                 tmp.Num = 9;
                 tmp.NeedRecorded = HasChanged[tmp.Num];
                 tmp.part = new byte[partsize[9]];
-                tmp.WriteOffset = 38;
+                tmp.WriteOffset = Drivers.ModBusMap710b.factory_sn;
                 result.Add(tmp);
-                biases += partsize[9];
             }
             return result;
         }
@@ -484,7 +481,6 @@ namespace Termostat.Common.DATA._710
         public  void GetCRC(byte[] message, ref byte[] CRC, int start, int length)
         {
             ushort CRCFull = 0xFFFF;
-            byte CRCHigh = 0xFF, CRCLow = 0xFF;
 
             for (int i = start; i < length; i++)
             {
@@ -499,9 +495,8 @@ namespace Termostat.Common.DATA._710
                         CRCFull = (ushort)(CRCFull ^ 0xA001);
                 }
             }
-            CRC[1] = CRCHigh = (byte)((CRCFull >> 8) & 0xFF);
-            CRC[0] = CRCLow = (byte)(CRCFull & 0xFF);
-            return;
+            CRC[1] = (byte)((CRCFull >> 8) & 0xFF);
+            CRC[0] = (byte)(CRCFull & 0xFF);
         }
         /// <summary>
         /// Расчет контрольной суммы фрагмента программной памяти

@@ -145,8 +145,8 @@ namespace Termostat.Common.DATA._710
             _i.dT_culc = _ShSettings.SelectShema.dTp.Value;
 
             _i.type_4_20 = _Base.type_4_20.Value;
-            _i.Ppor = (float)_relay.Ppor.Value;
-            _i.Pmax = (float)_relay.Pmax.Value;
+            _i.Ppor = _relay.Ppor.Value;
+            _i.Pmax = _relay.Pmax.Value;
             _i.type_reset = _relay.type_reset.Value;
             return _i;
         }
@@ -227,7 +227,6 @@ namespace Termostat.Common.DATA._710
                 this.type_Eco4 = __copy.type_Eco4;
                 this.start_Eco4 = __copy.start_Eco4;
                 this.stop_Eco4 = __copy.stop_Eco4;
-                this.Teco3 = __copy.Teco3;
                 this.Teco3 = new float[16];
                 if (__copy.Teco3 != null)
                 {
@@ -420,7 +419,7 @@ namespace Termostat.Common.DATA._710
             i = setUintParam(ref value, i, this.adr_DRV[1]);
             i = setUintParam(ref value, i, (uint)(this.KV_Stop ? 1 : 0));
             i = setUintParam(ref value, i, (uint)this.type_Relay);
-            i = setUintParam(ref value, i, (uint)this.din);
+            i = setUintParam(ref value, i, this.din);
             i = setUintParam(ref value, i, (uint)this.Trelay);
             i = setIntParam(ref value, i, this.Toff);
             i = setIntParam(ref value, i, this.dT_culc);
@@ -516,7 +515,7 @@ namespace Termostat.Common.DATA._710
             i = setUintParam(ref value, i, this.adr_DRV[1]);
             i = setUintParam(ref value, i, (uint)(this.KV_Stop ? 1 : 0));
             i = setUintParam(ref value, i, (uint)this.type_Relay);
-            i = setUintParam(ref value, i, (uint)this.din);
+            i = setUintParam(ref value, i, this.din);
             i = setUintParam(ref value, i, (uint)this.Trelay);
             i = setIntParam(ref value, i, this.Toff);
             i = setIntParam(ref value, i, this.dT_culc);
@@ -539,15 +538,13 @@ namespace Termostat.Common.DATA._710
                                            76,    //8
                                            12};     //9
 
-            int offsetAfter = 44;
-
             List<WritePart> cur = new List<WritePart>();
             int offset = 0;
-            UInt16 writeOffset = (UInt16)offsetAfter;
+            UInt16 writeOffset = SettingsRegister;
             for (int i = 0; i < 9; i++)//анализ состояния, делегация записи определенного куска
             {
                 WritePart _wpart;
-                _wpart.Num = (int)i;
+                _wpart.Num = i;
                 _wpart.NeedRecorded = this.HasChanged[_wpart.Num];
                 _wpart.part = new Byte[sizeArr[i]];
 
@@ -565,9 +562,8 @@ namespace Termostat.Common.DATA._710
             _wpart1.NeedRecorded = this.HasChanged[_wpart1.Num];
             _wpart1.part = new Byte[sizeArr[9]];
 
-            _wpart1.WriteOffset = 0x26;
+            _wpart1.WriteOffset = Drivers.ModBusMap710b.factory_sn;
             cur.Add(_wpart1);
-            offset += sizeArr[9];
             return cur;
         }
 
@@ -575,11 +571,10 @@ namespace Termostat.Common.DATA._710
         {
             //Function expects a modbus message of any length as well as a 2 byte CRC array in which to 
             //return the CRC values:
-            UInt16 CRCFull = (UInt16)0xFFFF;
-            byte CRCHigh = 0xFF, CRCLow = 0xFF;
+            UInt16 CRCFull = 0xFFFF;
             for (int i = start; i < length; i++)
             {
-                CRCFull = (UInt16)(CRCFull ^ (UInt16)(message[i]));
+                CRCFull = (UInt16)(CRCFull ^ message[i]);
                 for (int j = 0; j < 8; j++)
                 {
                     UInt16 CRCLSB = (UInt16)(CRCFull & 0x0001);
@@ -588,8 +583,8 @@ namespace Termostat.Common.DATA._710
                         CRCFull = (UInt16)(CRCFull ^ 0xA001);
                 }
             }
-            CRC[1] = CRCHigh = (byte)((CRCFull >> 8) & 0xFF);
-            CRC[0] = CRCLow = (byte)(CRCFull & 0xFF);
+            CRC[1] = (byte)((CRCFull >> 8) & 0xFF);
+            CRC[0] = (byte)(CRCFull & 0xFF);
         }
 
         public override void CreateCRC(ref byte[] value, ref byte[] crc, bool canCnCH)
@@ -598,7 +593,6 @@ namespace Termostat.Common.DATA._710
             int length = 612;
             byte[] _returnValue = new Byte[ countBRegCRC* 2];
             this.Factory.CopyTo(_returnValue, 0);
-            byte[] _value = new Byte[countBRegCRC * 2];
             Array.Copy(value, 0, _returnValue, 88, length);
             this.GetCRC(_returnValue, ref crc, 0, countBRegCRC * 2);
         }
