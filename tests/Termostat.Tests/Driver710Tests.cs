@@ -10,6 +10,7 @@ using Termostat.Common.DATA;
 using Termostat.Common.DATA._710;
 using Termostat.Common.DATA.Old;
 using Termostat.Common.Interfaces;
+using Termostat.Drivers;
 using Termostat.Drivers._710;
 using Termostat.Drivers.FDEV;
 using Termostat.Drivers.FDEV.PCU;
@@ -58,9 +59,9 @@ namespace Termostat.Tests
         }
 
         [Theory]
-        [InlineData("710", ConnectionType.Dev710, 330)]
-        [InlineData("710_24", ConnectionType.Dev710_24, 350)]
-        public void SettingsOfTheVariantAreReadWithTheDeviceCrc(string type, ConnectionType ct, int crcWord)
+        [InlineData("710", ConnectionType.Dev710, ModBusMap710b.data_2_crc16)]
+        [InlineData("710_24", ConnectionType.Dev710_24, ModBusMap710b.data_5_crc16)]
+        public void SettingsOfTheVariantAreReadWithTheDeviceCrc(string type, ConnectionType ct, ushort crcWord)
         {
             using (StandIn device = StandIn.Start(type))
             {
@@ -72,7 +73,7 @@ namespace Termostat.Tests
                 Assert.Equal((1u, 19200u), (s.Prev_Adress, s.Prev_speed));
                 Assert.Equal(new uint[] { 2, 3 }, s is AllSettings710L l ? l.adr_BUN : ((AllSettings710_2L)s).adr_BUN);
                 if (s is AllSettings710_3L l3) Assert.Equal((1, 60, 10f), (l3.type_Relay, l3.Trelay, l3.Pmax));
-                Assert.Equal(s.CRC[..2], driver.InOutProtocol.ReadBytesMassive((ushort)crcWord, 1));
+                Assert.Equal(s.CRC[..2], driver.InOutProtocol.ReadBytesMassive(crcWord, 1));
                 Assert.Equal("0x" + BitConverter.ToUInt16(s.CRC, 0).ToString("X4"), s.strCRC);
             }
         }
@@ -185,7 +186,7 @@ namespace Termostat.Tests
                 Assert.Empty(Messages(() => PcuImages.Run(driver, driver.GetSettings)));
                 AllSettingsLOld s = Assert.IsType<AllSettingsLOld>(driver.DevSettingsBuffer);
                 Assert.Equal(("71000001", 20f, 85f, 100f), (s.sn, s.Tzad, s.Tpod[1], s.KvMax));
-                Assert.Equal(s.CRC[..2], driver.InOutProtocol.ReadBytesMassive(318, 1));
+                Assert.Equal(s.CRC[..2], driver.InOutProtocol.ReadBytesMassive(ModBusMapOld.data_2_crc16, 1));
                 PcuImages.Run(driver, driver.GetHourArchiv);
                 Assert.Equal(900, driver.HourArhivBuffer.Count);
 
@@ -342,8 +343,8 @@ namespace Termostat.Tests
             new[] { now.Second, now.Minute, now.Hour, now.Day, now.Month - 1, now.Year - 1900, 0, 0, 0 }.SelectMany(BitConverter.GetBytes).ToArray().CopyTo(data, 4004);
             PcuImages.Ring(384, 76, count, HourRecord).CopyTo(data, 1024 * 256);
             int[] kept = PcuImages.Survivors(384, 76, count).ToArray();
-            BitConverter.GetBytes(kept.Last() % 1272).CopyTo(data, 2176 * 2);
-            BitConverter.GetBytes(kept.First() % 1272).CopyTo(data, 2178 * 2);
+            BitConverter.GetBytes(kept.Last() % 1272).CopyTo(data, ModBusMap710b.p_adr_hour * 2);
+            BitConverter.GetBytes(kept.First() % 1272).CopyTo(data, ModBusMap710b.p_ferst_hour * 2);
             string file = Path.Combine(folder, "710_2.dat");
             File.WriteAllBytes(file, FileWorkProtocolPCU.CreateHeader(ConnectionType.File710_2).Concat(data).ToArray());
             return file;

@@ -17,11 +17,9 @@ namespace Common.ModBusBase
             {
                 foreach (string s in SerialPort.GetPortNames())
                 {
-                    SerialPort temp = null;
                     try
                     {
-                        temp = new SerialPort(s);
-                        result.Add(temp);
+                        result.Add(new SerialPort(s));
                     }
                     catch (Exception) { }
                 }

@@ -64,8 +64,6 @@ namespace Unversal.SectionSettings
                     {
                         if (Getbykey(key, _key1) != null && Getbykey(key, _key1) != "")
                             res &= false;
-                        else
-                            res &= true;
                     }
                 }
                 catch

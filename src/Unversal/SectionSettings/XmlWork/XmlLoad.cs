@@ -35,8 +35,7 @@ namespace Unversal.SectionSettings.XmlWork
                 System.Collections.Generic.List<XElement> sections = Root.Descendants("Section").ToList();
                 foreach (XElement section in sections)
                 {
-                    if (LoadSection(section)) { }
-                    else
+                    if (!LoadSection(section))
                     { ErrorReportMSG("Ошибка загрузки настроек.", "Работа с настройками", MsgType.Warning); }
                 }
                 return true;
