@@ -69,7 +69,7 @@ namespace Termostat.Tests
                 Driver driver = Connect(device, ConnectionType.Dev710_23);
                 CurrentElementsBaseModel page = new CurrentElementsBaseModel();
                 page.InjectStopOnClick();
-                WaitFor(() => page.Values.Rows.Count == 1);
+                WaitFor(() => page.Values.Rows.Count == 1 && page.Value3.Collection.Count == 1);
                 CurrentValue710 c = driver.BufferCurrent;
                 Assert.Equal(new object[] { c.time_mk, c.T[0], c.T[1], c.T[2], c.T[3], c.R_ch[0], c.R_ch[1], c.R_ch[2], c.R_ch[3], c.Kv, c.vlv_timer, "Выкл.", DBNull.Value },
                     page.Values.Rows[0].ItemArray);
